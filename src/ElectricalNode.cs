@@ -1,0 +1,6 @@
+using Godot;
+
+[GlobalClass]
+public abstract partial class ElectricalNode : Node
+{
+}

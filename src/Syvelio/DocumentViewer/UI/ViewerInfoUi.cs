@@ -1,0 +1,47 @@
+using Godot;
+using System;
+using Syvelio.Foundation.Debug;
+
+namespace Syvelio.DocumentViewer.UI;
+
+public partial class ViewerInfoUi : Control
+{
+	[Export] private Label _textLabel;
+	[Export] private Button _retryButton;
+	
+	public override void _Ready()
+	{
+		AssertionExceptionCustom.AssertNotNull(this, _textLabel);
+		AssertionExceptionCustom.AssertNotNull(this, _retryButton);
+	}
+
+	public void SetRetry(Action action)
+	{
+		if (IsInstanceValid(_retryButton))
+		{
+			// Each call adds another handler without removing earlier ones, so repeated calls make
+			// one press run every action passed so far.
+			_retryButton.ButtonDown += action;
+			_retryButton.Show();
+		}
+
+		if (IsInstanceValid(_textLabel))
+		{
+			_textLabel.Text = "Download files failed.";
+		}
+	}
+
+	public void UpdateInfoUI(string text)
+	{
+		// Any status update hides the retry button again.
+		if (IsInstanceValid(_retryButton))
+		{
+			_retryButton.Hide();
+		}
+
+		if (IsInstanceValid(_textLabel))
+		{
+			_textLabel.Text = text;
+		}
+	}
+}

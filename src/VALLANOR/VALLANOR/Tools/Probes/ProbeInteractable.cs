@@ -1,0 +1,10 @@
+using Godot;
+using Syvelio.Interaction.Common;
+
+namespace VALLANOR.VALLANOR.Tools.Probes
+{
+    [GlobalClass]
+    public partial class ProbeInteractable : Interactable
+    {
+    }
+}
