@@ -27,5 +27,5 @@ public interface ISaveable
     /// If load logic is abstracted later on. So that users don't need to worry about too many connecting things.
     /// Also, if node doesn't find associated savedState.
     /// </exception>
-    void Load(Dictionary<string, Variant> savedState);
+    void Load(Godot.Collections.Dictionary<string, Variant> savedState);
 }

@@ -1,6 +1,5 @@
 namespace Syvelio.Synchronisation;
 
-using Foundation.Extensions;
 using Foundation.Observability;
 using Godot;
 using System.Collections.Generic;

@@ -37,8 +37,8 @@ public static class SettingsUtils
       string path,
       Variant defaultValue,
       Variant.Type type,
-      bool isBasic = true,
-      PropertyHint hint = PropertyHint.None,
+      bool isShared = true,
+      PropertyHint propertyHint = PropertyHint.None,
       string hintString = ""
   )
   {
@@ -46,13 +46,13 @@ public static class SettingsUtils
       ProjectSettings.SetSetting(path, defaultValue);
 
     ProjectSettings.SetInitialValue(path, defaultValue);
-    ProjectSettings.SetAsBasic(path, isBasic);
+    ProjectSettings.SetAsBasic(path, isShared);
 
     ProjectSettings.AddPropertyInfo(new Godot.Collections.Dictionary
     {
       ["name"] = path,
       ["type"] = (int)type,
-      ["hint"] = (int)hint,
+      ["hint"] = (int)propertyHint,
       ["hint_string"] = hintString
     });
   }

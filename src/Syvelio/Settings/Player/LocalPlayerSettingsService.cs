@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text.Json;
 using Godot;
-using Syvelio.Foundation.DependencyInversion.Attributes;
 using Syvelio.Settings.Player;
 
 namespace Syvelio.Settings.Player
