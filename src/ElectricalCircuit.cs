@@ -114,7 +114,7 @@ public partial class ElectricalCircuit : ElectricalNode, ISynchronizable
 	void PropagateVoltages()
 	{
 		// Find the source pin
-		var sourcePin = AllPins.FirstOrDefault(p => p.PinType == ElectricalElement.ElectricalPinType.Positive && p.IsSource);
+		var sourcePin = AllPins.FirstOrDefault(p => p.PinType == ElectricalPinType.Positive && p.IsSource);
 		// With no positive source pin, non-source pins keep the state they had after the reset
 		// this tick.
 		if (sourcePin == null) return;
@@ -129,7 +129,7 @@ public partial class ElectricalCircuit : ElectricalNode, ISynchronizable
 			var displayDcAcAsOpposite = sourcePin.DisplayDcAcAsOpposite;
 			// Every non-source pin gets the source values whether or not it is wired to the
 			// source. Positive pins get +V and all other pin types get −V, e.g. 230 and −230.
-			pin.SetVoltage(pin.PinType == ElectricalElement.ElectricalPinType.Positive ? voltage : -voltage, frequency, phase, displayDcAcAsOpposite);
+			pin.SetVoltage(pin.PinType == ElectricalPinType.Positive ? voltage : -voltage, frequency, phase, displayDcAcAsOpposite);
 		}
 	}
 
@@ -171,7 +171,7 @@ public partial class ElectricalCircuit : ElectricalNode, ISynchronizable
 
 	public IEnumerable<SynchronizableProperty> GetSynchronizableProperties()
 	{
-		yield return new SynchronizableProperty(nameof(_simulationSpeed), origin: this);
+		yield return new SynchronizableProperty(nameof(_simulationSpeed), false, this);
 
 		if (_components.Count > 0)
 		{

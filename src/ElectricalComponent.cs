@@ -3,7 +3,6 @@ using System.Linq;
 using Godot;
 using Godot.Collections;
 using Syvelio.Foundation.Observability;
-using Syvelio.Infrastructure.Serialization;
 using Syvelio.Synchronisation;
 
 [GlobalClass]

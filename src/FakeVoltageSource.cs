@@ -10,7 +10,7 @@ public partial class FakeVoltageSource : VoltageSource
 		float PositivePinVoltage = (Voltage / 2);
 		if (!InstantVoltage && Frequency > 0)
 		{
-			PositivePinVoltage = Mathf.Sin(2f * Mathf.Pi * Frequency * Time.GetTicksUsec() + Phase) * (Voltage);
+			PositivePinVoltage = (float)Mathf.Sin(2f * Mathf.Pi * Frequency * (Time.GetTicksUsec() / 1e6) + Phase) * (Voltage);
 		}
 
 		PositivePin?.SetVoltage(PositivePinVoltage, Frequency, Phase, DisplayDcAcAsOpposite);

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Godot;
-using Syvelio.Authoring.Context;
-using Syvelio.Authoring.UserInput;
 using Syvelio.Electrical;
 using Syvelio.Foundation.Debug;
 using Syvelio.Synchronisation;

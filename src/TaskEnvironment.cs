@@ -17,6 +17,8 @@ public partial class TaskEnvironment : Node3D, ISynchronizable
         base._Ready();
 
         AssertionExceptionCustom.AssertNotNull(this, _stateMachine);
+
+        SynchronizationUtils.CreateSynchronizer(this, GetSynchronizableProperties());
     }
 
     public void StartTask()
@@ -43,7 +45,7 @@ public partial class TaskEnvironment : Node3D, ISynchronizable
     {
         // Started and Finished are the only fields synced for this task, so a peer only sees these
         // flags; the state machine's own state is not part of this list.
-        yield return new SynchronizableProperty(nameof(Started), origin: this);
-        yield return new SynchronizableProperty(nameof(Finished), origin: this);
+        yield return new SynchronizableProperty(nameof(Started), false, this);
+        yield return new SynchronizableProperty(nameof(Finished), false, this);
     }
 }

@@ -67,7 +67,7 @@ public partial class Toggle : Node, ISynchronizable
 
     public virtual IEnumerable<SynchronizableProperty> GetSynchronizableProperties()
     {
-        yield return new SynchronizableProperty(nameof(IsOnState), origin: this);
+        yield return new SynchronizableProperty(nameof(IsOnState), false, this);
     }
 
     public void SetIsOnState(bool isOn)

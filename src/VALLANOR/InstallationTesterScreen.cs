@@ -4,7 +4,8 @@ using Syvelio.Foundation.Debug;
 using System;
 using System.Collections.Generic;
 using Syvelio.Synchronisation;
-using VALLANOR.Tools.Installationtester;
+using VALLANOR.VALLANOR.Tools.Installationtester;
+using VALLANOR.VALLANOR.Tools.Installationtester.Screens;
 
 namespace VALLANOR;
 
@@ -19,8 +20,8 @@ public partial class InstallationTesterScreen : Control, ISynchronizable
     [Export] private InstallationTesterUScreen _uScreen;
     [Export] private InstallationTesterRLavScreen _rLavScreen;
     [Export] private InstallationTesterR200Screen _r200Screen;
-    [Export] private Tools.Installationtester.Screens.InstallationTesterRIsoScreen _rIsoScreen;
-    [Export] private Tools.Installationtester.Screens.InstalllationTesterZLineScreen _zLineScreen;
+    [Export] private InstallationTesterRIsoScreen _rIsoScreen;
+    [Export] private InstalllationTesterZLineScreen _zLineScreen;
     [Export] private Control _rcdtSequenceResultsScreen;
 
     /* Public Members */
@@ -34,9 +35,9 @@ public partial class InstallationTesterScreen : Control, ISynchronizable
 
     public InstallationTesterR200Screen R200Screen => _r200Screen;
 
-    public Tools.Installationtester.Screens.InstallationTesterRIsoScreen RIsoScreen => _rIsoScreen;
+    public InstallationTesterRIsoScreen RIsoScreen => _rIsoScreen;
 
-    public Tools.Installationtester.Screens.InstalllationTesterZLineScreen ZLineScreen => _zLineScreen;
+    public InstalllationTesterZLineScreen ZLineScreen => _zLineScreen;
 
     public Control RCDtSequenceResultsScreen => _rcdtSequenceResultsScreen;
 

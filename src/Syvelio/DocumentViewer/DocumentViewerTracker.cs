@@ -7,7 +7,6 @@ using Syvelio.Foundation.DependencyInversion.Services;
 using Syvelio.Foundation.Debug;
 using Syvelio.Foundation.Observability;
 using Syvelio.Inventory;
-using Syvelio.Inventory.Common;
 using Syvelio.Interaction.Common;
 using Syvelio.Utilities;
 using Godot;

@@ -107,7 +107,7 @@ public partial class XrDocumentViewerTrigger : BaseDocumentViewerTrigger
         // target's parent, so the event is ignored rather than rebinding to another panel.
         return !string.IsNullOrEmpty(_fileTabContentContainerPath) &&
                (!@event.Target.GetParent().HasNode(_fileTabContentContainerPath) ||
-                @event.Target.GetParent().GetNode(_fileTabContentContainerPath) is not FileTabContentContainer);
+                @event.Target.GetParent().GetNode(_fileTabContentContainerPath) is not UI.FileTabContentContainer);
     }
 
     private void AddOrRemoveHoveredTriggers(FileTabContentContainer fileTabContentContainer, bool isAdd = false, bool isRemove = false)

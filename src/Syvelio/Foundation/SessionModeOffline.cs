@@ -4,5 +4,5 @@ namespace Syvelio.Foundation
     /// Record equality compares all four values plus the base record's members.
     /// </summary>
     public sealed record SessionModeOffline(string RoomName, Godot.StringName DesiredSpawnPointGroup, string DefaultScenePath, string Language)
-        : SessionModeWithCrossRoomFeatures(RoomName, DesiredSpawnPointGroup);
+        : SessionModeWithCrossRoomFeatures(RoomName, DesiredSpawnPointGroup), ISessionModeWithLanguage;
 }

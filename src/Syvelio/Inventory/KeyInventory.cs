@@ -3,12 +3,9 @@ using Godot.Collections;
 using Syvelio.Foundation;
 using Syvelio.Foundation.DependencyInversion;
 using Syvelio.Foundation.DependencyInversion.Services;
-using Syvelio.Foundation.Messaging;
 using Syvelio.Foundation.Observability;
 using Syvelio.Interaction.Common;
 using Syvelio.Interaction.Interactors;
-using Syvelio.Inventory.KeyInventoryShared;
-using Syvelio.Inventory.KeyInventoryShared.Messages;
 using Syvelio.Utilities;
 
 namespace Syvelio.Inventory;
@@ -123,6 +120,7 @@ public partial class KeyInventory : BaseInventory
         {
             var children = GetTree().Root.GetNodeOrNull(spawnedNodeProvidedEventDataNodePath.SpawnedNode).GetChildrenOfType<Interactable>();
             bool hasInteractable = children.Length > 0;
+            if (hasInteractable) pcRayRemoteInteractor.CarryRequest = children[0].GetPath();
         }
     }
     

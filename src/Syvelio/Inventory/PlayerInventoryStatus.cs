@@ -6,9 +6,7 @@ using Godot.Collections;
 using Godot.NativeInterop;
 using Syvelio.Foundation.DependencyInversion.Services;
 using Syvelio.Foundation.Debug;
-using Syvelio.Foundation.Event;
 using Syvelio.Synchronisation;
-using Syvelio.TempGame.Synchronisation;
 
 namespace Syvelio.Inventory;
 

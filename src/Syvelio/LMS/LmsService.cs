@@ -1,3 +1,5 @@
+using System.Threading;
+using System.Threading.Tasks;
 using Syvelio.Cloud.Models;
 using Syvelio.CloudV2.Models;
 using Syvelio.Foundation;
@@ -27,7 +29,7 @@ public class LmsService : ILmsService
     /// Lookup order is Moodle, then the xAPI agent, then the raw username. The flag is true only
     /// when a service supplied the name.
     /// </summary>
-    public async Task<(string Name, bool ValidityCheck)> GetDisplayNameAndValidityCheck(string username, CancellationToken cancellationToken)
+    public async Task<(string displayName, bool justValidation)> GetDisplayNameAndValidityCheck(string username, CancellationToken cancellationToken)
     {
         // Moodle が有効な場合は Moodle から取得する
         if (cloudSettings.UseMoodle && cloudClient.Moodle is not null)

@@ -17,7 +17,6 @@ using Syvelio.Cloud.Utilities;
 using Syvelio.Foundation.Observability;
 using Syvelio.Localization;
 using Syvelio.Session;
-using Syvelio.Session.Room;
 using Syvelio.Settings.App;
 using Syvelio.Settings.Player;
 
@@ -171,7 +170,7 @@ public partial class Lobby : Node
                 // started above that already switched to Loading is not overridden.
                 if (_ui.IsInLoginScreen())
                 {
-                    _ui.SetActiveScreen(_cloudSettings.UseDeviceLoginFlow ? UILobby.ScreenType.DeviceMenu : UILobby.ScreenType.SessionBrowser);
+                    _ui.SetActiveScreen(UILobby.ScreenType.WorkspaceSelector);
                 }
             }
             catch (Exception e)
@@ -387,7 +386,7 @@ public partial class Lobby : Node
                 }),
                 (Tr("LABEL_CANCEL"), () =>
                 {
-                    _ui.SetActiveScreen(_cloudAuthentication.IsLoggedIn ? UILobby.ScreenType.SessionBrowser : UILobby.ScreenType.Login);
+                    _ui.SetActiveScreen(_cloudAuthentication.IsLoggedIn ? UILobby.ScreenType.WorkspaceSelector : UILobby.ScreenType.Login);
                 }),
                 scenarioPath == null ? null : (Tr("FALLBACK_TO_SINGLEPLAYER"), () => OnCreateSingleplayerSessionRequested(scenarioPath, language)));
             _ui.SetActiveScreen(UILobby.ScreenType.ErrorDialog);
@@ -459,7 +458,7 @@ public partial class Lobby : Node
         // login screen otherwise.
         _ui.PopulateErrorDialog(title, message, (okButtonLabel, optionalOkAction ?? (() =>
         {
-            _ui.SetActiveScreen(_cloudAuthentication.IsLoggedIn ? UILobby.ScreenType.SessionBrowser : UILobby.ScreenType.Login);
+            _ui.SetActiveScreen(_cloudAuthentication.IsLoggedIn ? UILobby.ScreenType.WorkspaceSelector : UILobby.ScreenType.Login);
         })), optionalButton, optionalButton2);
         _ui.SetActiveScreen(UILobby.ScreenType.ErrorDialog);
     }

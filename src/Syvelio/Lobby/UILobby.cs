@@ -442,7 +442,7 @@ public partial class UILobby : Control
         DialogManagerSingleton.Instance?.ShowDialog(
             "AI_DISCLAIMER_HEADER",
             "AI_DISCLAIMER_MESSAGE",
-            okButtonPressed: () =>
+            onConfirmPressed: () =>
             {
                 DialogManagerSingleton.Instance.HideDialog();
             },

@@ -5,7 +5,6 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Godot;
-using ExportToolButton = SyvelioTools.Attributes.ExportToolButtonAttribute;
 using static Godot.GD;
 using Array = Godot.Collections.Array;
 using Dictionary = Godot.Collections.Dictionary;

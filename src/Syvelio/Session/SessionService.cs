@@ -1,3 +1,8 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using Godot;
 using Syvelio.Cloud.Models;
 using Syvelio.Cloud.Models.Base;
@@ -645,9 +650,9 @@ public class SessionService : ISessionService
 
 		var compareResult = VersionUtils.Compare(_platformInfo.AppVersion, scenarioVersion.AppVersion);
 
-		// A scenario version is usable when the running app version compares Equal or Lesser
+		// A scenario version is usable when the running app version compares Equal or Less
 		// against the version's AppVersion. A version whose AppVersion is null is never usable.
-		return compareResult is VersionUtils.ComparisonResult.Equal or VersionUtils.ComparisonResult.Lesser;
+		return compareResult is VersionUtils.ComparisonResult.Equal or VersionUtils.ComparisonResult.Less;
 	}
 
 	private bool IsCompatibleWithApp(RoomContainerResponse roomContainer)

@@ -5,7 +5,7 @@ namespace Syvelio.UI;
 
 public static class InteractiveControls
 {
-  public static Control Nearest(Control control)
+  public static Control Nearest(this Control control)
   {
     for (var current = control; current != null; current = current.GetParent() as Control)
     {

@@ -11,7 +11,7 @@ namespace Syvelio.UI
             var title = TranslationServer.Translate("QUIT_APP_TITLE");
             var message = TranslationServer.Translate("QUIT_APP_MESSAGE");
             // Does nothing when no dialog manager instance exists; confirming calls QuitApp.
-            Lobby.DialogManagerSingleton.Instance?.ShowDialog(title, message, appEventService.QuitApp, null, false);
+            Syvelio.Lobby.DialogManagerSingleton.Instance?.ShowDialog(title, message, appEventService.QuitApp, null, false);
         }
 
         public static void OnUsernameChangeIfLmsServiceIsInvalid()
@@ -19,7 +19,7 @@ namespace Syvelio.UI
             var title = TranslationServer.Translate("USERNAME_CHANGE_IF_LMS_SERVICE_IS_INVALID_HEADER");
             var message = TranslationServer.Translate("USERNAME_CHANGE_IF_LMS_SERVICE_IS_INVALID_MESSAGE");
             // Informational dialog with no confirm or cancel action.
-            Lobby.DialogManagerSingleton.Instance?.ShowDialog(title, message, null, null, true);
+            Syvelio.Lobby.DialogManagerSingleton.Instance?.ShowDialog(title, message, null, null, true);
         }
     }
 }

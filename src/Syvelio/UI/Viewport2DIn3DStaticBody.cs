@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Godot;
 using Syvelio.Foundation.Debug;
-using Syvelio.GodotEngine;
 using Syvelio.UI.Pointer;
 
 namespace Syvelio.UI;

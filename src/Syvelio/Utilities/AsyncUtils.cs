@@ -52,7 +52,7 @@ namespace Syvelio.Utilities
         /// <summary>
         /// Waits until the specified condition is met.
         /// </summary>
-        public static async Task WaitUntil(this Node self, Func<bool> condition, CancellationToken cancellationToken)
+        public static async Task WaitUntil(this Node self, Func<bool> condition, CancellationToken cancellationToken = default)
         {
             // Cancellation ends the wait quietly, without throwing.
             while (!cancellationToken.IsCancellationRequested && !condition())
@@ -61,7 +61,7 @@ namespace Syvelio.Utilities
             }
         }
 
-        public static async Task WaitUntil(Func<bool> condition, int pollIntervalMs = 100, CancellationToken cancellationToken = default)
+        public static async Task WaitUntil(Func<bool> condition, int millisecondsFrequency = 100, CancellationToken cancellationToken = default)
         {
             // A condition that is already true returns even if cancellation was requested.
             // Cancellation during the delay throws TaskCanceledException from Task.Delay.
@@ -72,7 +72,7 @@ namespace Syvelio.Utilities
                     throw new TaskCanceledException();
                 }
 
-                await Task.Delay(pollIntervalMs, cancellationToken);
+                await Task.Delay(millisecondsFrequency, cancellationToken);
             }
         }
     }

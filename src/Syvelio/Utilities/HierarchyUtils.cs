@@ -10,7 +10,7 @@ namespace Syvelio.Utilities
         /// Depth-first: each match comes before its own descendants, and recursion also passes
         /// through non-matching children. A node without children gives an empty array.
         /// </summary>
-        public static T[] GetChildrenOfType<T>(this Node node, bool recursive) where T:Node
+        public static T[] GetChildrenOfType<T>(this Node node, bool recursive = false) where T:Node
         {
             var result = new List<T>();
 

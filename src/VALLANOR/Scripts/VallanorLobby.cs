@@ -21,6 +21,7 @@ namespace VALLANOR.Scripts
 
         public override void _Ready()
         {
+            base._Ready();
             // Registers this node as both mouse-visibility request and movement override;
             // _ExitTree clears both, so they last only while the lobby is in the tree.
             _localPlayerService.CurrentMouseModeVisibleRequest = this;
@@ -43,6 +44,7 @@ namespace VALLANOR.Scripts
 
         public override void _ExitTree()
         {
+            base._ExitTree();
             _localPlayerService.CurrentMouseModeVisibleRequest = null;
             _localPlayerService.CurrentMovementOverride = null;
         }

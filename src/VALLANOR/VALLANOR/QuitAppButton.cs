@@ -1,7 +1,7 @@
 using Godot;
 using Syvelio.Foundation;
 using Syvelio.Lobby;
-using Syvelio.UI.Menu.UIWristMenu;
+using static Syvelio.UI.Menu.UIWristMenu;
 using Syvelio.UI.Menu.UIWristMenuItems;
 using System.Diagnostics.CodeAnalysis;
 

@@ -106,11 +106,16 @@ public partial class StateMachineProgressionManager : Node
     {
         for (int listIndex = 0; listIndex < _progressionFlags.Count; listIndex++)
         {
+            bool wasComplete = Array.TrueForAll(_progressionFlags[listIndex], flag => flag);
             for(int arrayIndex = 0; arrayIndex <  _progressionFlags[listIndex].Length; arrayIndex++)
             {
                 if(_progressionIds[listIndex][arrayIndex] == progressionIdToSet)
                     _progressionFlags[listIndex][arrayIndex] = true;
             }
+
+            // The procedure's progression reached its end: procedure parent i is procedure i + 1.
+            if (!wasComplete && Array.TrueForAll(_progressionFlags[listIndex], flag => flag))
+                Scripts.CompletedProcedurePopupManager.OnDisplayPopupRequested?.Invoke((Scripts.ProcedureManager.ProcedureType)(listIndex + 1));
         }
 
         ProgressionView();

@@ -1,3 +1,5 @@
+using System.Threading;
+using System.Threading.Tasks;
 using System.Net.Http.Json;
 using System.Web;
 using Syvelio.Cloud.Models;

@@ -1,3 +1,5 @@
+using System.Threading;
+using System.Threading.Tasks;
 using Syvelio.Cloud.Models;
 using Syvelio.Cloud.Networking;
 
@@ -9,5 +11,5 @@ namespace Syvelio.Cloud.Endpoints;
 public interface ITenantEndpoint
 {
     public Task<CloudApiClientResponse<TenantResponse>> GetById(string tenantId, CancellationToken cancellationToken = default);
-    public Task<CloudApiClientResponse<CloudApiPage<TenantResponse>>> GetPage(int pageSize, string? continueToken = null, CancellationToken cancellationToken = default);
+    public Task<CloudApiClientResponse<CloudApiPage<TenantResponse>>> GetPage(int pageSize = -1, string? continueToken = null, CancellationToken cancellationToken = default);
 }

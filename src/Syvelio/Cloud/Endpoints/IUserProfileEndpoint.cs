@@ -1,3 +1,5 @@
+using System.Threading;
+using System.Threading.Tasks;
 using Syvelio.Cloud.Models;
 using Syvelio.Cloud.Networking;
 

@@ -27,15 +27,15 @@ public class RoomServerResponse : Base.IdentifiableCloudObject
 
 
 	/// <summary>
-	/// returns wether the room is starting or stating
+	/// returns wether the room is queued or starting
 	/// </summary>
 	public bool IsWaitingToStart()
 	{
-		// Starting and Stating both count as still coming up, and every other status returns
+		// Queued and Starting both count as still coming up, and every other status returns
 		// false.
 		return this.Status switch
 		{
-			RoomServerStatus.Starting or RoomServerStatus.Stating => true,
+			RoomServerStatus.Starting or RoomServerStatus.Queued => true,
 			_ => false
 		};
 	}

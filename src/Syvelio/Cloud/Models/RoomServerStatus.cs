@@ -5,6 +5,9 @@ namespace Syvelio.Cloud.Models;
 /// </summary>
 public enum RoomServerStatus
 {
+    // No server item exists for the room instance (also the value when the status is missing)
+    Unknown = 0,
+
     // Unresponsive according to a Health check or a DNS Error
     Offline,
 

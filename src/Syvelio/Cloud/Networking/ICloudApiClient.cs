@@ -1,8 +1,9 @@
+using System.Threading;
+using System.Threading.Tasks;
 using System.Net.Http.Headers;
 using System.Text.Json;
 using Syvelio.Cloud.Auth;
 using Syvelio.Cloud.Models;
-using Microsoft.Extensions.Logging;
 
 namespace Syvelio.Cloud.Networking;
 

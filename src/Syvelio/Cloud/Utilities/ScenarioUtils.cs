@@ -43,7 +43,7 @@ namespace Syvelio.Cloud.Utilities
                         var compareResult = VersionUtils.Compare(appVersion, v.AppVersion);
                         // Accepts versions whose required app version equals or is older than the
                         // running one.
-                        newer = compareResult is VersionUtils.ComparisonResult.Equal or VersionUtils.ComparisonResult.Older;
+                        newer = compareResult is VersionUtils.ComparisonResult.Equal or VersionUtils.ComparisonResult.Less;
                     }
 
                     return newer;

@@ -293,7 +293,7 @@ public class CloudAuthentication : ICloudAuthentication
         }
 
         // Four random bytes give an 8-character uppercase hex code, for example "1A2B3C4D".
-        return Convert.ToHexString(RandomNumberGenerator.GetBytes(4));
+        return Convert.ToHexString(System.Security.Cryptography.RandomNumberGenerator.GetBytes(4));
     }
 
     public async Task Logout(ICloudClient cloudClient, CancellationToken cancellationToken = default)

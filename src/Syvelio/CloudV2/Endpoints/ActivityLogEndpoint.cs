@@ -1,3 +1,7 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
 using Syvelio.Cloud.Endpoints.Base;
 using Syvelio.Cloud.Endpoints;
 using Syvelio.Cloud.Networking;

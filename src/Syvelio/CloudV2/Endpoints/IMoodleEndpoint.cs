@@ -1,3 +1,5 @@
+using System.Threading;
+using System.Threading.Tasks;
 using Syvelio.Cloud.Networking;
 using Syvelio.CloudV2.Models;
 

@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
 using Syvelio.Cloud.Endpoints.Base;
 using Syvelio.Cloud.Endpoints;
 using Syvelio.Cloud.Networking;

@@ -77,7 +77,7 @@ public partial class FileLibrary : Node
 
     private async Task LoadCloudFiles()
     {
-        FileItem[] cloudItems = await _cloudFilesHandler.GetAllUserFileItems();
+        var cloudItems = await _cloudFilesHandler.GetAllUserFileItems();
 
         foreach (FileItem fileItem in cloudItems)
         {

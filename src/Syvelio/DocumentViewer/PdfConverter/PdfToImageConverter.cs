@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
 using Godot;
@@ -34,6 +35,8 @@ public class PdfToImageConverter(Node node, Image image)
         return Task.Run(() =>
         {
             nint doc = IntPtr.Zero;
+            // PDFium reads the buffer for as long as the document is open, so it must not move.
+            var pin = GCHandle.Alloc(pdfBytes, GCHandleType.Pinned);
             try
             {
                 doc = Pdfium.FPDF_LoadMemDocument(pdfBytes, pdfBytes.Length, null);
@@ -45,6 +48,7 @@ public class PdfToImageConverter(Node node, Image image)
             {
                 if (doc != IntPtr.Zero)
                     Pdfium.FPDF_CloseDocument(doc);
+                pin.Free();
             }
         });
     }
@@ -85,6 +89,8 @@ public class PdfToImageConverter(Node node, Image image)
         return await Task.Run(async () =>
         {
             nint doc = IntPtr.Zero;
+            // PDFium reads the buffer for as long as the document is open, so it must not move.
+            var pin = GCHandle.Alloc(pdfBytes, GCHandleType.Pinned);
             try
             {
                 doc = Pdfium.FPDF_LoadMemDocument(pdfBytes, pdfBytes.Length, null);
@@ -115,6 +121,7 @@ public class PdfToImageConverter(Node node, Image image)
             {
                 if (doc != IntPtr.Zero)
                     Pdfium.FPDF_CloseDocument(doc);
+                pin.Free();
             }
         }, _cancellationTokenSource.Token);
     }

@@ -2,7 +2,6 @@ using System.Linq;
 using System.Collections.Generic;
 using Godot;
 using Godot.Collections;
-using Syvelio.Components;
 using Syvelio.Foundation;
 using Syvelio.Foundation.DependencyInversion.Services;
 using Syvelio.Interaction.InteractionAreas;
@@ -198,6 +197,7 @@ namespace Syvelio.Interaction.Common
             yield return new SynchronizableProperty(PropertyName.ConstraintNodePath, false, this);
             yield return new SynchronizableProperty(PropertyName.Enabled, false, this);
             yield return new SynchronizableProperty(PropertyName.Visible, false, this);
+            yield return new SynchronizableProperty(PropertyName.CurrentInteractionIndex, false, this);
 
             foreach (var interaction in _interactions)
             { 

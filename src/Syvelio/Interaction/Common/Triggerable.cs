@@ -1,7 +1,6 @@
 #region
 
 using Godot;
-using GodotUtilities;
 using Syvelio.Interaction.Drivers;
 using Syvelio.Interaction.Interactions;
 using Syvelio.Player.VR;

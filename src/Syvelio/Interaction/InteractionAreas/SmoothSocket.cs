@@ -2,7 +2,6 @@ using Godot;
 using System.Collections;
 using System.Collections.Generic;
 using Syvelio.Interaction.Common;
-using Syvelio.Interaction.Interactables;
 using Syvelio.Synchronisation;
 
 namespace Syvelio.Interaction.InteractionAreas;
@@ -43,9 +42,9 @@ public partial class SmoothSocket : Socket
 			yield return synchronizableProperty;
 		}
 
-		yield return new SynchronizableProperty(PropertyName._onSocketTransform, doesFrequentlyChange: false, this);
+		yield return new SynchronizableProperty(PropertyName._onSocketTransform, false, this);
 		// Timer changes every frame, so it is flagged as frequent; the start pose changes only on
 		// socketing.
-		yield return new SynchronizableProperty(PropertyName._timer, doesFrequentlyChange: true, this);
+		yield return new SynchronizableProperty(PropertyName._timer, true, this);
 	}
 }

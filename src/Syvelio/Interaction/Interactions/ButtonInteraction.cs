@@ -52,9 +52,7 @@ public partial class ButtonInteraction : Common.Interaction
 
     public override IEnumerable<SynchronizableProperty> GetSynchronizableProperties()
     {
-        // With authorityWins false, the synchronisation layer does not let the authority's value
-        // take precedence for Depressed.
-        yield return new SynchronizableProperty(nameof(Depressed), authorityWins: false, this);
+        yield return new SynchronizableProperty(nameof(Depressed), false, this);
     }
 
     public void Press() => Depressed = true;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Godot;
-using Syvelio.Common;
 using Syvelio.Interaction.Common;
 using Syvelio.Interaction.Drivers;
 using Syvelio.Player.PC;

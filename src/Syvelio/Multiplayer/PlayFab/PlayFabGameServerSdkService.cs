@@ -15,11 +15,13 @@ public class PlayFabGameServerSdkService : IGameServerSdkService
     /// report unchanged.
     /// </summary>
     private readonly HashSet<int> _playersReportedToPlayFab;
+    private readonly HashSet<int> _crossRoomPlayersReportedToPlayFab;
 
     public PlayFabGameServerSdkService(ICloudSettings cloudSettings)
     {
         _cloudSettings = cloudSettings;
         _playersReportedToPlayFab = new HashSet<int>();
+        _crossRoomPlayersReportedToPlayFab = new HashSet<int>();
     }
 
     public void Start()
@@ -69,12 +71,14 @@ public class PlayFabGameServerSdkService : IGameServerSdkService
 
     public void OnCrossRoomPlayerAdded(int peerId)
     {
-        throw new System.NotImplementedException();
+        _crossRoomPlayersReportedToPlayFab.Add(peerId);
+        ReportConnectedPlayersToPlayFab();
     }
 
     public void OnCrossRoomPlayerRemoved(int peerId)
     {
-        throw new System.NotImplementedException();
+        _crossRoomPlayersReportedToPlayFab.Remove(peerId);
+        ReportConnectedPlayersToPlayFab();
     }
 
     private void ReportConnectedPlayersToPlayFab()
@@ -87,6 +91,7 @@ public class PlayFabGameServerSdkService : IGameServerSdkService
 
         GameserverSDK.UpdateConnectedPlayers(
             _playersReportedToPlayFab
+                .Concat(_crossRoomPlayersReportedToPlayFab)
                 .Select(ToConnectedPeer)
                 .ToList()
         );

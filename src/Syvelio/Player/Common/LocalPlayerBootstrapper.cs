@@ -58,7 +58,7 @@ public partial class LocalPlayerBootstrapper : Node
     private void PopulateWristMenu(bool isVr)
     {
         // Populate wrist menu and VR Menu with buttons
-        foreach (UIWristMenu wristMenuUI in HierarchyUtils.GetChildrenOfType<UIWristMenu>(this))
+        foreach (UIWristMenu wristMenuUI in HierarchyUtils.GetChildrenOfType<UIWristMenu>(this, true))
         {
             DialogManager menuDialogManager = wristMenuUI.GetDialogManager();
             UIWristMenu.WristType wristType = UIWristMenu.WristType.PC;
@@ -69,7 +69,7 @@ public partial class LocalPlayerBootstrapper : Node
                 // In VR, the hand is taken from the enclosing WristMenu so each button knows which
                 // wrist it belongs to.
                 WristMenu wristMenu = wristMenuUI.GetParentOfType<WristMenu>();
-                wristType = wristMenu.IsRightHand() ? UIWristMenu.WristType.VRRight : UIWristMenu.WristType.VRLeft;
+                wristType = wristMenu.IsRightHand() ? UIWristMenu.WristType.Right : UIWristMenu.WristType.Left;
             }
             foreach (PackedScene button in isVr ? _VRUIWristButtons! : _PCUIWristButtons!)
             {

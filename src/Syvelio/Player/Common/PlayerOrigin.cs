@@ -96,7 +96,7 @@ public partial class PlayerOrigin : Node3D
     /// </summary>
     private async void OnTeleportToSpawnPointGroup(StringName spawnPointGroup)
     {
-        if (_loadingScreen.FadeState != IAppLoadingScreen.LoadingScreenState.FadedOut)
+        if (_loadingScreen.FadeState != Syvelio.App.LoadingScreen.AppLoadingScreen.FadeState.Clear)
         {
             return;
         }
@@ -112,7 +112,7 @@ public partial class PlayerOrigin : Node3D
     /// </summary>
     private async void OnRotationNudgeIntent(float degrees)
     {
-        if (_loadingScreen.FadeState != IAppLoadingScreen.LoadingScreenState.FadedOut)
+        if (_loadingScreen.FadeState != Syvelio.App.LoadingScreen.AppLoadingScreen.FadeState.Clear)
         {
             return;
         }

@@ -4,7 +4,6 @@ using Syvelio.Foundation.Debug;
 using Syvelio.Interaction.Common;
 using Syvelio.Player.Common;
 using Syvelio.Player.VR.Avatar;
-using Syvelio.Player.VR.State;
 using Syvelio.UI.Pointer;
 
 namespace Syvelio.Player.VR;

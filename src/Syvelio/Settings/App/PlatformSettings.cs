@@ -44,13 +44,16 @@ namespace Syvelio.Settings.App
         #region Properties
 
         /// <summary>
-        /// The getter and setter use different sources: reading checks OS feature tags, writing
-        /// sets a process environment variable, so a value set here is not returned by the getter.
+        /// Writing sets a process environment variable; reading returns that value when it names an
+        /// environment, and otherwise checks OS feature tags.
         /// </summary>
         public DeploymentEnv DeploymentEnv
         {
             get
             {
+                if (Enum.TryParse(OS.GetEnvironment(DeploymentEnvEnvVarName), out DeploymentEnv written))
+                    return written;
+
                 // Enum order decides the result when several feature tags match; the first
                 // matching value wins.
                 foreach (var env in Enum.GetValues<DeploymentEnv>())

@@ -1,5 +1,4 @@
 using System;
-using VallaNor.PlayFab;
 using Godot;
 using Syvelio.Foundation;
 using Syvelio.Foundation.Debug;

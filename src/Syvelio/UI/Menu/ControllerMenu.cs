@@ -159,7 +159,7 @@ public partial class ControllerMenu : ControllerUI3D
 		// The pointer toggled belongs to the opposite hand from the one holding the menu.
 		_appEventService.ToggleRemoteLaserPointer(isVisible,
 			_controller.GetTrackerHand() == XRPositionalTracker.TrackerHand.Right
-				? LaserPointerTypes.OwnClientLeftPointer
-				: LaserPointerTypes.OwnClientRightPointer);
+				? LaserPointerTypes.Left
+				: LaserPointerTypes.Right);
 	}
 }

@@ -11,7 +11,7 @@ public partial class RemoteLaserPointer : UiPointerBase
         base._Process(delta);
 
         // Laser and target indicator appear only while the shared remote laser is switched on.
-        ShowLaser = ShowRemoteLaserPointer ? LaserShow.Always : LaserShow.Never;
+        ShowLaser = ShowRemoteLaserPointer ? LaserShow.Show : LaserShow.Hide;
         ShowTargetIndicator = ShowRemoteLaserPointer;
     }
 }

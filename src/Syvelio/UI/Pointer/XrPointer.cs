@@ -92,7 +92,7 @@ public partial class XrPointer : UiPointerBase
 		}
 
 		ShowRemoteLaserPointer = isVisible;
-		ShowLaser = ShowRemoteLaserPointer ? LaserShow.Always : LaserShow.Never;
+		ShowLaser = ShowRemoteLaserPointer ? LaserShow.Show : LaserShow.Hide;
 		UpdateTargetMaterial();
 	}
 

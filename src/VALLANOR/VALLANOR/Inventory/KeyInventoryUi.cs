@@ -1,4 +1,3 @@
-using VALLANOR.VALLANOR.Core.Common.Session;
 using Godot;
 using Syvelio.Foundation;
 using Syvelio.Foundation.DependencyInversion.Services;

@@ -4,7 +4,6 @@ using Syvelio.Foundation.DependencyInversion.Services;
 using Syvelio.Player.Common;
 using Syvelio.UI.Clipboard.Common;
 using Syvelio.UI.Clipboard.PC;
-using Syvelio.UI.InGameMenu.Common;
 using Syvelio.Utilities;
 
 namespace VALLANOR.VALLANOR.Scripts;

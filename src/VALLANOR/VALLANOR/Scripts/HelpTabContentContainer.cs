@@ -3,8 +3,6 @@ using Syvelio.UI.Clipboard.Common;
 using Syvelio.Foundation.Debug;
 using VALLANOR.VALLANOR.Scripts;
 using VALLANOR.VALLANOR.Scripts.Authoring;
-using Syvelio.Foundation.TypeExtensions;
-using Syvelio.UI.Clipboard.Widgets;
 
 namespace VALLANOR.VALLANOR.Scripts;
 
@@ -164,6 +162,7 @@ public partial class HelpTabContentContainer : TabContentContainer
         RequestHintTextChange -= OnHintTextChangeRequested;
         ProcedureManager.OnCurrentProcedureChanged -= OnProcedureChanged;
         StateMachineProgressionManager.OnProgressionUpdated -= OnProgressionUpdated;
+        StateMachineTraverser.OnTraversalDone -= OnTraversalDone;
     }
 
     #endregion

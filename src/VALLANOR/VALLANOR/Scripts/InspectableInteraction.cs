@@ -150,7 +150,7 @@ namespace VALLANOR.VALLANOR.Scripts
         {
             // Up and forward both pan along the plane's local +Y. Example: delta 0.016 and
             // sensitivity 1 give a step of 0.016 per axis.
-            Vector3 translation = new(
+            Vector3 translation = new Vector3(
                 AsFloat(input.IsMoveRightPressed) - AsFloat(input.IsMoveLeftPressed),
                 AsFloat(input.IsMoveUpPressed || input.IsMoveForwardPressed) - AsFloat(input.IsMoveDownPressed || input.IsMoveBackwardPressed),
                 0) * (float)delta * _wasdPanSensitivity;

@@ -1,4 +1,3 @@
-using VALLANOR.OT.Scripts.Player;
 using Godot;
 using Syvelio.Foundation.Debug;
 using Syvelio.Foundation.DependencyInversion.Services;

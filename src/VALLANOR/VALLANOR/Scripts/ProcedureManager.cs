@@ -1,6 +1,4 @@
 using System;
-using VALLANOR.Globals;
-using VALLANOR.Localization.Scripts;
 using Godot;
 using Syvelio.Synchronisation;
 
@@ -81,7 +79,7 @@ public partial class ProcedureManager : Node, ISynchronizable
 	/// The currently in progress procedure, in this case in progress means that is actively being used by any instance.
 	/// </summary>
 	private ProcedureType _currentInProgressProcedure = ProcedureType.None;
-	[Synchronize(synchronizeOverNetwork: false)]
+	[Synchronize(false)]
 	public ProcedureType CurrentInProgressProcedure {
 		get {
 			return _currentInProgressProcedure;

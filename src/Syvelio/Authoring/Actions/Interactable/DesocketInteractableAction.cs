@@ -31,7 +31,7 @@ public partial class DesocketInteractableAction : SyvelioAction
         if (IsMultiplayerAuthority())
         {
             // If the Constraint is not a Socket, nothing happens and nothing is logged.
-            if (_interactable.Constraint is Socket socket)
+            if (_interactable.Constraint is Interaction.InteractionAreas.Socket socket)
             {
                 socket.ServerDesocketInteractable();
             }

@@ -13,7 +13,7 @@ namespace Syvelio.Authoring.Actions.Socket;
 public partial class SocketAction : SyvelioAction
 {
     [Export] private Interaction.InteractionAreas.Socket _socket;
-    [Export] private Interactable _interactable;
+    [Export] private Interaction.Common.Interactable _interactable;
     
     public override void _Ready()
     {

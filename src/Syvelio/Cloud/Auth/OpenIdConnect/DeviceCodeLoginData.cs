@@ -4,7 +4,7 @@ namespace Syvelio.Cloud.Auth.OpenIdConnect
     /// Tells the caller whether the code was issued: on success UserCode and ActivationUrl are set,
     /// and on failure only Message.
     /// </summary>
-    public struct DeviceCodeLoginData
+    public class DeviceCodeLoginData
     {
         public bool Succeeded;
         public string Message;

@@ -1,9 +1,6 @@
 using System;
 using System.Globalization;
 using System.Text.Json.Serialization;
-using Syvelio.Cloud.Constants;
-using Syvelio.Cloud.Foundation.Debug;
-using Syvelio.Cloud.Foundation.DataTypes;
 using Syvelio.Foundation;
 using Syvelio.Foundation.Observability;
 

@@ -1,3 +1,5 @@
+using System;
+
 namespace Syvelio.Cloud.Models.Base;
 
 /// <summary>

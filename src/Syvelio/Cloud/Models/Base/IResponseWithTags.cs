@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace Syvelio.Cloud.Models.Base;
 
 /// <summary>

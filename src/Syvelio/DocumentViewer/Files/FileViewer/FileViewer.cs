@@ -52,7 +52,7 @@ public partial class FileViewer : DocumentViewerUI
     {
         try
         {
-            if (fileItem == null || fileItem.Type != FileType.Pdf || string.IsNullOrEmpty(fileItem.Path))
+            if (fileItem == null || fileItem.Type != FileType.Document || string.IsNullOrEmpty(fileItem.Path))
             {
                 return;
             }

@@ -5,7 +5,6 @@ using Syvelio.Foundation;
 using Syvelio.Foundation.DependencyInversion.Services;
 using Syvelio.Foundation.Debug;
 using Syvelio.Foundation.Observability;
-using Syvelio.Foundation.Text;
 using Syvelio.DocumentViewer.UI;
 
 namespace Syvelio.DocumentViewer.Files.VideoPlayer;

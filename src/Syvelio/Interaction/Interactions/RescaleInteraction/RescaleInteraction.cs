@@ -26,7 +26,7 @@ namespace Syvelio.Interaction.Interactions.RescaleInteraction
         private float _currentScale;
         private Node3D _rootNode;
         private Interactable _interactedHandle;
-        private readonly IActionTooltips GenericDriveHoverTooltips = new SimpleActionTooltips(new TranslatedTooltipData("INTERACTABLE_TOOLTIP_HOLD_PRIMARY_TO_RESCALE")); // TRANSLATION KEY
+        private readonly IActionTooltips GenericDriveHoverTooltips = new SimpleActionTooltips(new TranslatedTooltipData("INTERACTABLE_TOOLTIP_HOLD_PRIMARY_TO_RESCALE"), null, null); // TRANSLATION KEY
 
         public Vector3 BoundCenter => _boundCenter;
         public float MinScale => _minScale;

@@ -128,7 +128,7 @@ public abstract partial class ClipboardNavigationController : Node, IClipboardNa
 
     public void SetVisibleButtons(TabContentContainer tabContentContainer)
     {
-        SetVisibleButtons(tabContentContainer, null);
+        SetVisibleButtons(tabContentContainer, (ClipboardNavigationButtonType?)null);
     }
     
     public void GoToSpecificIndex(int index)

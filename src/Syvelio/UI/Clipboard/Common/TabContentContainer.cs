@@ -2,6 +2,7 @@ namespace Syvelio.UI.Clipboard.Common;
 
 using Foundation.Observability;
 using Godot;
+using System;
 using Utilities;
 
 [GlobalClass]

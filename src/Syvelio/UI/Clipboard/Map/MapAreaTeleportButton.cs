@@ -42,7 +42,7 @@ public partial class MapAreaTeleportButton : Node
     {
         // Presses are ignored while the loading screen is fading or shown, so a teleport cannot
         // start during another one.
-        if (_appLoadingScreen.FadeState == IAppLoadingScreen.FadeStateEnum.Disappeared)
+        if (_appLoadingScreen.FadeState == Syvelio.App.LoadingScreen.AppLoadingScreen.FadeState.Clear)
         {
             // Listeners hear about the teleport before it is requested.
             _mapService.BeforeTeleported();

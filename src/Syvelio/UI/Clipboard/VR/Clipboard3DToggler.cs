@@ -175,7 +175,7 @@ public partial class Clipboard3DToggler : Node
         {
             // The instance is hidden only once Exit completes, but IsShowingClipboard is cleared
             // at once.
-            _ = _instantiatedClipboard.Exit(() =>
+            _instantiatedClipboard.Exit(() =>
             {
                 _instantiatedClipboard.SetClipboardVisible(false);
                 _instantiatedClipboard.Visible = false;
@@ -248,7 +248,7 @@ public partial class Clipboard3DToggler : Node
         DisengageClipboard(_isLeft);
 
         _remotePlayer.IsShowingClipboard = false;
-        _ = _instantiatedClipboard.Exit(() =>
+        _instantiatedClipboard.Exit(() =>
         {
             _instantiatedClipboard.SetClipboardVisible(false);
         });

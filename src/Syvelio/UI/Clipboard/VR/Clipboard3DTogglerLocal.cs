@@ -10,7 +10,6 @@ using Syvelio.UI.Clipboard.Common;
 using Syvelio.UI.Clipboard.Map;
 using Syvelio.UI.Clipboard.PC;
 using Syvelio.Utilities;
-using Syvelio.Utilities.VR;
 
 namespace Syvelio.UI.Clipboard.VR;
 

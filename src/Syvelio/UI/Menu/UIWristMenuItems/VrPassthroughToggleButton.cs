@@ -2,11 +2,9 @@ using Godot;
 using Syvelio.Foundation;
 using Syvelio.Foundation.Debug;
 using Syvelio.Foundation.DependencyInversion.Services;
-using Syvelio.Foundation.MultiTenancy;
 using Syvelio.Lobby;
 using Syvelio.Player.VR;
 using System;
-using Syvelio.UI.Lobby.AddOnScenes;
 
 namespace Syvelio.UI.Menu.UIWristMenuItems {
     public partial class VrPassthroughToggleButton : UIWristButton {
@@ -21,7 +19,7 @@ namespace Syvelio.UI.Menu.UIWristMenuItems {
         /// Throws for the PC wrist, because passthrough only applies to a headset.
         /// </summary>
         public override void ConnectButton(UIWristMenu.WristType wristType, DialogManager dialogManager, IAppEventService appEventService) {
-            if (wristType == UIWristMenu.WristType.Pc)
+            if (wristType == UIWristMenu.WristType.PC)
                 throw new ArgumentException(
                     "VR passthrough toggle button should not be added to PC menu");
 

@@ -1,17 +1,7 @@
 using System;
-using VALLANOR.VALLANOR.Scripts.AbstractClasses;
-using VALLANOR.VALLANOR.Scripts.Interaction.Items;
-using Syvelio.Audio;
-using Syvelio.Audio.Common;
-using Syvelio.Audio.Common.Events;
-using Syvelio.DataManagement.Save.Common;
-using Syvelio.DataManagement.Save.Common.Implementations;
-using Syvelio.DataManagement.Save.Common.Interfaces;
 using Syvelio.Foundation.Debug;
 using Syvelio.Foundation.Observability;
 using Syvelio.Interaction.Common;
-using Syvelio.Interaction.Common.Core;
-using Syvelio.Physics.Common;
 using Syvelio.Utilities;
 using Godot;
 

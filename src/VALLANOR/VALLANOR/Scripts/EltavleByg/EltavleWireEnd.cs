@@ -2,7 +2,6 @@ using Godot;
 using System;
 using Syvelio.Foundation.Debug;
 using Syvelio.Interaction.Common;
-using Syvelio.Interaction.Common.Core;
 
 namespace VALLANOR.VALLANOR.Scripts.EltavleByg;
 

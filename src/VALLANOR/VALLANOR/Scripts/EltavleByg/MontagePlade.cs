@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Godot;
 using Syvelio.Foundation.Debug;
 using Syvelio.Foundation.Observability;
-using Syvelio.Foundation.Polyfills;
 using Syvelio.Utilities;
 
 namespace VALLANOR.VALLANOR.Scripts.EltavleByg;

@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using VALLANOR.VALLANOR.Scripts.SituationNodeSystem;
-using VALLANOR.VALLANOR.Tools.Scripts.CableConnector;
 using Godot;
 using Syvelio.Foundation.Observability;
 
@@ -61,7 +60,7 @@ public static class MeasurementHelper
     /// <summary>
     /// Get the outlet to which the wire is connected.
     /// </summary>
-    public static string GetWireConnectionString(Outlet outlet)
+    public static string GetWireConnectionString(this Outlet outlet)
     {
         Outlet outletSource = GetSourceOutlet(outlet);
         
@@ -121,7 +120,7 @@ public static class MeasurementHelper
     /// Only meaningful when one outlet is upstream of the other on the same chain: A3 to A5 gives
     /// |0.268 − 0.180| = 0.088.
     /// </summary>
-    public static float ResistanceBetweenTwoConnectedOutlets(Outlet a, Outlet b)
+    public static float ResistanceBetweenTwoConnectedOutlets(this Outlet a, Outlet b)
     {
         return Mathf.Abs(ResistanceFromCabinet(b) - ResistanceFromCabinet(a));
     }

@@ -7,7 +7,7 @@ public static class TweenHelper
     /// <summary>
     /// Flash the text color on the label
     /// </summary>
-    public static void FlashLabel(Label label, Color originalFontColor = default, int repeats = 1)
+    public static void FlashLabel(this Label label, Color originalFontColor = default, float repeats = 1)
     {
         Color flashColor = Colors.Green;
         // Get original font color of text

@@ -3,7 +3,6 @@ using System.Linq;
 using VALLANOR.VALLANOR.Scripts.Helper;
 using Godot;
 using Syvelio.Foundation.Debug;
-using Syvelio.Foundation.Debug.AssertionExceptions;
 using Syvelio.Utilities;
 using AssertionException = Syvelio.Foundation.Debug.AssertionException;
 

@@ -5,11 +5,9 @@ using VALLANOR.VALLANOR.Scripts.EltavleByg;
 using VALLANOR.VALLANOR.Scripts.Helper;
 using VALLANOR.VALLANOR.Tools.Installationtester;
 using VALLANOR.VALLANOR.Tools.Probes;
-using VALLANOR.VALLANOR.Tools.Scripts.CableConnector;
 using Godot;
 using Syvelio.Foundation.Observability;
 using Syvelio.Utilities;
-using Socket = VALLANOR.VALLANOR.Tools.Scripts.CableConnector.Socket;
 
 namespace VALLANOR.VALLANOR.Scripts.SituationNodeSystem;
 

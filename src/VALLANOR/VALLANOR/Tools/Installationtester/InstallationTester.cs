@@ -1,12 +1,11 @@
 using Godot;
-using VALLANOR.VALLANOR.Scripts.AbstractClasses;
 using VALLANOR.VALLANOR.Scripts.SituationNodeSystem;
-using VALLANOR.VALLANOR.Scripts.Tools;
 using Syvelio.Foundation.Debug;
 using Syvelio.Foundation.Observability;
 using Syvelio.Interaction.Common;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using VALLANOR.VALLANOR.Tools.Installationtester.Screens;
 using VALLANOR.VALLANOR.Tools.Probes;
 
@@ -299,6 +298,19 @@ namespace VALLANOR.VALLANOR.Tools.Installationtester
                 Probe.ProbeStep.P9 => _evAdapterCable,
                 _ => null
             };
+        }
+
+        /// <summary>
+        /// Winds the power cable back onto its drum: every power-cable probe loses its stickiness
+        /// and leaves its socket.
+        /// </summary>
+        public void ResetCableDrum()
+        {
+            foreach (var probe in AllProbes.Where(p => GodotObject.IsInstanceValid(p) && p.Shape == Probe.ProbeShape.PowerCableHead))
+            {
+                probe.PreventDesocketing = false;
+                if (probe.IsSocketed) probe.Desocket();
+            }
         }
 
         public Node3D GetProbeAttachmentPoint(int attachmentIndex)

@@ -234,6 +234,9 @@ public partial class InstallationTesterR200Screen : Control, ISynchronizable
                 case Stage.Step9_L:
                     _rLabel.Text = MeasurementHelper.ResistanceFromCabinetString(Outlet.L);
                     break;
+                // F1 keeps the reading the wire tester measured (SetResistance).
+                case Stage.F1:
+                    break;
                 // Any stage without a case here throws, so every new Stage value needs its own
                 // case.
                 default:

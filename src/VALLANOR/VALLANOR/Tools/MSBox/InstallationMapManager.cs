@@ -1,7 +1,7 @@
 namespace VALLANOR.VALLANOR.Tools.MSBox;
 
 using System.Collections.Generic;
-using VALLANOR.VALLANOR.Scripts.Helper;
+using global::VALLANOR.VALLANOR.Scripts.Helper;
 using Godot;
 using Syvelio.Synchronisation;
 

@@ -1,6 +1,6 @@
 namespace VALLANOR.VALLANOR.Tools.MSBox;
 
-using VALLANOR.VALLANOR.Scripts.Helper;
+using global::VALLANOR.VALLANOR.Scripts.Helper;
 using Godot;
 
 [GlobalClass]

@@ -1,4 +1,6 @@
 using Godot;
+using System.Collections.Generic;
+using System.Linq;
 
 namespace VALLANOR.VALLANOR.Tools.Probes
 {
@@ -26,6 +28,30 @@ namespace VALLANOR.VALLANOR.Tools.Probes
         {
             probe = node.GetTree().Root.GetNodeOrNull<Probe>(probePath);
             return GodotObject.IsInstanceValid(probe);
+        }
+
+        /// <summary>
+        /// The channel on which every probe's socket accepts it: the first channel of the first probe
+        /// that all the others share. -1 when there are no probes, a probe has no accepting channel
+        /// (null or empty: not socketed, or no condition of its socket fits), or none is shared.
+        /// </summary>
+        public static int FindCommonChannel(IEnumerable<IReadOnlyCollection<int>?> channelsPerProbe)
+        {
+            var probes = channelsPerProbe.ToList();
+            if (probes.Count == 0 || probes.Any(channels => channels == null || channels.Count == 0))
+            {
+                return -1;
+            }
+
+            foreach (int channel in probes[0]!)
+            {
+                if (probes.All(channels => channels!.Contains(channel)))
+                {
+                    return channel;
+                }
+            }
+
+            return -1;
         }
     }
 }

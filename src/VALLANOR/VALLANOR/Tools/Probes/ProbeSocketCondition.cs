@@ -1,6 +1,5 @@
 namespace VALLANOR.VALLANOR.Tools.Probes;
 
-using VALLANOR.VALLANOR.Scripts.Setups;
 using Godot;
 
 

@@ -21,7 +21,7 @@ namespace VALLANOR.VALLANOR.Tools.Voltmeter
         
         public IEnumerable<SynchronizableProperty> GetSynchronizableProperties()
         {
-            yield return new(PropertyName.Text, false, MeasurementLabel);
+            yield return new(Label.PropertyName.Text, false, MeasurementLabel);
         }
     }
 }

@@ -16,7 +16,7 @@ namespace Syvelio.UI.Theme.Custom.Dropdown;
 public partial class SyvelioDropdown : Control 
 {
 	[Export] private string _placeholderText = "Select...";
-	[Export] private Button _mainButton;
+	[Export] private Godot.Button _mainButton;
 	[Export] private PanelContainer _dropdownPanel;
 	[Export] private VBoxContainer _listContainer;
 	[Export] private bool _closeOnSelection = true;

@@ -1,6 +1,5 @@
 using System;
 using Godot;
-using Syvelio.Authoring.Progress;
 
 namespace VALLANOR.VALLANOR.Scripts.Authoring.Actions;
 

@@ -1,9 +1,6 @@
 using Godot;
 using Syvelio.Authoring.Actions;
-using Syvelio.Foundation.Authoring;
 using Syvelio.Foundation.Debug;
-using Syvelio.Foundation.Godot.Extension;
-using Syvelio.Foundation.Godot.Extension.Util;
 using Godot.Collections;
 using VALLANOR.VALLANOR.Tools.Probes;
 

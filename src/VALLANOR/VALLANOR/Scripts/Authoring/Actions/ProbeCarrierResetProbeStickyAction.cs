@@ -4,7 +4,7 @@ using Syvelio.Foundation.Debug;
 
 namespace VALLANOR.VALLANOR.Scripts.Authoring.Actions;
 
-using VALLANOR.VALLANOR.Tools.Probes;
+using global::VALLANOR.VALLANOR.Tools.Probes;
 
 /// <summary>
 /// Definition for SyvelioAction, ProbeCarrierResetProbeStickyAction.

@@ -1,7 +1,5 @@
 using Godot;
 using Syvelio.Authoring.Actions;
-using Syvelio.Foundation.Godot.Extension.Util;
-using Syvelio.Foundation.Authoring;
 
 namespace VALLANOR.VALLANOR.Scripts.Authoring.Actions;
 

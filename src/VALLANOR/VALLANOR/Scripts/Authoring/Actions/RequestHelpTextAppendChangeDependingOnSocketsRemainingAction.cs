@@ -1,10 +1,7 @@
 using Godot;
 using Godot.Collections;
 using Syvelio.Authoring.Actions;
-using Syvelio.Foundation.Authoring;
 using Syvelio.Foundation.Debug;
-using Syvelio.Foundation.Godot.Extension;
-using Syvelio.Foundation.Godot.Extension.Util;
 using VALLANOR.VALLANOR.Tools.Probes;
 
 namespace VALLANOR.VALLANOR.Scripts.Authoring.Actions;

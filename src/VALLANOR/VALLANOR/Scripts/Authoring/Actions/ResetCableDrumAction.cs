@@ -1,6 +1,6 @@
 namespace VALLANOR.VALLANOR.Scripts.Authoring.Actions;
 
-using VALLANOR.VALLANOR.Tools.Installationtester;
+using global::VALLANOR.VALLANOR.Tools.Installationtester;
 using Godot;
 using Syvelio.Authoring.Actions;
 using Syvelio.Foundation.Debug;

@@ -1,7 +1,7 @@
 using Godot;
 using Syvelio.Authoring.Actions;
 using Syvelio.Foundation.Debug;
-using static VALLANOR.VALLANOR.Scripts.Authoring.ShortCircuitExercise;
+using static VALLANOR.VALLANOR.Scripts.ShortCircuitExercise;
 
 namespace VALLANOR.VALLANOR.Scripts.Authoring.Actions;
 

@@ -1,8 +1,6 @@
 using Godot;
 using Godot.Collections;
-using Syvelio.Authoring.Attributes;
 using Syvelio.Authoring.Predicates;
-using Syvelio.CSharp.Extensions;
 using Syvelio.Foundation.Debug;
 using VALLANOR.VALLANOR.Tools.Installationtester;
 

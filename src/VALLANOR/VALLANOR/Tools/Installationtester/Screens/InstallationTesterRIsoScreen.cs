@@ -48,6 +48,7 @@ public partial class InstallationTesterRIsoScreen : Control, ISynchronizable
 	/// Every assignment rewrites all labels and icons and flashes them, even when the stage has not
 	/// changed.
 	/// </summary>
+	[Synchronize(false)]
 	public ScreenStage CurrentStage
 	{
 		get => _currentStage;
@@ -118,10 +119,16 @@ public partial class InstallationTesterRIsoScreen : Control, ISynchronizable
 	}
 	#endregion Public Properties
 
+	public override void _Ready()
+	{
+		base._Ready();
+		this.CreateSynchronizer();
+	}
+
 	#region ISynchronizable implementation
 
 	/// <summary>
-	/// Yields nothing; this screen shares no properties through synchronisation.
+	/// Yields nothing; the stage is shared through the attribute on CurrentStage instead.
 	/// </summary>
 	public IEnumerable<SynchronizableProperty> GetSynchronizableProperties()
 	{
