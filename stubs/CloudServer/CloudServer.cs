@@ -33,7 +33,7 @@ namespace Syvelio.Stubs.CloudServer;
 public sealed class CloudServerStandIn : IAsyncDisposable
 {
     // RoomServerStatus and EnrollmentStatus as the clients number them.
-    private const int Unknown = 0, Queued = 2, Starting = 3, Running = 4;
+    private const int Queued = 1, Starting = 2, Running = 3, Unknown = 6;
     private const int EnrollPending = 0, EnrollReady = 1, EnrollAlreadyEnrolled = 2;
     private static readonly string[] RoleOrder = { "Unknown", "Trainee", "Instructor", "Administrator", "SharedDataEditor" };
 
@@ -284,9 +284,8 @@ public sealed class CloudServerStandIn : IAsyncDisposable
         });
         app.MapGet("/xapi/agent", (string name, string homePage) =>
         {
-            // A '+' of the base64 text arrives as a space when the client leaves it unescaped.
             string decoded;
-            try { decoded = Encoding.UTF8.GetString(Convert.FromBase64String(homePage.Replace(' ', '+'))); }
+            try { decoded = Encoding.UTF8.GetString(Convert.FromBase64String(homePage)); }
             catch (FormatException) { return Error(400); }
             lock (_lock)
             {

@@ -54,15 +54,15 @@ public class ActivityLogService : IActivityLogService
 
     private async Task StartLoggingTask()
     {
-        // Re-reads the field on every pass, so after a stop sets it to null the loop ends instead
-        // of running on a stale source.
-        while (_cancellationTokenSource is { Token.IsCancellationRequested: false })
+        // The token of this loop's own session, so a stop ends this loop even when a new session
+        // has started another one meanwhile.
+        var cancellationToken = _cancellationTokenSource.Token;
+        while (!cancellationToken.IsCancellationRequested)
         {
             // The first entry goes out right away; after that one is sent every 15 seconds, plus
             // however long each request takes.
             await LogPlayerSession();
-            await Task.Delay(TimeSpan.FromSeconds(SessionLogIntervalSeconds),
-                _cancellationTokenSource.Token);
+            await Task.Delay(TimeSpan.FromSeconds(SessionLogIntervalSeconds), cancellationToken);
         }
     }
 

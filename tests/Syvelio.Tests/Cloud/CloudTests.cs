@@ -169,11 +169,11 @@ public class CloudTests : IAsyncLifetime
         _host.Server.Add("moodleusers", new JsonObject { ["username"] = "ada", ["name"] = "Ada Lovelace" });
         _host.Server.Add("xapiagents", new JsonObject
         {
-            ["name"] = "Bob Builder", ["account"] = new JsonObject { ["name"] = "bob", ["homePage"] = LmsService.DefaultHomePage }
+            ["name"] = "Bob Builder", ["account"] = new JsonObject { ["name"] = "bob+lab@school.example", ["homePage"] = LmsService.DefaultHomePage }
         });
 
         Assert.Equal(("Ada Lovelace", true), await lms.GetDisplayNameAndValidityCheck("ada", default));
-        Assert.Equal(("Bob Builder", true), await lms.GetDisplayNameAndValidityCheck("bob", default));
+        Assert.Equal(("Bob Builder", true), await lms.GetDisplayNameAndValidityCheck("bob+lab@school.example", default));
         Assert.Equal(("carol", false), await lms.GetDisplayNameAndValidityCheck("carol", default));
     }
 

@@ -11,7 +11,6 @@ using Syvelio.Utilities;
 
 namespace Syvelio.App.LoadingScreen
 {
-	[ScriptPath("res://addons/Syvelio/App/LoadingScreen/AppLoadingScreen.cs")]
 	public partial class AppLoadingScreen : Node3D
 	{
 		/// <summary>

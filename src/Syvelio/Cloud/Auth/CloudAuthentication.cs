@@ -370,9 +370,9 @@ namespace Syvelio.Cloud.Auth
 
 		private static string GetUniqueDeviceId()
 		{
-			// string.GetHashCode is randomized per process in .NET, so this id can change between
-			// runs of the app.
-			return Godot.OS.GetUniqueId().GetHashCode().ToString();
+			// A hash that stays the same between runs (string.GetHashCode is randomized per process).
+			var hash = System.Security.Cryptography.SHA256.HashData(System.Text.Encoding.UTF8.GetBytes(Godot.OS.GetUniqueId()));
+			return BitConverter.ToInt32(hash).ToString();
 		}
 	}
 }

@@ -54,8 +54,7 @@ namespace Syvelio.Cloud.Endpoints
             // Convert homePage string to base64 encoded string
             var homePageBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(homePage));
             
-            // Standard Base64 can contain '+', '/' and '=', and these are not escaped here either.
-            return await ApiClient.Get<XApiAgentResponse>($"{Endpoint}/agent?name={name}&homePage={homePageBase64}", cancellationToken);
+            return await ApiClient.Get<XApiAgentResponse>($"{Endpoint}/agent?name={Uri.EscapeDataString(name)}&homePage={Uri.EscapeDataString(homePageBase64)}", cancellationToken);
         }
     }
 }

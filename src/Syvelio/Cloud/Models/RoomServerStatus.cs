@@ -5,9 +5,6 @@ namespace Syvelio.Cloud.Models;
 /// </summary>
 public enum RoomServerStatus
 {
-    // No server item exists for the room instance (also the value when the status is missing)
-    Unknown = 0,
-
     // Unresponsive according to a Health check or a DNS Error
     Offline,
 
@@ -24,7 +21,10 @@ public enum RoomServerStatus
     Stopping,
 
     // Something has happened so that the server is no longer running, and the pod is asking K8s to remove a deployment
-    Error
+    Error,
+
+    // No server item exists for the room instance; appended so the other values keep their numbers
+    Unknown
 }
 
 /// <summary>
