@@ -3,7 +3,6 @@ using Godot;
 namespace Syvelio.Authoring.Predicates;
 
 [GlobalClass, Icon("./Icons/help.svg")]
-[ScriptPath("res://addons/Syvelio/Authoring/Predicates/SyvelioPredicate.cs")]
 public abstract partial class SyvelioPredicate : Node
 {
   /// <summary>

@@ -3,7 +3,6 @@ using Godot;
 namespace Syvelio.Authoring.Predicates;
 
 [GlobalClass]
-[ScriptPath("res://addons/Syvelio/Authoring/Predicates/TriggerablePredicate.cs")]
 public partial class TriggerablePredicate : SyvelioPredicate
 {
   /// <summary>

@@ -5,7 +5,6 @@ using Godot.Collections;
 
 namespace Syvelio.UI.Menu;
 
-[ScriptPath("res://addons/Syvelio/UI/Menu/ControllerUI3D.cs")]
 public abstract partial class ControllerUI3D : Node3D
 {
     /// <summary>

@@ -8,7 +8,6 @@ using Syvelio.Player.PC;
 
 namespace Syvelio.UI.Menu;
 
-[ScriptPath("res://addons/Syvelio/UI/Menu/HoverTooltipPcUi.cs")]
 public partial class HoverTooltipPcUi : Control
 {
 	private static readonly Vector2 CursorOffset = new(16, 16);

@@ -4,7 +4,6 @@ using Syvelio.Foundation.Debug;
 namespace Syvelio.Authoring.Predicates.Timer;
 
 [GlobalClass]
-[ScriptPath("res://addons/Syvelio/Authoring/Predicates/Timer/TimerPredicate.cs")]
 public partial class TimerPredicate : SyvelioPredicate
 {
   #region Fields

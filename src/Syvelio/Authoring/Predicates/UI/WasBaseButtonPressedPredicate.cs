@@ -3,7 +3,6 @@ using Godot;
 namespace Syvelio.Authoring.Predicates.UI;
 
 [GlobalClass]
-[ScriptPath("res://addons/Syvelio/Authoring/Predicates/UI/WasBaseButtonPressedPredicate.cs")]
 public partial class WasBaseButtonPressedPredicate : SyvelioPredicate
 {
   private bool _wasPressed;

@@ -5,7 +5,6 @@ using Syvelio.Synchronisation;
 namespace VALLANOR.VALLANOR.Tools.Installationtester;
 
 [GlobalClass]
-[ScriptPath("res://VALLANOR/Tools/Installationtester/RCDSwitch.cs")]
 public partial class RCDSwitch : Interactable, IExternalDeviceCondition
 {
  
