@@ -110,6 +110,8 @@ public partial class App : Node, IAppLoadingScreen
         _appEventService.OnQuitAppRequested += QuitApp;
         _appEventService.OnHostAndJoinLanSessionRequested += HostAndJoinLanSession;
         _appEventService.OnJoinLanSessionRequested += JoinLanSession;
+        // Messages logged with shouldDisplayPopup are shown in a dialog where one exists.
+        Log.OnPopupRequested += ShowLogPopup;
 
         // initialize engine logger as early as possible, but error reporting service must be first
         bool hasLocalPlayer = AppServiceLocator.Get<IPlatformInfo>().HasLocalPlayer;
@@ -163,6 +165,7 @@ public partial class App : Node, IAppLoadingScreen
         _cancellationTokenSource.Cancel();
 
         _appEventService.OnSessionEnded -= SessionEnded;
+        Log.OnPopupRequested -= ShowLogPopup;
         if (_engineLogger != null)
             OS.RemoveLogger(_engineLogger);
 
@@ -171,6 +174,9 @@ public partial class App : Node, IAppLoadingScreen
         if (AppServiceLocator.IsServiceRegistered<IErrorReportingService>())
             (AppServiceLocator.Get<IErrorReportingService>() as IDisposable)?.Dispose();
     }
+
+    private static void ShowLogPopup(string message, LogLevel level) =>
+        DialogManagerSingleton.Instance?.ShowDialog(level.ToString(), message, null, null, true);
 
     private void QuitHostedServer()
     {

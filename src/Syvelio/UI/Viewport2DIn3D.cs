@@ -20,7 +20,6 @@ public partial class Viewport2DIn3D : Node3D
 
     public override void _Ready()
     {
-        if (Engine.IsEditorHint()) return;
         _bodies = this.GetChildrenOfType<Viewport2DIn3DStaticBody>(false);
         foreach (var body in _bodies)
         {

@@ -21,8 +21,8 @@ namespace Syvelio.Cloud.Utilities
         }
         
         /// <summary>
-        /// Picks the highest Version whose AppVersion is set and no newer than the running app; an
-        /// empty list throws.
+        /// Picks the highest Version whose AppVersion is set and no older than the running app, as
+        /// SessionService lists them; an empty list throws.
         /// </summary>
         public static ScenarioVersion GetNewestCompatibleVersion(this List<ScenarioVersion> versions, string appVersion)
         {
@@ -41,8 +41,7 @@ namespace Syvelio.Cloud.Utilities
                     if (newer)
                     {
                         var compareResult = VersionUtils.Compare(appVersion, v.AppVersion);
-                        // Accepts versions whose required app version equals or is older than the
-                        // running one.
+                        // Accepts versions whose app version equals or is newer than the running one.
                         newer = compareResult is VersionUtils.ComparisonResult.Equal or VersionUtils.ComparisonResult.Less;
                     }
 
