@@ -36,15 +36,15 @@ public class AppLaunchContextTests {
 
     [Fact]
     public void DirectJoinReadsScenarioServersIdentityAndBreakoutRooms() {
-        var context = Context("--join", "uid://scene", "10.0.0.5:5555", "10.0.0.5:5556", "--player-id", "p-1",
-            "--role", "instructor", "--breakout-room", "Lab", "10.0.0.6:6000", "--breakout-room", "Bad", "nohost");
+        var context = Context("--join", "uid://scene", "127.0.0.5:5555", "127.0.0.5:5556", "--player-id", "p-1",
+            "--role", "instructor", "--breakout-room", "Lab", "127.0.0.6:6000", "--breakout-room", "Bad", "nohost");
 
         Assert.True(context.ShouldImmediatelyJoinSession(out var scene, out var game, out var crossRoom, out var playerId, out var role));
         Assert.Equal("uid://scene", scene);
-        Assert.Equal(new ServerInfo("10.0.0.5", 5555), game);
-        Assert.Equal(new ServerInfo("10.0.0.5", 5556), crossRoom);
+        Assert.Equal(new ServerInfo("127.0.0.5", 5555), game);
+        Assert.Equal(new ServerInfo("127.0.0.5", 5556), crossRoom);
         Assert.Equal(("p-1", UserRole.Instructor), (playerId, role));
-        Assert.Equal(new ServerInfo("10.0.0.6", 6000), Assert.Single(context.GetBreakoutRooms()).Value);
+        Assert.Equal(new ServerInfo("127.0.0.6", 6000), Assert.Single(context.GetBreakoutRooms()).Value);
 
         Assert.True(Context("--join", "uid://scene", "host:1").ShouldImmediatelyJoinSession(out _, out _, out crossRoom, out playerId, out role));
         Assert.Equal((null, "", UserRole.Unknown), (crossRoom, playerId, role));
