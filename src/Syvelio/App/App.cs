@@ -353,15 +353,15 @@ public partial class App : Node, IAppLoadingScreen
     }
 
     /// <summary>
-    /// True when the node is already freed, when it still has a multiplayer peer, or when that peer
-    /// is not disconnected. A freed node counts as healthy here, so the keep-alive check never
+    /// True when the node is already freed, or when it has a multiplayer peer that is not
+    /// disconnected. A freed node counts as healthy here, so the keep-alive check never
     /// quits because of it.
     /// </summary>
     private static bool IsSessionHealthy(Node session) =>
         !GodotObject.IsInstanceValid(session)
-        || session.Multiplayer.HasMultiplayerPeer()
-        || session.Multiplayer.MultiplayerPeer.GetConnectionStatus()
-        is not MultiplayerPeer.ConnectionStatus.Disconnected;
+        || (session.Multiplayer.HasMultiplayerPeer()
+        && session.Multiplayer.MultiplayerPeer.GetConnectionStatus()
+        is not MultiplayerPeer.ConnectionStatus.Disconnected);
 
     private void InitializeClient(LocalPlayerBootstrapper localPlayerBootstrapper)
     {

@@ -185,8 +185,8 @@ namespace Syvelio.Lobby
                 // disables the button in that state.
                 throw new InvalidOperationException("Tried to create a session with no scenario");
             }
-            // Dropdown indices are one ahead of the cache, so selected item 1 reads cache entry 0.
-            var scenario =_cachedScenariosByIndex[scenarioIndex - 1];
+            // Dropdown items and the cache are filled in the same order, so item k is cache entry k.
+            var scenario =_cachedScenariosByIndex[scenarioIndex];
             var language = _languageSelection.GetSelectedValue();
             
             CreatePressed?.Invoke(_titleField.Text, language, scenario);
@@ -281,9 +281,8 @@ namespace Syvelio.Lobby
             AssertionExceptionCustom.AssertNotNull(this, _languageSelection);
             
             // Keeps the entry with the highest Version, and the earlier one on ties. Aggregate
-            // throws if Versions is empty. Uses the same one-ahead index mapping as
-            // CreateButtonOnPressed.
-            var latestVersion = _cachedScenariosByIndex[selectedScenarioIndex - 1].Versions.Aggregate((max, p) => p.Version > max.Version ? p : max);
+            // throws if Versions is empty. Uses the same index mapping as CreateButtonOnPressed.
+            var latestVersion = _cachedScenariosByIndex[selectedScenarioIndex].Versions.Aggregate((max, p) => p.Version > max.Version ? p : max);
             _languageSelection.SetItemsToBeEnabled(latestVersion.Languages.ToArray());
             // A negative index clears and disables the language list. Otherwise the first enabled
             // language is selected.
