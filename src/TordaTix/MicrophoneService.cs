@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Godot;
 using Syvelio.Foundation;
-using Syvelio.Foundation.Observability;
 using Syvelio.Utilities;
 
 namespace TordaTix;
@@ -73,7 +72,7 @@ public class MicrophoneService : IMicrophoneService
     {
         if (!_tordaTixService.IsRunning)
         {
-            Log.Write("Voice chat can't be joined: the voice service is not running.", LogLevel.Warning);
+            TordaTixLogger.Print("Voice chat can't be joined: the voice service is not running.");
             return false;
         }
 
@@ -84,7 +83,7 @@ public class MicrophoneService : IMicrophoneService
 
         if (!_tordaTixService.JoinRoom(roomId, userId))
         {
-            Log.Write($"Failed to join voice room '{roomId}'.", LogLevel.Error);
+            TordaTixLogger.PrintErr($"Failed to join voice room '{roomId}'.");
             return false;
         }
 

@@ -8,7 +8,8 @@ namespace Syvelio.Tests;
 /// <summary>
 /// Keeps log lines in memory: no engine runs in the tests, so the log must not reach GD.
 /// </summary>
-public class RecordingConsole : IConsole {
+public class RecordingConsole : IConsole
+{
     public static readonly RecordingConsole Instance = new();
     public readonly List<string> Lines = new();
 

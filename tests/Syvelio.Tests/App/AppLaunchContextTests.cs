@@ -7,7 +7,8 @@ namespace Syvelio.Tests.App;
 /// <summary>
 /// The platform facts PlatformInfo reads from the engine, as plain values.
 /// </summary>
-public class TestPlatformInfo : IPlatformInfo {
+public class TestPlatformInfo : IPlatformInfo
+{
     public bool IsEditor => false;
     public bool IsMovieMakerMode => false;
     public bool IsXrDevice => false;
@@ -19,11 +20,13 @@ public class TestPlatformInfo : IPlatformInfo {
     public string AppName { get; init; } = "My App_v2";
 }
 
-public class AppLaunchContextTests {
+public class AppLaunchContextTests
+{
     private static AppLaunchContext Context(params string[] args) => new(args, null!);
 
     [Fact]
-    public void PortsAreReadFromTheCommandLineAndAMalformedPortGivesNone() {
+    public void PortsAreReadFromTheCommandLineAndAMalformedPortGivesNone()
+    {
         Assert.True(Context("--headless", "--ports", "5555", "5556").GetServerPorts(out var game, out var crossRoom));
         Assert.Equal((5555, 5556), (game, crossRoom));
 
@@ -35,7 +38,8 @@ public class AppLaunchContextTests {
     }
 
     [Fact]
-    public void DirectJoinReadsScenarioServersIdentityAndBreakoutRooms() {
+    public void DirectJoinReadsScenarioServersIdentityAndBreakoutRooms()
+    {
         var context = Context("--join", "uid://scene", "127.0.0.5:5555", "127.0.0.5:5556", "--player-id", "p-1",
             "--role", "instructor", "--breakout-room", "Lab", "127.0.0.6:6000", "--breakout-room", "Bad", "nohost");
 
@@ -52,7 +56,8 @@ public class AppLaunchContextTests {
     }
 
     [Fact]
-    public void OtherStartFlagsAreReadOnlyWhenGiven() {
+    public void OtherStartFlagsAreReadOnlyWhenGiven()
+    {
         var context = Context("--local", "res://a.tscn", "--join-code", "1234", "--scenario", "s-1", "--no-microphone");
         Assert.True(context.ShouldImmediatelyJoinLocalSession(out var path));
         Assert.Equal("res://a.tscn", path);

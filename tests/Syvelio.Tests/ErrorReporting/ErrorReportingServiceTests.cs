@@ -12,13 +12,16 @@ using Xunit;
 
 namespace Syvelio.Tests.ErrorReporting;
 
-public class ErrorReportingServiceTests {
-    private class Settings : IErrorReportingSettings {
+public class ErrorReportingServiceTests
+{
+    private class Settings : IErrorReportingSettings
+    {
         public DeploymentEnvVar<string> ErrorPushUrl { get; init; }
         public DeploymentEnvVar<string> ApiToken { get; init; } = new("dev-token", "", "prod-token");
     }
 
-    private class Platform : IPlatformSettings {
+    private class Platform : IPlatformSettings
+    {
         public DeploymentEnv DeploymentEnv { get; init; }
         public bool EnableLan => false;
         public bool EnableOfflineMode => false;
@@ -27,7 +30,8 @@ public class ErrorReportingServiceTests {
         public int DiscoveryPort => 0;
     }
 
-    private static (HttpListener Listener, string Url) Listen() {
+    private static (HttpListener Listener, string Url) Listen()
+    {
         var probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
         var port = ((IPEndPoint)probe.LocalEndpoint).Port;
@@ -40,7 +44,8 @@ public class ErrorReportingServiceTests {
     }
 
     [Fact]
-    public async Task ErrorsArePostedWithTheTokenOfTheEnvironment() {
+    public async Task ErrorsArePostedWithTheTokenOfTheEnvironment()
+    {
         var (listener, url) = Listen();
         using var _ = listener;
         var settings = new Settings { ErrorPushUrl = new(url, "", url) };
@@ -61,7 +66,8 @@ public class ErrorReportingServiceTests {
     }
 
     [Fact]
-    public async Task NothingIsSentWhereTheEnvironmentHasNoUrl() {
+    public async Task NothingIsSentWhereTheEnvironmentHasNoUrl()
+    {
         var (listener, url) = Listen();
         using var _ = listener;
         var settings = new Settings { ErrorPushUrl = new(url, "", url) };

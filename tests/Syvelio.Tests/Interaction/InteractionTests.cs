@@ -6,14 +6,17 @@ using Xunit;
 
 namespace Syvelio.Tests.Interaction;
 
-public class InteractionTests {
+public class InteractionTests
+{
     /// <summary>Plain text tooltip; TranslatedTooltipData needs the engine's TranslationServer.</summary>
-    private record Tip(string Message) : ITooltipData {
+    private record Tip(string Message) : ITooltipData
+    {
         public Texture2D OptionalTexture => null!;
     }
 
     [Fact]
-    public void PcTooltipChainTakesEachKeyFromTheFirstLayerThatHasIt() {
+    public void PcTooltipChainTakesEachKeyFromTheFirstLayerThatHasIt()
+    {
         // Built as LocalPcPlayerInput does: manipulation, then carry, then drive, then movement.
         var grab = new Tip("grab");
         var drop = new Tip("drop");
@@ -33,7 +36,8 @@ public class InteractionTests {
     }
 
     [Fact]
-    public void TriggerableActivationButtonsMatchAnySharedFlagOnly() {
+    public void TriggerableActivationButtonsMatchAnySharedFlagOnly()
+    {
         // Triggerable's default: VR A/X click or PC primary.
         const InputActionTypes buttons = InputActionTypes.VrAXClick | InputActionTypes.PcPrimary;
 
@@ -44,7 +48,8 @@ public class InteractionTests {
     }
 
     [Fact]
-    public void PlacementDistanceIsHalfAUnitPlusTwiceTheHeldObjectsSize() {
+    public void PlacementDistanceIsHalfAUnitPlusTwiceTheHeldObjectsSize()
+    {
         Assert.Equal(0.5f, PlacementTarget.ComputeDistanceForSize(0f), 5);
         Assert.Equal(1f, PlacementTarget.ComputeDistanceForSize(0.25f), 5);
     }

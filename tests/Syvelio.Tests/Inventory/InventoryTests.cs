@@ -5,9 +5,11 @@ using Xunit;
 
 namespace Syvelio.Tests.Inventory;
 
-public class InventoryTests {
+public class InventoryTests
+{
     [Fact]
-    public void InventoryServiceRelaysEachRequestToItsOwnListeners() {
+    public void InventoryServiceRelaysEachRequestToItsOwnListeners()
+    {
         // The hotbar and clipboard ask through this service; the tracker and status listen.
         IInventoryService service = new InventoryService();
         var heard = new List<string>();

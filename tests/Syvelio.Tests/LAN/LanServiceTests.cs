@@ -7,17 +7,25 @@ using Xunit;
 
 namespace Syvelio.Tests.LAN;
 
-public class LanServiceTests {
-    private static SeenLanServer Seen(string ip, string title, string scenarioPath, int players) => new() {
+public class LanServiceTests
+{
+    private static SeenLanServer Seen(string ip, string title, string scenarioPath, int players) => new()
+    {
         // As LanScanner reads an announcement packet.
-        Data = JsonSerializer.Deserialize<DiscoveryPayload>(JsonSerializer.Serialize(new DiscoveryPayload {
-            SessionTitle = title, ScenarioPath = scenarioPath, CreatedAt = new DateTime(2026, 1, 2), PlayerCount = players
+        Data = JsonSerializer.Deserialize<DiscoveryPayload>(JsonSerializer.Serialize(new DiscoveryPayload
+        {
+            SessionTitle = title,
+            ScenarioPath = scenarioPath,
+            CreatedAt = new DateTime(2026, 1, 2),
+            PlayerCount = players
         }))!,
-        LastMs = 1000, SenderIp = ip
+        LastMs = 1000,
+        SenderIp = ip
     };
 
     [Fact]
-    public void DiscoveredSessionsBecomeOneCardPerHostAndPortWithTheSceneName() {
+    public void DiscoveredSessionsBecomeOneCardPerHostAndPortWithTheSceneName()
+    {
         ILanService lan = new LanService(new TestPlatformSettings());
         lan.SetSeenLanServer("127.0.0.2:24567", Seen("127.0.0.2", "Old title", "res://scenarios/Workshop.tscn", 1));
         lan.SetSeenLanServer("127.0.0.2:24567", Seen("127.0.0.2", "Morning", "res://scenarios/Workshop.tscn", 3));

@@ -17,9 +17,11 @@ namespace Syvelio.Tests.Multiplayer;
 /// <summary>
 /// The hosted-server side of the game-server SDKs, against their stand-ins (process-wide state, so one class).
 /// </summary>
-public class GameServerSdkTests {
+public class GameServerSdkTests
+{
     [Fact]
-    public void AgonesHostedServerGetsItsPortsReportsReadyAndKeepsThePlayerLists() {
+    public void AgonesHostedServerGetsItsPortsReportsReadyAndKeepsThePlayerLists()
+    {
         LocalSdkServer.Ports["game"] = 7777;
         LocalSdkServer.Ports["crossroom"] = 7778;
         var sdk = new AgonesGameServerSdkService(new TestPlatformInfo());
@@ -46,7 +48,8 @@ public class GameServerSdkTests {
     }
 
     [Fact]
-    public void PlayFabReportsCrossRoomPlayersWithThePlayers() {
+    public void PlayFabReportsCrossRoomPlayersWithThePlayers()
+    {
         var sdk = new PlayFabGameServerSdkService(new TestCloudSettings());
         sdk.OnPlayerAdded(5);
         sdk.OnCrossRoomPlayerAdded(9);
@@ -57,7 +60,8 @@ public class GameServerSdkTests {
     }
 
     [Fact]
-    public void CompatibilityDataNamesTheAppAndItsVersion() {
+    public void CompatibilityDataNamesTheAppAndItsVersion()
+    {
         // The auth handlers need a SceneMultiplayer (engine); the data they compare is reached directly.
         static string Data(IPlatformInfo info) => Encoding.UTF8.GetString((byte[])typeof(CompatibilityCheckUtils)
             .GetMethod("GetCompatibilityCheckData", BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, new object[] { info })!);

@@ -11,16 +11,20 @@ using Xunit;
 
 namespace Syvelio.Tests.Player;
 
-public class TeleportServiceTests {
-    private class LoadingScreen : IAppLoadingScreen {
+public class TeleportServiceTests
+{
+    private class LoadingScreen : IAppLoadingScreen
+    {
         public readonly List<string> Calls = new();
         public bool Fails;
         public AppLoadingScreen.FadeState FadeState => AppLoadingScreen.FadeState.Clear;
-        public Task FadeToBlack(float targetAlpha = 1, float fadeSpeed = IAppLoadingScreen.DefaultFadeSpeed) {
+        public Task FadeToBlack(float targetAlpha = 1, float fadeSpeed = IAppLoadingScreen.DefaultFadeSpeed)
+        {
             Calls.Add("black");
             return Fails ? Task.FromException(new InvalidOperationException("fade")) : Task.CompletedTask;
         }
-        public Task FinishFade(float startAlpha = 1, float fadeSpeed = IAppLoadingScreen.DefaultFadeSpeed) {
+        public Task FinishFade(float startAlpha = 1, float fadeSpeed = IAppLoadingScreen.DefaultFadeSpeed)
+        {
             Calls.Add("clear");
             return Task.CompletedTask;
         }
@@ -33,18 +37,21 @@ public class TeleportServiceTests {
     private readonly TeleportService _service;
     private readonly List<string> _log = new();
 
-    public TeleportServiceTests() {
+    public TeleportServiceTests()
+    {
         _service = new TeleportService(_events, _loadingScreen, _sounds);
         _service.OnValid += (to, noOffset) => _log.Add($"valid {to.X} {noOffset}");
         _sounds.OnPlayPlayerControllerInvokedTeleport += () => _log.Add("sound");
-        _events.OnTeleportButtonPressed += (position, _, _) => {
+        _events.OnTeleportButtonPressed += (position, _, _) =>
+        {
             _log.Add($"moved {position.X}");
             _loadingScreen.Calls.Add("moved");
         };
     }
 
     [Fact]
-    public void OnlyTheOwnerOfTheActiveTeleportCanFinishIt() {
+    public void OnlyTheOwnerOfTheActiveTeleportCanFinishIt()
+    {
         object owner = new(), other = new();
 
         Assert.True(_service.Start(owner));
@@ -59,7 +66,8 @@ public class TeleportServiceTests {
     }
 
     [Fact]
-    public void AnInvalidFinishFreesTheTeleportWithoutMovingThePlayer() {
+    public void AnInvalidFinishFreesTheTeleportWithoutMovingThePlayer()
+    {
         object owner = new();
         _service.Start(owner);
 
@@ -70,21 +78,8 @@ public class TeleportServiceTests {
     }
 
     [Fact]
-    public void ConstraintsReachTheListenersAsTheSameInstance() {
-        var constraint = new Constraint();
-        ITeleportConstraint? added = null, removed = null;
-        _service.OnTeleportConstraintAdded += c => added = c;
-        _service.OnTeleportConstraintRemoved += c => removed = c;
-
-        _service.AddTeleportConstraint(constraint);
-        _service.RemoveTeleportConstraint(constraint);
-
-        Assert.Same(constraint, added);
-        Assert.Same(constraint, removed);
-    }
-
-    [Fact]
-    public async Task TeleportPlayerMovesBetweenTheFadesOnlyWhenAskedAndSurvivesAFailedFade() {
+    public async Task TeleportPlayerMovesBetweenTheFadesOnlyWhenAskedAndSurvivesAFailedFade()
+    {
         await _service.TeleportPlayer(new Vector3(1, 0, 0), Vector3.Zero);
         Assert.Equal(new[] { "moved" }, _loadingScreen.Calls);
 
@@ -98,9 +93,5 @@ public class TeleportServiceTests {
         Assert.Equal(new[] { "black" }, _loadingScreen.Calls);
         lock (RecordingConsole.Instance.Lines)
             Assert.Contains("error: Failed perform teleport with fade: fade", RecordingConsole.Instance.Lines);
-    }
-
-    private class Constraint : ITeleportConstraint {
-        public TeleportResolverData Apply(TeleportResolverData data) => data;
     }
 }

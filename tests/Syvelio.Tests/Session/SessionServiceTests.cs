@@ -16,13 +16,15 @@ namespace Syvelio.Tests.Session;
 /// <summary>
 /// SessionService as ServiceLocatorInitializer builds it, against the cloud stand-in (v1 login).
 /// </summary>
-public class SessionServiceTests : IAsyncLifetime {
+public class SessionServiceTests : IAsyncLifetime
+{
     private readonly CloudTestHost _host = new();
 
     public Task InitializeAsync() => _host.InitializeAsync();
     public Task DisposeAsync() => _host.DisposeAsync();
 
-    private async Task<SessionService> Service(ILocalPlayerInfoService? player = null) {
+    private async Task<SessionService> Service(ILocalPlayerInfoService? player = null)
+    {
         var (_, client) = await _host.LoggedInV1();
         var info = new TestPlatformInfo();
         return new SessionService(client, _host.Settings(false), info, player ?? _host.PlayerInfo,
@@ -30,7 +32,8 @@ public class SessionServiceTests : IAsyncLifetime {
     }
 
     [Fact]
-    public async Task JoiningAHostedRoomAllocatesItsServerAndWaitsUntilItRuns() {
+    public async Task JoiningAHostedRoomAllocatesItsServerAndWaitsUntilItRuns()
+    {
         var service = await Service();
         var container = _host.Server.Add("roomcontainers", new JsonObject { ["roomName"] = "Morning", ["appVersion"] = "1.2.0" });
         var room = _host.Server.Add("roominstances", new JsonObject { ["roomContainerId"] = container["id"]!.DeepClone(), ["roomName"] = "Default", ["isDefault"] = true });
@@ -47,7 +50,8 @@ public class SessionServiceTests : IAsyncLifetime {
     }
 
     [Fact]
-    public async Task CreatingASessionNeedsThePlayerNameAndTagsTheContainer() {
+    public async Task CreatingASessionNeedsThePlayerNameAndTagsTheContainer()
+    {
         var service = await Service(new LocalPlayerInfoService(new MemoryPlayerSettings()));
         var scenario = new ScenarioResponse { Id = "s-1", Versions = { new ScenarioVersion { Version = 1, AppVersion = "1.2.0", SceneUid = "uid://a" } } };
 

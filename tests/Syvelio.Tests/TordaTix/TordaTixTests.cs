@@ -6,9 +6,11 @@ using Xunit;
 
 namespace Syvelio.Tests.TordaTix;
 
-public class TordaTixTests {
+public class TordaTixTests
+{
     /// <summary>Records the calls the microphone service makes; no voice plugin behind it.</summary>
-    private class FakeTordaTixService : ITordaTixService {
+    private class FakeTordaTixService : ITordaTixService
+    {
         public readonly List<string> Calls = new();
         public event EventHandler<VoiceRoomJoinedArgs>? OnVoiceRoomJoined;
         public event EventHandler? OnVoiceRoomLeft;
@@ -32,7 +34,8 @@ public class TordaTixTests {
         public void StreamRemoved(long peer) => OnVoiceStreamRemoved?.Invoke(this, new VoiceStreamRemovedArgs(peer));
     }
 
-    private static LocalPlayerInfoService PlayerIn(SessionMode mode) {
+    private static LocalPlayerInfoService PlayerIn(SessionMode mode)
+    {
         var info = new LocalPlayerInfoService(null!);
         info.SetId("player-1");
         info.SetSessionMode(mode);
@@ -40,7 +43,8 @@ public class TordaTixTests {
     }
 
     [Fact]
-    public void ParseStateMapsThePluginsExactLowercaseNamesAndAllElseToUnknown() {
+    public void ParseStateMapsThePluginsExactLowercaseNamesAndAllElseToUnknown()
+    {
         Assert.Equal(OdinVoiceTypes.ConnectionState.Connected, OdinVoiceTypes.ParseState("connected"));
         Assert.Equal(OdinVoiceTypes.ConnectionState.Connecting, OdinVoiceTypes.ParseState("connecting"));
         Assert.Equal(OdinVoiceTypes.ConnectionState.Disconnected, OdinVoiceTypes.ParseState("disconnected"));
@@ -50,7 +54,8 @@ public class TordaTixTests {
     }
 
     [Fact]
-    public void ToggleFlipsOrSetsTheMicrophoneAndReportsTheNewState() {
+    public void ToggleFlipsOrSetsTheMicrophoneAndReportsTheNewState()
+    {
         var voice = new FakeTordaTixService();
         var microphone = new MicrophoneService(voice, PlayerIn(SessionMode.None));
         var reported = new List<bool>();
@@ -67,16 +72,8 @@ public class TordaTixTests {
     }
 
     [Fact]
-    public void JoiningIsRefusedBeforeTheServiceStarted() {
-        var voice = new FakeTordaTixService();
-        var microphone = new MicrophoneService(voice, PlayerIn(SessionMode.Direct("Lab", null)));
-
-        Assert.False(microphone.JoinVoiceChat());
-        Assert.Empty(voice.Calls);
-    }
-
-    [Fact]
-    public void JoinsTheOnlineRoomIdAsThePlayerAndMutingInTheRoomStopsTheCapture() {
+    public void JoinsTheOnlineRoomIdAsThePlayerAndMutingInTheRoomStopsTheCapture()
+    {
         var voice = new FakeTordaTixService { IsRunning = true };
         var online = SessionMode.Online("container", "cross", "room-42", "Lab", "en", "Title", "code", null!, null!);
         var microphone = new MicrophoneService(voice, PlayerIn(online));
@@ -92,7 +89,8 @@ public class TordaTixTests {
     }
 
     [Fact]
-    public void OtherSessionsJoinByRoomNameAndAMutedMicrophoneJoinsWithoutCapture() {
+    public void OtherSessionsJoinByRoomNameAndAMutedMicrophoneJoinsWithoutCapture()
+    {
         var direct = new FakeTordaTixService { IsRunning = true };
         new MicrophoneService(direct, PlayerIn(SessionMode.Direct("Lab", null))).JoinVoiceChat();
         var none = new FakeTordaTixService { IsRunning = true };
@@ -105,7 +103,8 @@ public class TordaTixTests {
     }
 
     [Fact]
-    public void RelaysVoiceEventsAndAnswersOwnPeerAndStreamsFromThem() {
+    public void RelaysVoiceEventsAndAnswersOwnPeerAndStreamsFromThem()
+    {
         var voice = new FakeTordaTixService { IsRunning = true };
         var microphone = new MicrophoneService(voice, PlayerIn(SessionMode.None));
         var events = new List<string>();

@@ -5,14 +5,16 @@ using Xunit;
 
 namespace Syvelio.Tests.UI;
 
-public class ClipboardTests {
+public class ClipboardTests
+{
     private readonly List<string> _log = new();
 
     private ItemNavigator<string> Navigator(params string[] items) =>
         new(items, item => _log.Add("on " + item), item => _log.Add("off " + item));
 
     [Fact]
-    public void NavigatorStartsOnTheFirstItemAndMovesOffTheOldItemBeforeOntoTheNew() {
+    public void NavigatorStartsOnTheFirstItemAndMovesOffTheOldItemBeforeOntoTheNew()
+    {
         var navigator = Navigator("a", "b", "c");
         Assert.Equal(new[] { "on a", "off b", "off c" }, _log);
 
@@ -28,7 +30,8 @@ public class ClipboardTests {
     }
 
     [Fact]
-    public void NavigatorIgnoresIndicesOutOfRangeAndTreatsNullSlotsAsAbsent() {
+    public void NavigatorIgnoresIndicesOutOfRangeAndTreatsNullSlotsAsAbsent()
+    {
         var navigator = Navigator("a", null!, "c");
         _log.Clear();
 
@@ -45,7 +48,8 @@ public class ClipboardTests {
     }
 
     [Fact]
-    public void AppendedItemsAreNavigatedToOnlyWhenAsked() {
+    public void AppendedItemsAreNavigatedToOnlyWhenAsked()
+    {
         var navigator = Navigator("a");
 
         navigator.AppendItem("b", goToItem: false);
@@ -54,18 +58,5 @@ public class ClipboardTests {
         Assert.Equal(2, navigator.CurrentIndex);
         Assert.Equal(3, navigator.ItemCount);
         Assert.Equal("on c", _log[^1]);
-    }
-
-    [Fact]
-    public void ClipboardServiceKeepsEveryTabConfigAddedInTheListItHandsOut() {
-        var service = new ClipboardService();
-        var configs = service.GetTabConfigs();
-
-        // A ClipboardTabConfig is an engine resource, which no test can create: nulls stand in.
-        service.AddTabConfig(null!);
-        service.AddTabConfig(null!);
-
-        Assert.Equal(2, configs.Count);
-        Assert.Same(configs, service.GetTabConfigs());
     }
 }

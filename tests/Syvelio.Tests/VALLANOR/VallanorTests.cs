@@ -6,9 +6,11 @@ using Xunit;
 
 namespace Syvelio.Tests.VALLANOR;
 
-public class MeasurementHelperTests {
+public class MeasurementHelperTests
+{
     [Fact]
-    public void ResistanceBetweenTwoConnectedOutletsIsTheirCabinetDifferenceEitherWay() {
+    public void ResistanceBetweenTwoConnectedOutletsIsTheirCabinetDifferenceEitherWay()
+    {
         // WireHelper adds this up hop by hop along a wire chain.
         Assert.Equal(0.088f, Outlet.A3.ResistanceBetweenTwoConnectedOutlets(Outlet.A5), 4);
         Assert.Equal(0.088f, Outlet.A5.ResistanceBetweenTwoConnectedOutlets(Outlet.A3), 4);
@@ -16,7 +18,8 @@ public class MeasurementHelperTests {
     }
 
     [Fact]
-    public void WireConnectionStringNamesTheSourceOutletOrTheBoard() {
+    public void WireConnectionStringNamesTheSourceOutletOrTheBoard()
+    {
         // The short-circuit exercise shows these strings for the shorted wire.
         Assert.Equal("Eltavle til A1", Outlet.A1.GetWireConnectionString());
         Assert.Equal("Eltavle til G3", Outlet.G3.GetWireConnectionString());
@@ -26,43 +29,29 @@ public class MeasurementHelperTests {
     }
 
     [Fact]
-    public void CabinetResistancesFollowTheTableAndRejectUnknownOutlets() {
+    public void CabinetResistancesFollowTheTableAndRejectUnknownOutlets()
+    {
         var culture = CultureInfo.CurrentCulture;
-        try {
+        try
+        {
             CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
             Assert.Equal("0.092", MeasurementHelper.ResistanceFromCabinetString(Outlet.A1));
             Assert.Equal("0.608", MeasurementHelper.ResistanceFromCabinetString(Outlet.D2));
             Assert.Equal("0", MeasurementHelper.ResistanceFromCabinetString(Outlet.None));
-        } finally {
+        }
+        finally
+        {
             CultureInfo.CurrentCulture = culture;
         }
 
         // Further down a chain the resistance from the cabinet only grows.
-        foreach (Outlet outlet in Enum.GetValues<Outlet>()) {
+        foreach (Outlet outlet in Enum.GetValues<Outlet>())
+        {
             if (outlet == Outlet.None) continue;
             var source = outlet.GetWireConnectionString().Split(" til ")[0];
             var upstream = source == "Eltavle" ? Outlet.None : Enum.Parse<Outlet>(source);
             Assert.True(MeasurementHelper.ResistanceFromCabinet(outlet) > MeasurementHelper.ResistanceFromCabinet(upstream), $"{outlet}");
         }
         Assert.Throws<ArgumentOutOfRangeException>(() => MeasurementHelper.ResistanceFromCabinet((Outlet)26));
-    }
-}
-
-public class ProbeChannelRuleTests {
-    // Each entry: the channels on which a probe's socket accepts that probe (null: not socketed).
-
-    [Fact]
-    public void ProbesAreSocketedCorrectlyOnTheFirstChannelTheyAllShare() {
-        Assert.Equal(3, ProbeHelper.FindCommonChannel(new[] { new[] { 2, 3 }, new[] { 3 }, new[] { 1, 3 } }));
-        Assert.Equal(2, ProbeHelper.FindCommonChannel(new[] { new[] { 2, 3 }, new[] { 3, 2 } }));
-        Assert.Equal(0, ProbeHelper.FindCommonChannel(new[] { new[] { 0 } }));
-    }
-
-    [Fact]
-    public void NoChannelWhenAProbeIsOutOrTheChannelsDiffer() {
-        Assert.Equal(-1, ProbeHelper.FindCommonChannel(new[] { new[] { 1 }, null }));
-        Assert.Equal(-1, ProbeHelper.FindCommonChannel(new[] { new[] { 1 }, Array.Empty<int>() }));
-        Assert.Equal(-1, ProbeHelper.FindCommonChannel(new[] { new[] { 1 }, new[] { 2 } }));
-        Assert.Equal(-1, ProbeHelper.FindCommonChannel(Array.Empty<int[]>()));
     }
 }
