@@ -25,6 +25,7 @@ public partial class PcClipboardInventoryTrigger : BaseInventoryTrigger
 
 	private ClipboardInventory _boundInventoryUi;
 	private InventoryItemData _lastHighlightTarget;
+	private bool _isRequestingRetrieve;
 
 	public override void _Ready()
 	{
@@ -126,6 +127,7 @@ public partial class PcClipboardInventoryTrigger : BaseInventoryTrigger
 		if (ResolveCarried(remote) is not Interactable carriedInteractable)
 		{
 			// Non-carrying click → retrieve spawn-at-player item.
+			_isRequestingRetrieve = true;
 			inventory.RetrieveItem(userId, selectedItemData, _pcRayInteractor.GlobalPosition);
 			return;
 		}
@@ -145,6 +147,7 @@ public partial class PcClipboardInventoryTrigger : BaseInventoryTrigger
 		// than the one the held item bound to, pull out the clicked item too.
 		if (selectedItemData != depositableItemData)
 		{
+			_isRequestingRetrieve = true;
 			inventory.RetrieveItem(userId, selectedItemData, _pcRayInteractor.GlobalPosition);
 		}
 	}
@@ -206,11 +209,14 @@ public partial class PcClipboardInventoryTrigger : BaseInventoryTrigger
 			return;
 		}
 
-		if (remote.Player.UserId != data.UserId)
+		// Only spawns this trigger retrieved are handed over; others (e.g. hotbar keys) belong to
+		// their own requester.
+		if (remote.Player.UserId != data.UserId || !_isRequestingRetrieve)
 		{
 			return;
 		}
 
+		_isRequestingRetrieve = false;
 		remote.CarryRequest = data.SpawnedNode;
 	}
 

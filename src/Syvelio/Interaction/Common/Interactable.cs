@@ -31,13 +31,16 @@ namespace Syvelio.Interaction.Common
         private int CurrentInteractionIndex
         {
             // Returns -1 when there is no active interaction. The setter ignores out-of-range
-            // indices, so a replicated bad value leaves the current interaction unchanged.
+            // indices, so a replicated bad value leaves the current interaction unchanged. A
+            // replicated change swaps interactions as TryChangeInteraction does.
             get => Interaction != null ? _interactions.IndexOf(Interaction) : -1;
             set
             {
-                if (value >= 0 && _interactions.Count > value)
+                if (value >= 0 && _interactions.Count > value && _interactions[value] != Interaction)
                 {
+                    Interaction?.InteractionUninitialize(this);
                     Interaction = _interactions[value];
+                    Interaction.InteractionInitialize(this);
                 }
             }
         }

@@ -35,7 +35,7 @@ namespace VALLANOR.VALLANOR.Scripts.SituationNodeSystem
             set
             {
                 // Wrap around to Covered after the last state
-                _currentSituationState = (int)value > (int)SituationState.Split ? SituationState.Covered : value;
+                _currentSituationState = value = (int)value > (int)SituationState.Split ? SituationState.Covered : value;
 
                 // Skip states that have no view
                 while ((_front == null && _currentSituationState == SituationState.Covered)
@@ -43,7 +43,7 @@ namespace VALLANOR.VALLANOR.Scripts.SituationNodeSystem
                     || (_back == null && _currentSituationState == SituationState.Detached)
                     || (_wires == null && _currentSituationState == SituationState.Split))
                 {
-                    _currentSituationState++;
+                    _currentSituationState = _currentSituationState == SituationState.Split ? SituationState.Covered : _currentSituationState + 1;
                     // Back at the requested state: no view available at all
                     if (_currentSituationState == value)
                     {

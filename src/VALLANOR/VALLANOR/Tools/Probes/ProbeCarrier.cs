@@ -28,9 +28,18 @@ public abstract partial class ProbeCarrier : Node3D, ISynchronizable
     public Probe.ProbeStep CurrentProbeStep { get; protected set; } = Probe.ProbeStep.None;
 
     /// <summary>
-    /// The channel all probes of the step were last found socketed on, -1 if none.
+    /// The channel all probes of the step sit socketed on when it is read, -1 if none.
     /// </summary>
-    public int CurrentCombinationChannel { get; private set; } = -1;
+    public int CurrentCombinationChannel => FindCombinationChannel();
+
+    /// <summary>
+    /// Entered while the carrier is held with a probe visible. A carrier whose probes stay
+    /// connected unmanned (MsBox) keeps it after the holder lets go, so the probes can be inserted
+    /// into the left box; it ends once no probe is visible, when the step leaves the probes.
+    /// </summary>
+    public bool IsFullscreenMode => AllProbes.Any(p => GodotObject.IsInstanceValid(p) && p.Visible)
+        && (SelfInteractable.Interactor != null || _isLeftInFullscreenMode);
+    private bool _isLeftInFullscreenMode;
 
     public event Action OnProbeCarrierGrabbed;
     public event Action OnProbeCarrierReleased;
@@ -87,10 +96,8 @@ public abstract partial class ProbeCarrier : Node3D, ISynchronizable
 
     public override void _Process(double delta)
     {
-        // Fullscreen: the carrier is held with its probes out, the mode the PC carry driver
-        // offers probe insertion in.
-        bool isFullscreenMode = SelfInteractable.Interactor != null && AllProbes.Any(p => GodotObject.IsInstanceValid(p) && p.Visible);
-        PostProcess(delta, isFullscreenMode);
+        _isLeftInFullscreenMode = IsFullscreenMode && RequiresUnmannedProbeConnectivity();
+        PostProcess(delta, IsFullscreenMode);
     }
 
     public virtual IEnumerable<SynchronizableProperty> GetSynchronizableProperties()
@@ -117,10 +124,12 @@ public abstract partial class ProbeCarrier : Node3D, ISynchronizable
     /// </summary>
     public void SetProbesEnabledState(Probe.ProbeStep probeSelection, bool resetAllProbeConnections)
     {
+        // The step left may select probes GetAllProbes leaves out, so its probes are walked too.
+        var leftProbes = CurrentProcedureProbes;
         CurrentProbeStep = probeSelection;
         var stepProbes = GetAppropriateProbes(probeSelection) ?? Array.Empty<Probe>();
 
-        foreach (var probe in AllProbes.Concat(stepProbes).Where(GodotObject.IsInstanceValid).Distinct())
+        foreach (var probe in AllProbes.Concat(leftProbes).Concat(stepProbes).Where(GodotObject.IsInstanceValid).Distinct())
         {
             bool enabled = stepProbes.Contains(probe);
             if (probe.IsSocketed && (resetAllProbeConnections || !enabled))
@@ -152,10 +161,14 @@ public abstract partial class ProbeCarrier : Node3D, ISynchronizable
 
     /// <summary>
     /// True when every probe of the step that requires socketing sits in a socket whose conditions
-    /// accept it on one channel shared by all of them. That channel becomes
-    /// <see cref="CurrentCombinationChannel"/>.
+    /// accept it on one channel shared by all of them, <see cref="CurrentCombinationChannel"/>.
     /// </summary>
     public bool ProbesAreSocketedCorrectly()
+    {
+        return CurrentCombinationChannel != -1;
+    }
+
+    private int FindCombinationChannel()
     {
         var channelsPerProbe = new List<int[]>();
         foreach (var probe in CurrentProcedureProbes.Where(p => GodotObject.IsInstanceValid(p) && p.RequiresSocketing))
@@ -170,8 +183,7 @@ public abstract partial class ProbeCarrier : Node3D, ISynchronizable
             channelsPerProbe.Add(channels);
         }
 
-        CurrentCombinationChannel = ProbeHelper.FindCommonChannel(channelsPerProbe);
-        return CurrentCombinationChannel != -1;
+        return ProbeHelper.FindCommonChannel(channelsPerProbe);
     }
 
     public bool ExternalDeviceConditionIsFulfilled()
@@ -220,7 +232,7 @@ public abstract partial class ProbeCarrier : Node3D, ISynchronizable
 
     public void ResetProbeSticky()
     {
-        foreach (var probe in AllProbes.Where(GodotObject.IsInstanceValid))
+        foreach (var probe in AllProbes.Concat(CurrentProcedureProbes).Where(GodotObject.IsInstanceValid))
         {
             probe.PreventDesocketing = false;
         }
@@ -233,7 +245,7 @@ public abstract partial class ProbeCarrier : Node3D, ISynchronizable
     [Rpc(MultiplayerApi.RpcMode.AnyPeer, CallLocal = true)]
     public void RetractAllProbes()
     {
-        foreach (var probe in AllProbes.Where(p => GodotObject.IsInstanceValid(p) && p.IsSocketed && !p.PreventDesocketing))
+        foreach (var probe in AllProbes.Concat(CurrentProcedureProbes).Distinct().Where(p => GodotObject.IsInstanceValid(p) && p.IsSocketed && !p.PreventDesocketing))
         {
             probe.Desocket();
         }
@@ -261,9 +273,12 @@ public abstract partial class ProbeCarrier : Node3D, ISynchronizable
 
     #region Events
 
+    /// <summary>
+    /// Unmanned in fullscreen, the box is left for whoever inserts its probes.
+    /// </summary>
     private bool IsHeldBy(int peerId)
     {
-        return SelfInteractable.Interactor != null && SelfInteractable.Interactor.GetMultiplayerAuthority() == peerId;
+        return SelfInteractable.Interactor != null ? SelfInteractable.Interactor.GetMultiplayerAuthority() == peerId : IsFullscreenMode;
     }
 
     private void HandleGrabbed()

@@ -43,15 +43,15 @@ namespace VALLANOR.VALLANOR.Tools.Probes
 
         private void HandleProbeShapeChange()
         {
-            // If no carrier is both held and interacted with, None is sent so all ghosts are
-            // hidden.
+            // If no carrier is both held (or in fullscreen) and interacted with, None is sent so
+            // all ghosts are hidden.
             Probe.ProbeShape newProbeShape = Probe.ProbeShape.None;
             foreach (ProbeCarrier probeCarrier in _probeCarriers)
             {
                 Probe currentlyHeldProbe = probeCarrier.CurrentlyHeldProbe;
-                // Requires an interactor so a probe resting in an ungrabbed carrier shows no
-                // ghosts; when several carriers qualify, the last one in the array wins.
-                if (GodotObject.IsInstanceValid(currentlyHeldProbe) && probeCarrier.SelfInteractable.Interactor != null)
+                // Requires an interactor or fullscreen so a probe resting in an ungrabbed carrier
+                // shows no ghosts; when several carriers qualify, the last one in the array wins.
+                if (GodotObject.IsInstanceValid(currentlyHeldProbe) && (probeCarrier.SelfInteractable.Interactor != null || probeCarrier.IsFullscreenMode))
                 {
                     newProbeShape = currentlyHeldProbe.Shape;
                 }
