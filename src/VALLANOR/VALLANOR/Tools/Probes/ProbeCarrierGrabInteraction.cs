@@ -76,7 +76,7 @@ namespace VALLANOR.VALLANOR.Tools.Probes
             if (ActivationTypeHelpers.HasAny(action, InputActionTypes.PcEscape))
             {
                 // try to retract probe instead of leaving interaction
-                if (_probeCarrier.AllProbes.Any(p => p is { IsSocketed: true, PreventDesocketing: false }))
+                if (_probeCarrier.AllProbes.Concat(_probeCarrier.CurrentProcedureProbes).Any(p => p is { IsSocketed: true, PreventDesocketing: false }))
                 {
                     // Sent to peer 1, so the retraction runs on the server rather than locally.
                     _probeCarrier.RpcId(1, ProbeCarrier.MethodName.RetractMostRecentProbe);
