@@ -13,7 +13,7 @@ namespace Syvelio.Cloud.Utilities
         public static string GetApiUrl(IPlatformSettings platformSettings, ICloudSettings cloudSettings)
         {
             // A non-empty override wins over every computed address, including the device login
-            // form.
+            // form and the login host's routes (see GetLoginUrl).
             if (string.IsNullOrEmpty(cloudSettings.OverriddenCloudUrl))
             {
                 // Device login puts the customer identifier in the host name instead of the path,
@@ -31,19 +31,29 @@ namespace Syvelio.Cloud.Utilities
         
         public static string GetOidcTokenUrl(IPlatformSettings platformSettings, ICloudSettings cloudSettings)
         {
-            return $"https://{GetEnvPrefix(platformSettings, cloudSettings)}{cloudSettings.LoginHostname}/{cloudSettings.OidcTokenRoute}";
+            return GetLoginUrl(platformSettings, cloudSettings, cloudSettings.OidcTokenRoute);
         }
         
         public static string GetOidcDeviceCodeUrl(IPlatformSettings platformSettings, ICloudSettings cloudSettings)
         {
-            return $"https://{GetEnvPrefix(platformSettings, cloudSettings)}{cloudSettings.LoginHostname}/{cloudSettings.OidcDeviceCodeRoute}";
+            return GetLoginUrl(platformSettings, cloudSettings, cloudSettings.OidcDeviceCodeRoute);
         }
 
         public static string GetDeviceCodeActivationUrl(IPlatformSettings platformSettings, ICloudSettings cloudSettings)
         {
-            return $"https://{GetEnvPrefix(platformSettings, cloudSettings)}{cloudSettings.LoginHostname}/{cloudSettings.OidcCodeActivationRoute}";
+            return GetLoginUrl(platformSettings, cloudSettings, cloudSettings.OidcCodeActivationRoute);
         }
         
+        /// <summary>
+        /// The login host's address for a route, or the overridden cloud address followed by the route.
+        /// </summary>
+        private static string GetLoginUrl(IPlatformSettings platformSettings, ICloudSettings cloudSettings, string route)
+        {
+            return string.IsNullOrEmpty(cloudSettings.OverriddenCloudUrl)
+                ? $"https://{GetEnvPrefix(platformSettings, cloudSettings)}{cloudSettings.LoginHostname}/{route}"
+                : $"{cloudSettings.OverriddenCloudUrl}/{route}";
+        }
+
         /// <summary>
         /// Development and staging get "{name}." in front of the host; production gets nothing; any
         /// other environment value throws.
