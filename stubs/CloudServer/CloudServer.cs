@@ -1,13 +1,18 @@
 // Stand-in for the Syvelio cloud API, which cannot be had here. A small ASP.NET Core server on 127.0.0.1
 // that answers the routes the Cloud (v1) and CloudV2 clients call, keeping everything posted in memory:
-// device enrolment (pending until approved, then ready with a token), devices/me, tenants, room containers,
-// room instances, room servers (allocate, status, host; a server is Running a while after allocation),
+// device enrolment (pending until approved, then ready with a token), devices/me, browser login (OIDC
+// device code at oauth/device/code, oauth/token with the device-code grant pending until approved and the
+// refresh-token grant; id tokens carry sub, name, exp), tenants, room containers (each given a unique
+// 4-digit PIN), room instances, room servers (allocate, status, host; Running a while after allocation),
 // scenarios, files, users/profile, check-ins, activity logs, xAPI agent and statements, Moodle display name
 // and grade, analytics events. Errors are non-2xx answers with an optional {"bridgeErrorCode": ...} body.
+// What a caller creates keeps its tenant (X-Organization-Id, else x-tenant-id); lists show only that tenant's
+// items and those with no tenant.
 // The program reaches it only through the setting syvelio/cloud/overridden_cloud_url.
 // Routes under /stub/ belong to the stand-in alone (what an administrator does on the real portal):
-// POST /stub/devices/approve {code,...}, POST /stub/{collection} (add data: tenants, scenarios, moodleusers,
-// xapiagents, users, files with contentBase64), GET /stub/{collection}, GET /stub/raw/{fileId}.
+// POST /stub/devices/approve {code,...}, POST /stub/oidc/approve {userCode,name}, POST /stub/{collection}
+// (add data: tenants, scenarios, moodleusers, xapiagents, users, files with contentBase64), GET /stub/{collection},
+// GET /stub/raw/{fileId}.
 // Start: dotnet run --project stubs/CloudServer -- [--port N] [--seed data.json] [--role Instructor]
 //        [--server-ip 127.0.0.1] [--game-port 5555] [--cross-room-port 5556] [--server-start-ms 3000]
 using System;
@@ -133,6 +138,20 @@ public sealed class CloudServerStandIn : IAsyncDisposable
         }
     }
 
+    /// <summary>Approves a pending browser login by its user code, as the user does on the activation page; false when
+    /// the code is not pending.</summary>
+    public bool ApproveLogin(string userCode, string? name = null)
+    {
+        lock (_lock)
+        {
+            if (List("devicecodes").FirstOrDefault(g => Str(g["userCode"]) == userCode && g["refreshToken"] == null) is not { } grant) return false;
+            grant["sub"] = "user-" + userCode.ToLowerInvariant();
+            grant["name"] = name ?? "User " + userCode;
+            grant["refreshToken"] = NewToken();
+            return true;
+        }
+    }
+
     private List<JsonObject> List(string collection) =>
         _collections.TryGetValue(collection, out var list) ? list : _collections[collection] = new List<JsonObject>();
 
@@ -152,7 +171,8 @@ public sealed class CloudServerStandIn : IAsyncDisposable
         app.Use(async (context, next) =>
         {
             var path = context.Request.Path.Value ?? "";
-            if (path.StartsWith("/stub/") || path is "/devices/enroll" or "/devices/deviceid" || Caller(context) != null)
+            if (path.StartsWith("/stub/") || path is "/devices/enroll" or "/devices/deviceid" or "/oauth/device/code" or "/oauth/token"
+                || Caller(context) != null)
             {
                 await next();
                 return;
@@ -215,6 +235,41 @@ public sealed class CloudServerStandIn : IAsyncDisposable
             return Results.NoContent();
         });
 
+        // Browser login (v1): OAuth errors are 400 with {"error": ...}
+        app.MapPost("/oauth/device/code", () =>
+        {
+            var grant = Add("devicecodes", new JsonObject
+            {
+                ["deviceCode"] = NewToken(), ["userCode"] = Convert.ToHexString(RandomNumberGenerator.GetBytes(4)).Insert(4, "-"),
+                ["expiresAt"] = DateTime.UtcNow.AddMinutes(15)
+            });
+            return Results.Json(new JsonObject
+            {
+                ["device_code"] = Str(grant["deviceCode"]), ["user_code"] = Str(grant["userCode"]),
+                ["verification_uri"] = $"{Url}/activate", ["expires_in"] = 900, ["interval"] = 5
+            });
+        });
+        app.MapPost("/oauth/token", async (HttpRequest request) =>
+        {
+            var form = await request.ReadFormAsync();
+            var refresh = form["grant_type"] == "refresh_token";
+            lock (_lock)
+            {
+                var grant = List("devicecodes").FirstOrDefault(g => refresh
+                    ? g["refreshToken"] != null && Str(g["refreshToken"]) == form["refresh_token"]
+                    : Str(g["deviceCode"]) == form["device_code"]);
+                if (grant == null) return OAuthError(refresh ? "invalid_grant" : "bad_verification_code");
+                if (grant["refreshToken"] == null)
+                    return OAuthError(DateTime.UtcNow > grant["expiresAt"]!.GetValue<DateTime>() ? "expired_token" : "authorization_pending");
+                return Results.Json(new JsonObject
+                {
+                    ["token_type"] = "Bearer", ["scope"] = "openid", ["expires_in"] = 3600, ["access_token"] = NewToken(),
+                    ["id_token"] = IdToken(Str(grant["sub"])!, Str(grant["name"])!, DateTimeOffset.UtcNow.AddHours(1)),
+                    ["refresh_token"] = Str(grant["refreshToken"])
+                });
+            }
+        });
+
         // Users (v1 login)
         app.MapGet("/users/profile", (HttpContext context) => Results.Json(Profile(Caller(context)!)));
         app.MapPut("/users/profile", async (HttpContext context) =>
@@ -234,7 +289,7 @@ public sealed class CloudServerStandIn : IAsyncDisposable
         // Room servers, one per room instance
         app.MapGet("/roomservers", (HttpRequest request) =>
         {
-            lock (_lock) return Page(List("roomservers").Select(ServerView).ToList(), request);
+            lock (_lock) return Page(List("roomservers").Where(s => InTenant(s, request)).Select(ServerView).ToList(), request);
         });
         app.MapPost("/roomservers/{action}", async (string action, HttpRequest request) =>
         {
@@ -249,7 +304,8 @@ public sealed class CloudServerStandIn : IAsyncDisposable
                     case "getroomserverstatus" or "getroomserverhost":
                         break;
                     case "addroomserveritem":
-                        server ??= Add("roomservers", new JsonObject { ["roomInstanceId"] = roomInstanceId, ["activeUserCount"] = 0 });
+                        server ??= Add("roomservers", new JsonObject
+                            { ["roomInstanceId"] = roomInstanceId, ["activeUserCount"] = 0, ["tenantId"] = Tenant(request) });
                         break;
                     case "allocate":
                         if (server == null) return Error(404, "bridge-014-roomserverhosterror");
@@ -336,7 +392,7 @@ public sealed class CloudServerStandIn : IAsyncDisposable
             {
                 // Other query values filter on equal fields, e.g. roominstances?roomContainerId=X.
                 var filters = request.Query.Where(q => q.Key is not ("limit" or "continueToken")).ToList();
-                return Page(List(store).Where(i => filters.All(f => Str(i[f.Key]) == f.Value.ToString())).ToList(), request);
+                return Page(List(store).Where(i => InTenant(i, request) && filters.All(f => Str(i[f.Key]) == f.Value.ToString())).ToList(), request);
             }
         });
         app.MapGet("/{route}/{id}", (string route, string id) =>
@@ -356,7 +412,14 @@ public sealed class CloudServerStandIn : IAsyncDisposable
             if (store == "roominstances" && List("roomcontainers").All(c => Str(c["id"]) != Str(item["roomContainerId"])))
                 return Error(404);
             item.Remove("id");
-            return Results.Json(Add(store, item), statusCode: 201);
+            item["tenantId"] = Tenant(context.Request);
+            lock (_lock)
+            {
+                // A container gets a numeric PIN of the join screen's length, unique among the containers.
+                while (store == "roomcontainers" && (item["roomPin"] == null || List(store).Any(c => Str(c["roomPin"]) == Str(item["roomPin"]))))
+                    item["roomPin"] = RandomNumberGenerator.GetInt32(10000).ToString("D4");
+                return Results.Json(Add(store, item), statusCode: 201);
+            }
         });
         app.MapPut("/roominstances", async (HttpRequest request) =>
         {
@@ -388,6 +451,11 @@ public sealed class CloudServerStandIn : IAsyncDisposable
             var code = Str(body["code"]) ?? "";
             body.Remove("code");
             return Approve(code, body) ? Results.NoContent() : Error(404);
+        });
+        app.MapPost("/stub/oidc/approve", async (HttpRequest request) =>
+        {
+            var body = await Body(request);
+            return ApproveLogin(Str(body["userCode"]) ?? "", Str(body["name"])) ? Results.NoContent() : Error(404);
         });
         app.MapPost("/stub/{collection}", async (string collection, HttpRequest request) =>
         {
@@ -453,6 +521,23 @@ public sealed class CloudServerStandIn : IAsyncDisposable
                        ?? Add("users", new JsonObject { ["id"] = userId, ["name"] = Str(claims["name"]) ?? "User", ["tenantRoles"] = new JsonObject() });
             return new CallerInfo(false, token, user);
         }
+    }
+
+    private static string? Tenant(HttpRequest request) =>
+        request.Headers["X-Organization-Id"].FirstOrDefault() ?? request.Headers["x-tenant-id"].FirstOrDefault();
+
+    /// <summary>Items with no tenant are seen by every tenant.</summary>
+    private static bool InTenant(JsonObject item, HttpRequest request) => Str(item["tenantId"]) is not { } tenant || tenant == Tenant(request);
+
+    private static IResult OAuthError(string error) => Results.Json(new JsonObject { ["error"] = error }, statusCode: 400);
+
+    /// <summary>An unsigned JWT with the claims the v1 client and Caller read.</summary>
+    private static string IdToken(string subject, string name, DateTimeOffset expires)
+    {
+        static string Part(JsonObject json) =>
+            Convert.ToBase64String(Encoding.UTF8.GetBytes(json.ToJsonString())).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+        return Part(new JsonObject { ["alg"] = "none", ["typ"] = "JWT" }) + "."
+            + Part(new JsonObject { ["sub"] = subject, ["name"] = name, ["exp"] = expires.ToUnixTimeSeconds() }) + ".";
     }
 
     private string Role(CallerInfo caller, string tenantId) =>
