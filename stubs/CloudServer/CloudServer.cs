@@ -532,7 +532,7 @@ public sealed class CloudServerStandIn : IAsyncDisposable
     private static IResult OAuthError(string error) => Results.Json(new JsonObject { ["error"] = error }, statusCode: 400);
 
     /// <summary>An unsigned JWT with the claims the v1 client and Caller read.</summary>
-    private static string IdToken(string subject, string name, DateTimeOffset expires)
+    public static string IdToken(string subject, string name, DateTimeOffset expires)
     {
         static string Part(JsonObject json) =>
             Convert.ToBase64String(Encoding.UTF8.GetBytes(json.ToJsonString())).TrimEnd('=').Replace('+', '-').Replace('/', '_');

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
-using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
@@ -10,9 +9,12 @@ using Syvelio.Cloud;
 using Syvelio.Cloud.Auth;
 using Syvelio.Cloud.Networking;
 using Syvelio.Foundation;
+using Syvelio.Multiplayer.Agones;
+using Syvelio.Session;
 using Syvelio.Settings.App;
 using Syvelio.Settings.Player;
 using Syvelio.Stubs.CloudServer;
+using Syvelio.Tests.App;
 using Syvelio.Utilities;
 using Xunit;
 
@@ -91,6 +93,14 @@ public sealed class CloudTestHost : IAsyncLifetime
     public TestCloudSettings Settings(bool deviceLogin, bool useMoodle = false) =>
         new() { OverriddenCloudUrl = Server.Url, UseDeviceLoginFlow = deviceLogin, UseMoodle = useMoodle };
 
+    /// <summary>SessionService as ServiceLocatorInitializer builds it.</summary>
+    public SessionService Sessions(CloudClient client, ILocalPlayerInfoService? player = null)
+    {
+        var info = new TestPlatformInfo();
+        return new SessionService(client, Settings(client.Device != null), info, player ?? PlayerInfo,
+            new AgonesGameServerSdkService(info), new List<ScenarioInfo>());
+    }
+
     /// <summary>v1: browser login (CloudCredentials, bearer id token).</summary>
     public (Syvelio.Cloud.Auth.CloudAuthentication Auth, CloudClient Client) BuildV1()
     {
@@ -111,21 +121,13 @@ public sealed class CloudTestHost : IAsyncLifetime
         return (auth, new CloudClient(settings, api));
     }
 
-    /// <summary>An id token as the login host issues it: a JWT whose claims the client and server read.</summary>
-    public static string IdToken(string subject, string name, DateTimeOffset expires)
-    {
-        static string Part(string json) => Convert.ToBase64String(Encoding.UTF8.GetBytes(json)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
-        return Part("{\"alg\":\"none\"}") + "."
-            + Part($"{{\"sub\":\"{subject}\",\"name\":\"{name}\",\"exp\":{expires.ToUnixTimeSeconds()}}}") + ".sig";
-    }
-
     /// <summary>Logs v1 in as the program does at start: from credentials saved by an earlier login.</summary>
     public async Task<(Syvelio.Cloud.Auth.CloudAuthentication Auth, CloudClient Client)> LoggedInV1(string subject = "user-1")
     {
         PlayerSettings.SetObject("SyvelioCloudCredentials", new CloudCredentials
         {
             FullName = "Ada Example",
-            IdToken = IdToken(subject, "Ada Example", DateTimeOffset.UtcNow.AddHours(1)),
+            IdToken = CloudServerStandIn.IdToken(subject, "Ada Example", DateTimeOffset.UtcNow.AddHours(1)),
             RefreshToken = "refresh",
             ExpiresOnString = DateTime.UtcNow.AddHours(1).ToString("o")
         });

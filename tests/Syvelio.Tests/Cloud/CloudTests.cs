@@ -14,9 +14,8 @@ using Syvelio.CloudV2.Auth;
 using Syvelio.CloudV2.Models;
 using Syvelio.Foundation;
 using Syvelio.LMS;
-using Syvelio.Multiplayer.Agones;
 using Syvelio.Session;
-using Syvelio.Tests.App;
+using Syvelio.Stubs.CloudServer;
 using Xunit;
 
 namespace Syvelio.Tests.Cloud;
@@ -43,9 +42,7 @@ public class CloudTests : IAsyncLifetime
     /// </summary>
     private async Task<(SessionService Sessions, RoomContainerResponse Created)> CreateSession(CloudClient client)
     {
-        var info = new TestPlatformInfo();
-        var sessions = new SessionService(client, _host.Settings(client.Device != null), info, _host.PlayerInfo,
-            new AgonesGameServerSdkService(info), new List<ScenarioInfo>());
+        var sessions = _host.Sessions(client);
         var request = sessions.CreateValidatedRoomContainerRequest("Morning", "Ada", new ScenarioResponse { Id = "scenario-1" }, "godot-engine", "1.2.0", "en");
         var created = await client.RoomContainers.Create(request);
         Assert.True(created.Succeeded);
@@ -121,7 +118,7 @@ public class CloudTests : IAsyncLifetime
     {
         _host.PlayerSettings.SetObject("SyvelioCloudCredentials", new Syvelio.Cloud.Auth.CloudCredentials
         {
-            IdToken = CloudTestHost.IdToken("user-1", "Ada", DateTimeOffset.UtcNow.AddMinutes(1)),
+            IdToken = CloudServerStandIn.IdToken("user-1", "Ada", DateTimeOffset.UtcNow.AddMinutes(1)),
             RefreshToken = "never-issued",
             ExpiresOnString = DateTime.UtcNow.AddMinutes(1).ToString("o")
         });
@@ -209,7 +206,7 @@ public class CloudTests : IAsyncLifetime
         // The saved token says it is valid for an hour, but the server finds it expired: no login.
         _host.PlayerSettings.SetObject("SyvelioCloudCredentials", new Syvelio.Cloud.Auth.CloudCredentials
         {
-            IdToken = CloudTestHost.IdToken("user-2", "Bob", DateTimeOffset.UtcNow.AddHours(-1)),
+            IdToken = CloudServerStandIn.IdToken("user-2", "Bob", DateTimeOffset.UtcNow.AddHours(-1)),
             ExpiresOnString = DateTime.UtcNow.AddHours(1).ToString("o")
         });
         var (staleAuth, _) = _host.BuildV1();

@@ -5,9 +5,7 @@ using System.Threading.Tasks;
 using Syvelio.Cloud;
 using Syvelio.Cloud.Models;
 using Syvelio.Foundation;
-using Syvelio.Multiplayer.Agones;
 using Syvelio.Session;
-using Syvelio.Tests.App;
 using Syvelio.Tests.Cloud;
 using Xunit;
 
@@ -26,9 +24,7 @@ public class SessionServiceTests : IAsyncLifetime
     private async Task<SessionService> Service(ILocalPlayerInfoService? player = null)
     {
         var (_, client) = await _host.LoggedInV1();
-        var info = new TestPlatformInfo();
-        return new SessionService(client, _host.Settings(false), info, player ?? _host.PlayerInfo,
-            new AgonesGameServerSdkService(info), new List<ScenarioInfo>());
+        return _host.Sessions(client, player);
     }
 
     [Fact]

@@ -96,8 +96,9 @@ public abstract partial class ProbeCarrier : Node3D, ISynchronizable
 
     public override void _Process(double delta)
     {
-        _isLeftInFullscreenMode = IsFullscreenMode && RequiresUnmannedProbeConnectivity();
-        PostProcess(delta, IsFullscreenMode);
+        var isFullscreenMode = IsFullscreenMode;
+        _isLeftInFullscreenMode = isFullscreenMode && RequiresUnmannedProbeConnectivity();
+        PostProcess(delta, isFullscreenMode);
     }
 
     public virtual IEnumerable<SynchronizableProperty> GetSynchronizableProperties()
