@@ -6,7 +6,8 @@ namespace Syvelio.Foundation;
 /// <summary>
 /// How the local player is in a session: none, online through a room, direct, LAN host or offline.
 /// </summary>
-public abstract record SessionMode {
+public abstract record SessionMode
+{
     public static readonly SessionMode None = new SessionModeNone();
 
     public static SessionModeOnline Online(string roomContainerId, string crossRoomId, string roomId, string roomName,

@@ -6,7 +6,8 @@ namespace Syvelio.Foundation.Observability;
 /// <summary>
 /// The app's log. Messages go to <see cref="Console"/>, so code does not write to the engine console directly.
 /// </summary>
-public static class Log {
+public static class Log
+{
     private static readonly HashSet<string> WrittenOnce = new();
 
     /// <summary>
@@ -24,16 +25,20 @@ public static class Log {
     /// message text is written the first time only.
     /// </summary>
     public static void Write(string message, LogLevel level = LogLevel.Info, LogContext context = LogContext.None,
-        bool toGodotLog = false, bool shouldDisplayPopup = false, bool onlyOnce = false) {
-        if (onlyOnce) {
-            lock (WrittenOnce) {
+        bool toGodotLog = false, bool shouldDisplayPopup = false, bool onlyOnce = false)
+    {
+        if (onlyOnce)
+        {
+            lock (WrittenOnce)
+            {
                 if (!WrittenOnce.Add(message))
                     return;
             }
         }
 
         var text = context == LogContext.None ? message : $"[{context}] {message}";
-        switch (level) {
+        switch (level)
+        {
             case LogLevel.Error:
                 Console.PushError(text);
                 break;
