@@ -6,8 +6,8 @@
 // 4-digit PIN), room instances, room servers (allocate, status, host; Running a while after allocation),
 // scenarios, files, users/profile, check-ins, activity logs, xAPI agent and statements, Moodle display name
 // and grade, analytics events. Errors are non-2xx answers with an optional {"bridgeErrorCode": ...} body.
-// What a caller creates keeps its tenant (X-Organization-Id, else x-tenant-id); lists show only that tenant's
-// items and those with no tenant.
+// What a caller creates keeps its tenant (X-Organization-Id, else x-tenant-id, else a device's own organization);
+// lists, reads and deletes by id reach only that tenant's items and those with no tenant.
 // The program reaches it only through the setting syvelio/cloud/overridden_cloud_url.
 // Routes under /stub/ belong to the stand-in alone (what an administrator does on the real portal):
 // POST /stub/devices/approve {code,...}, POST /stub/oidc/approve {userCode,name}, POST /stub/{collection}
@@ -395,10 +395,10 @@ public sealed class CloudServerStandIn : IAsyncDisposable
                 return Page(List(store).Where(i => InTenant(i, request) && filters.All(f => Str(i[f.Key]) == f.Value.ToString())).ToList(), request);
             }
         });
-        app.MapGet("/{route}/{id}", (string route, string id) =>
+        app.MapGet("/{route}/{id}", (string route, string id, HttpRequest request) =>
         {
             if (Store(route) is not { } store) return Error(404);
-            lock (_lock) return List(store).FirstOrDefault(i => Str(i["id"]) == id) is { } item ? Results.Json(item) : Error(404);
+            lock (_lock) return List(store).FirstOrDefault(i => Str(i["id"]) == id && InTenant(i, request)) is { } item ? Results.Json(item) : Error(404);
         });
         app.MapPost("/{route}", async (string route, HttpContext context) =>
         {
@@ -432,12 +432,12 @@ public sealed class CloudServerStandIn : IAsyncDisposable
                 return Results.Json(item);
             }
         });
-        app.MapDelete("/{route}/{id}", (string route, string id) =>
+        app.MapDelete("/{route}/{id}", (string route, string id, HttpRequest request) =>
         {
             if (Store(route) is not ("roomcontainers" or "roominstances") || Store(route) is not { } store) return Error(404);
             lock (_lock)
             {
-                if (List(store).FirstOrDefault(i => Str(i["id"]) == id) is not { } item) return Error(404);
+                if (List(store).FirstOrDefault(i => Str(i["id"]) == id && InTenant(i, request)) is not { } item) return Error(404);
                 List(store).Remove(item);
                 if (store == "roomcontainers") List("roominstances").RemoveAll(i => Str(i["roomContainerId"]) == id);
                 return Results.Json(item);
@@ -523,11 +523,14 @@ public sealed class CloudServerStandIn : IAsyncDisposable
         }
     }
 
-    private static string? Tenant(HttpRequest request) =>
-        request.Headers["X-Organization-Id"].FirstOrDefault() ?? request.Headers["x-tenant-id"].FirstOrDefault();
+    /// <summary>The tenant a header names; a device that names none is in its own organization.</summary>
+    private string? Tenant(HttpRequest request) =>
+        request.Headers["X-Organization-Id"].FirstOrDefault() ?? request.Headers["x-tenant-id"].FirstOrDefault()
+        ?? (Caller(request.HttpContext) is { IsDevice: true } caller && Str(caller.Record["organizationId"]) is { Length: > 0 } organization
+            ? organization : null);
 
     /// <summary>Items with no tenant are seen by every tenant.</summary>
-    private static bool InTenant(JsonObject item, HttpRequest request) => Str(item["tenantId"]) is not { } tenant || tenant == Tenant(request);
+    private bool InTenant(JsonObject item, HttpRequest request) => Str(item["tenantId"]) is not { } tenant || tenant == Tenant(request);
 
     private static IResult OAuthError(string error) => Results.Json(new JsonObject { ["error"] = error }, statusCode: 400);
 
