@@ -289,7 +289,8 @@ public sealed class CloudServerStandIn : IAsyncDisposable
         // Room servers, one per room instance
         app.MapGet("/roomservers", (HttpRequest request) =>
         {
-            lock (_lock) return Page(List("roomservers").Where(s => InTenant(s, request)).Select(ServerView).ToList(), request);
+            var tenant = Tenant(request);
+            lock (_lock) return Page(List("roomservers").Where(s => InTenant(s, tenant)).Select(ServerView).ToList(), request);
         });
         app.MapPost("/roomservers/{action}", async (string action, HttpRequest request) =>
         {
@@ -388,17 +389,19 @@ public sealed class CloudServerStandIn : IAsyncDisposable
         app.MapGet("/{route}", (string route, HttpRequest request) =>
         {
             if (Store(route) is not { } store) return Error(404);
+            var tenant = Tenant(request);
             lock (_lock)
             {
                 // Other query values filter on equal fields, e.g. roominstances?roomContainerId=X.
                 var filters = request.Query.Where(q => q.Key is not ("limit" or "continueToken")).ToList();
-                return Page(List(store).Where(i => InTenant(i, request) && filters.All(f => Str(i[f.Key]) == f.Value.ToString())).ToList(), request);
+                return Page(List(store).Where(i => InTenant(i, tenant) && filters.All(f => Str(i[f.Key]) == f.Value.ToString())).ToList(), request);
             }
         });
         app.MapGet("/{route}/{id}", (string route, string id, HttpRequest request) =>
         {
             if (Store(route) is not { } store) return Error(404);
-            lock (_lock) return List(store).FirstOrDefault(i => Str(i["id"]) == id && InTenant(i, request)) is { } item ? Results.Json(item) : Error(404);
+            var tenant = Tenant(request);
+            lock (_lock) return List(store).FirstOrDefault(i => Str(i["id"]) == id && InTenant(i, tenant)) is { } item ? Results.Json(item) : Error(404);
         });
         app.MapPost("/{route}", async (string route, HttpContext context) =>
         {
@@ -435,9 +438,10 @@ public sealed class CloudServerStandIn : IAsyncDisposable
         app.MapDelete("/{route}/{id}", (string route, string id, HttpRequest request) =>
         {
             if (Store(route) is not ("roomcontainers" or "roominstances") || Store(route) is not { } store) return Error(404);
+            var tenant = Tenant(request);
             lock (_lock)
             {
-                if (List(store).FirstOrDefault(i => Str(i["id"]) == id && InTenant(i, request)) is not { } item) return Error(404);
+                if (List(store).FirstOrDefault(i => Str(i["id"]) == id && InTenant(i, tenant)) is not { } item) return Error(404);
                 List(store).Remove(item);
                 if (store == "roomcontainers") List("roominstances").RemoveAll(i => Str(i["roomContainerId"]) == id);
                 return Results.Json(item);
@@ -530,7 +534,7 @@ public sealed class CloudServerStandIn : IAsyncDisposable
             ? organization : null);
 
     /// <summary>Items with no tenant are seen by every tenant.</summary>
-    private bool InTenant(JsonObject item, HttpRequest request) => Str(item["tenantId"]) is not { } tenant || tenant == Tenant(request);
+    private static bool InTenant(JsonObject item, string? tenant) => Str(item["tenantId"]) is not { } itemTenant || itemTenant == tenant;
 
     private static IResult OAuthError(string error) => Results.Json(new JsonObject { ["error"] = error }, statusCode: 400);
 
