@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Syvelio.Cloud;
 using Syvelio.CloudV2.Models;
 using Syvelio.Foundation;
+using Syvelio.Foundation.Observability;
 
 namespace Syvelio.Analytics;
 
@@ -38,7 +39,14 @@ public class AnalyticsService : IAnalyticsService
         {
             // The player's external id is used as the event name, with the current UTC time as the
             // enter time.
-            await PushPlayerEnterSession(deviceDetails.PlayerExternalId, online.RoomTitle, DateTime.UtcNow);
+            try
+            {
+                await PushPlayerEnterSession(deviceDetails.PlayerExternalId, online.RoomTitle, DateTime.UtcNow);
+            }
+            catch (Exception e)
+            {
+                Log.Write($"Failed to push EnterSession event: {e}", LogLevel.Error);
+            }
         }
     }
 
