@@ -180,7 +180,10 @@ namespace Syvelio.App.LoadingScreen
 			await PrewarmAllQuads();
 			_materialPrewarmerScene.Hide();
 			
-			State = FadeState.DonePrewarming;
+			if (State == FadeState.Prewarming)
+			{
+				State = FadeState.DonePrewarming;
+			}
 		}
 
 		private async Task PrewarmAllQuads()
