@@ -61,7 +61,14 @@ public class ActivityLogService : IActivityLogService
         {
             // The first entry goes out right away; after that one is sent every 15 seconds, plus
             // however long each request takes.
-            await LogPlayerSession();
+            try
+            {
+                await LogPlayerSession();
+            }
+            catch (Exception e)
+            {
+                Log.Write($"Failed to log player session: {e.Message}", LogLevel.Info);
+            }
             await Task.Delay(TimeSpan.FromSeconds(SessionLogIntervalSeconds), cancellationToken);
         }
     }
