@@ -82,9 +82,14 @@ namespace Syvelio.Cloud.Auth
 				throw new JsonException($"Could not deserialize UserAuthenticationResponse. Content was: {responseContent}");
 			}
 
-			// The whole set is replaced; fields missing from the new response are not carried over
-			// from the old one.
-			_currentCredentials = userAuthResponse.ToCredentials();
+			// The whole set is replaced; only a refresh token missing from the new response is
+			// carried over from the old one.
+			var newCredentials = userAuthResponse.ToCredentials();
+			if (string.IsNullOrWhiteSpace(newCredentials.RefreshToken))
+			{
+				newCredentials = newCredentials with { RefreshToken = _currentCredentials.RefreshToken };
+			}
+			_currentCredentials = newCredentials;
 		}
 
 		/// <inheritdoc/>
