@@ -58,6 +58,7 @@ public class ScenarioVersion
 	public int Version { get; set; }
 
 	[JsonPropertyName("scenarioType")]
+	[JsonInclude]
 	[JsonConverter(typeof(GracefulStringEnumConverter<ScenarioType>))]
 	private ScenarioType ScenarioType { get; set; }
 
@@ -71,6 +72,7 @@ public class ScenarioVersion
 	public string SceneUid { get; set; }
 
 	[JsonPropertyName("supportedPlatforms")]
+	[JsonInclude]
 	[JsonConverter(typeof(GracefulStringEnumListConverter<TargetPlatform>))]
 	private IList<TargetPlatform> SupportedPlatforms { get; set; } = new List<TargetPlatform>();
 
