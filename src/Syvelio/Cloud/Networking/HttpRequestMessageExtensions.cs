@@ -1,5 +1,6 @@
 using System;
 using System.Net.Http;
+using System.Net.Http.Headers;
 using System.Text;
 using System.Text.Json;
 using System.Web;
@@ -11,7 +12,10 @@ namespace Syvelio.Cloud.Networking
     {
         public static HttpRequestMessage WithJsonContentType(this HttpRequestMessage request)
         {
-            request.Headers.Add("Content-Type", "application/json");
+            if (request.Content != null)
+            {
+                request.Content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
+            }
 
             return request;
         }
