@@ -80,7 +80,7 @@ public partial class BaseDocumentViewerTrigger : Node3D
 
     private void RequestDespawn(FileTabContentContainer fileTabContentContainer)
     {
-        if (CurrentInteractable == null)
+        if (CurrentInteractable == null || !IsInstanceValid(CurrentInteractable))
         {
             return;
         }
