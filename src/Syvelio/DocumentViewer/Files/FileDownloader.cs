@@ -70,9 +70,9 @@ public class FileDownloader
         }
         catch (Exception e)
         {
-            // When an exception is logged here, neither callback fires, so IsDownloading remains
-            // true.
+            // When an exception is logged here, the failure callback fires and clears IsDownloading.
             Log.Write(e.ToString(), LogLevel.Error);
+            _onFail?.Invoke(fileItem);
         }
     }
 
