@@ -129,6 +129,7 @@ public partial class VideoPlayer : DocumentViewerUI
         }
 
         _playbackSlider.Value = value;
+        _videoStreamPlayer.SetStreamPosition(value);
     }
 
     /// <summary>
@@ -186,6 +187,7 @@ public partial class VideoPlayer : DocumentViewerUI
 
     private void SetPaused(bool paused)
     {
+        _videoStreamPlayer.SetPaused(paused);
         RpcId(1, MethodName.SetPausedRpc, paused);
     }
 
@@ -252,6 +254,9 @@ public partial class VideoPlayer : DocumentViewerUI
         if (!IsMultiplayerAuthority())
         {
             RpcId(1, MethodName.ToggleMuteRpc);
+            double current = _volumeSlider.Value;
+            _volumeSlider.Value = _videoStreamPlayer.Volume > 0 ? 0 : _previousVolume;
+            _previousVolume = current;
             return;
         }
 
