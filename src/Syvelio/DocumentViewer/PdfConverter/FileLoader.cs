@@ -45,10 +45,9 @@ public partial class FileLoader : Node
         {
             _documentViewerService.FileLoader = null;
         }
-        // PDFium is torn down before the converter is cancelled; a render already running on the
-        // thread pool can still be using the library at this point.
-        Pdfium.FPDF_DestroyLibrary();
+        // The converter is cancelled before PDFium is torn down.
         _pdfConverter?.Cancel();
+        Pdfium.FPDF_DestroyLibrary();
     }
 
     public Task<Texture2D?> UpdatePagesTextures(string path, int pageToLoad, Texture2D textureToLoad)
@@ -101,9 +100,15 @@ public partial class FileLoader : Node
         var tcs = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
         _queue.Enqueue(() =>
         {
-            // If func throws, the exception leaves the job and the returned task never completes.
-            var result = func();
-            tcs.TrySetResult(result);
+            try
+            {
+                var result = func();
+                tcs.TrySetResult(result);
+            }
+            catch (Exception ex)
+            {
+                tcs.TrySetException(ex);
+            }
             return Task.CompletedTask;
         });
 
@@ -116,8 +121,19 @@ public partial class FileLoader : Node
 
         _queue.Enqueue(async () =>
         {
-            var result = await func();
-            tcs.TrySetResult(result);
+            try
+            {
+                var result = await func();
+                tcs.TrySetResult(result);
+            }
+            catch (OperationCanceledException oce)
+            {
+                tcs.TrySetCanceled(oce.CancellationToken);
+            }
+            catch (Exception ex)
+            {
+                tcs.TrySetException(ex);
+            }
         });
 
         StartIfNeeded();
@@ -136,8 +152,8 @@ public partial class FileLoader : Node
     }
 
     /// <summary>
-    /// async void: an exception from a job escapes here after the finally block has reset the flag
-    /// and restarted any remaining work.
+    /// Jobs hand their exceptions to their own tasks; the finally block resets the flag and restarts
+    /// any remaining work.
     /// </summary>
     private async void ProcessQueue()
     {
