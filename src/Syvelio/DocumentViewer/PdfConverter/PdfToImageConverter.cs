@@ -136,6 +136,12 @@ public class PdfToImageConverter(Node node, Image image)
             return ImageTexture.CreateFromImage(_image);
         }
 
+        if (texture.GetWidth() != bitmapData.Width || texture.GetHeight() != bitmapData.Height)
+        {
+            texture.SetImage(_image);
+            return texture;
+        }
+
         texture.Update(_image);
         return texture;
     }
