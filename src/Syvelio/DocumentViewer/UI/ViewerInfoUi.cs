@@ -8,6 +8,7 @@ public partial class ViewerInfoUi : Control
 {
 	[Export] private Label _textLabel;
 	[Export] private Button _retryButton;
+	private Action _retryAction;
 	
 	public override void _Ready()
 	{
@@ -19,8 +20,13 @@ public partial class ViewerInfoUi : Control
 	{
 		if (IsInstanceValid(_retryButton))
 		{
-			// Each call adds another handler without removing earlier ones, so repeated calls make
-			// one press run every action passed so far.
+			// Each call replaces the handler added by the previous call, so one press runs only the
+			// latest action.
+			if (_retryAction != null)
+			{
+				_retryButton.ButtonDown -= _retryAction;
+			}
+			_retryAction = action;
 			_retryButton.ButtonDown += action;
 			_retryButton.Show();
 		}
