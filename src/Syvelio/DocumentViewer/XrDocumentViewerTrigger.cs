@@ -77,12 +77,12 @@ public partial class XrDocumentViewerTrigger : BaseDocumentViewerTrigger
         // is dropped before any hover bookkeeping.
         if (CheckFileTabContentContainerByPath(@event)) return;
 
-        // The first event that has no live container only locates and caches it; hover handling
-        // starts with the next event.
+        // An event that has no live container first locates and caches it; hover handling
+        // proceeds with the same event once a container is found.
         if (FileTabContentContainer is null || !IsInstanceValid(FileTabContentContainer))
         {
             FindFileTabContentContainer(@event);
-            return;
+            if (FileTabContentContainer is null || !IsInstanceValid(FileTabContentContainer)) return;
         }
 
         if (@event.EventType == XrPointerEvent.Type.Entered)
