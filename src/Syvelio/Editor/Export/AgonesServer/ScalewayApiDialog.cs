@@ -20,8 +20,7 @@ public partial class ScalewayApiDialog : AcceptDialog
     {
         _tcs = new TaskCompletionSource<string>();
         PopupCentered();
-        // Cancelling or closing the dialog never completes this task; only Confirmed sets a
-        // result.
+        // Confirmed sets a result; cancelling or closing the dialog cancels this task.
         return await _tcs.Task;
     }
 
@@ -83,6 +82,11 @@ public partial class ScalewayApiDialog : AcceptDialog
         {
             // The key is passed on as typed, so an empty string is possible.
             _tcs?.SetResult(secretKeyInput.Text);
+        };
+
+        Canceled += () =>
+        {
+            _tcs?.TrySetCanceled();
         };
     }
 }
