@@ -23,7 +23,7 @@ public static class PlacementTarget
             // and take the camera anchor's basis for its orientation.
             var pose = surfaceHit.TranslatedLocal(Vector3.Up * held.EstimatedSize * 0.5f);
             // Only the rotation is taken; the lifted surface position is kept.
-            pose.Basis = cameraAnchor.Basis;
+            pose.Basis = cameraAnchor.GlobalTransform.Basis;
             return pose;
         }
         // No surface: place it straight ahead along the anchor's -Z axis.
