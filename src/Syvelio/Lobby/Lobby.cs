@@ -90,10 +90,12 @@ public partial class Lobby : Node
 
     public override void _ExitTree()
     {
-        // Only the authentication events are detached, because this service can outlive the node.
+        // The authentication events and the tenant-change subscription are detached, because these
+        // services can outlive the node.
         // The UI events belong to the exported child.
         _cloudAuthentication.OnLogin -= OnLogin;
         _cloudAuthentication.OnLogout -= OnLogout;
+        _localPlayerSettings.Unsubscribe<string>(LocalPlayerSettingsKeys.SelectedTenantId, OnSelectedTenantChanged);
         _cancellation.Cancel();
     }
 
