@@ -164,7 +164,8 @@ public partial class UILogin : Control
             AssertionExceptionCustom.AssertNotNull(this, _deviceCodeHeader);
             _deviceCodeLabel.Text = string.Empty;
 
-            var loginData = await _cloudAuthentication.StartAuthenticateWithDeviceCode(_cancellation.Token);
+            var token = _cancellation.Token;
+            var loginData = await _cloudAuthentication.StartAuthenticateWithDeviceCode(token);
 
             if (!_cloudSettings.UseDeviceLoginFlow)
             {
@@ -181,7 +182,7 @@ public partial class UILogin : Control
             // Checked after the await because a refresh or exit tree may cancel the token while
             // the request is in flight; a stale code must not overwrite the label or the saved
             // key.
-            if (_cancellation.IsCancellationRequested)
+            if (token.IsCancellationRequested)
                 return;
 
             _deviceCodeLabel.Text = loginData.UserCode;
