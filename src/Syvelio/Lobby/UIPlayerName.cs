@@ -78,7 +78,7 @@ public partial class UIPlayerName : Control
     }
 
     /// <summary>
-    /// Async void: exceptions from the awaited calls are not caught here.
+    /// Async void: exceptions from the awaited calls are caught here and shown in the error label.
     /// </summary>
     private async void OnSavePressed()
     {
@@ -95,49 +95,56 @@ public partial class UIPlayerName : Control
         }
 
         var cancellationToken = CancellationToken.None;
-        // The service returns the name to store and a validity flag; an invalid name is still
-        // saved, and the flag only decides the popup at the end.
-        var (name, isValidName) = await _lmsService.GetDisplayNameAndValidityCheck(_usernameField.Text, cancellationToken);
-        // The raw field text goes out as the external id, while the service-returned name becomes
-        // the display name.
-        var externalId = _usernameField.Text;
+        try
+        {
+            // The service returns the name to store and a validity flag; an invalid name is still
+            // saved, and the flag only decides the popup at the end.
+            var (name, isValidName) = await _lmsService.GetDisplayNameAndValidityCheck(_usernameField.Text, cancellationToken);
+            // The raw field text goes out as the external id, while the service-returned name becomes
+            // the display name.
+            var externalId = _usernameField.Text;
 
-        // The device profile is fetched only as a precondition: its data is never used, but a
-        // failure here stops the save before any update.
-        var deviceDetailsResponse = await _cloudClient.Device.GetCurrentDeviceDetails(cancellationToken);
-        if (!deviceDetailsResponse.Succeeded || deviceDetailsResponse.Data == null)
-        {
-            OnDeviceProfileError?.Invoke(new Syvelio.CloudV2.Models.DeviceProfileException("Failed to get device profile"));
-            return;
+            // The device profile is fetched only as a precondition: its data is never used, but a
+            // failure here stops the save before any update.
+            var deviceDetailsResponse = await _cloudClient.Device.GetCurrentDeviceDetails(cancellationToken);
+            if (!deviceDetailsResponse.Succeeded || deviceDetailsResponse.Data == null)
+            {
+                OnDeviceProfileError?.Invoke(new Syvelio.CloudV2.Models.DeviceProfileException("Failed to get device profile"));
+                return;
+            }
+            var response = await _cloudClient.Device.UpdatePlayer(new UpdatePlayerRequest
+            {
+                Name = name,
+                ExternalId = externalId
+            }, cancellationToken);
+            // On failure the error message is assumed non-null and shown as is.
+            if (!response.Succeeded)
+            {
+                ShowErrorLabel(response.ErrorMessage!);
+                return;
+            }
+            if (response.Data == null)
+            {
+                ShowErrorLabel("No data available.");
+                return;
+            }
+            // Local state changes only after the cloud update succeeds with data, so a failed save
+            // leaves the stored name untouched.
+            _localPlayerInfoService.SetDeviceDetails(response.Data);
+            _localPlayerInfoService.SetName(name);
+            _localPlayerSettings.SetString("CustomName", name);
+            // Subscribers are told of the save before the popup check, so they run whether or not a
+            // popup follows.
+            SavePressed?.Invoke();
+            // The popup needs both the platform setting and a name the service flagged invalid.
+            if (_platformSettings.EnableShowPopupOnUsernameChangeIfLmsServiceIsInvalid && !isValidName)
+            {
+                UIDialogUtils.OnUsernameChangeIfLmsServiceIsInvalid();
+            }
         }
-        var response = await _cloudClient.Device.UpdatePlayer(new UpdatePlayerRequest
+        catch (System.Exception e)
         {
-            Name = name,
-            ExternalId = externalId
-        }, cancellationToken);
-        // On failure the error message is assumed non-null and shown as is.
-        if (!response.Succeeded)
-        {
-            ShowErrorLabel(response.ErrorMessage!);
-            return;
-        }
-        if (response.Data == null)
-        {
-            ShowErrorLabel("No data available.");
-            return;
-        }
-        // Local state changes only after the cloud update succeeds with data, so a failed save
-        // leaves the stored name untouched.
-        _localPlayerInfoService.SetDeviceDetails(response.Data);
-        _localPlayerInfoService.SetName(name);
-        _localPlayerSettings.SetString("CustomName", name);
-        // Subscribers are told of the save before the popup check, so they run whether or not a
-        // popup follows.
-        SavePressed?.Invoke();
-        // The popup needs both the platform setting and a name the service flagged invalid.
-        if (_platformSettings.EnableShowPopupOnUsernameChangeIfLmsServiceIsInvalid && !isValidName)
-        {
-            UIDialogUtils.OnUsernameChangeIfLmsServiceIsInvalid();
+            ShowErrorLabel(e.Message);
         }
     }
 
