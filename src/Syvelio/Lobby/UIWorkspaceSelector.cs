@@ -491,9 +491,9 @@ public partial class UIWorkspaceSelector : Control
             joinCode,
             () =>
             {
-                // Clearing the spawn group only when resuming the previous instance; joining a new
+                // Clearing the spawn group only when joining a new instance; resuming the previous
                 // instance leaves it untouched.
-                if (roomInstance != null)
+                if (roomInstance == null)
                 {
                     //  If they rejoin the container/game that they left mid-way through, then this spawn point will
                     // be set.
