@@ -133,7 +133,11 @@ public class AgonesGameServerSdkService : IGameServerSdkService
         {
             var gameServer = await _agonesSdk.GetGameServerAsync();
 
-            await AsyncUtils.WaitUntil(() => gameServer?.Status.Ports.Any(p => p.Name == portName) ?? false);
+            while (!(gameServer?.Status.Ports.Any(p => p.Name == portName) ?? false))
+            {
+                await Task.Delay(1000);
+                gameServer = await _agonesSdk.GetGameServerAsync();
+            }
 
             // Port_ is the container port, which is not necessarily the port advertised to
             // players.
