@@ -21,6 +21,14 @@ public partial class TeleportOrigin : Node
         _teleportService.OnValid += OnTeleportValid;
     }
 
+    public override void _Notification(int what)
+    {
+        base._Notification(what);
+
+        if (what == NotificationPredelete && _teleportService != null)
+            _teleportService.OnValid -= OnTeleportValid;
+    }
+
     /// <summary>
     /// With noOffset both origin and camera land exactly on the target; otherwise only the origin
     /// moves and the camera follows it.
