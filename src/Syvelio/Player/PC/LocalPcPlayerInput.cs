@@ -175,13 +175,13 @@ public partial class LocalPcPlayerInput : Node
 
         // Tab and M are read in _Input rather than _UnhandledInput, so the menus toggle even when
         // a focused control in an open menu would otherwise consume the key.
-        if (@event is InputEventKey { PhysicalKeycode: InGameMenu, Pressed: true })
+        if (@event is InputEventKey { PhysicalKeycode: InGameMenu, Pressed: true, Echo: false })
         {
             HandleInGameMenuKeyPressed();
             return;
         }
 
-        if (@event is InputEventKey { PhysicalKeycode: Map, Pressed: true })
+        if (@event is InputEventKey { PhysicalKeycode: Map, Pressed: true, Echo: false })
         {
             HandleInGameMenuKeyPressed(true);
             return;
@@ -697,7 +697,7 @@ public partial class LocalPcPlayerInput : Node
     {
         // Goes through the toggle path so the clipboard flag and sound follow; the validity check
         // covers the menu being freed during shutdown.
-        if (_inGameMenu is {Visible: true} && GodotObject.IsInstanceValid(_inGameMenu))
+        if (GodotObject.IsInstanceValid(_inGameMenu) && _inGameMenu is {Visible: true})
         {
             HandleInGameMenuKeyPressed();
         }
