@@ -48,10 +48,10 @@ namespace Syvelio.Player.PC
             var forwardAxis = (-nodeTransform.Z with { Y = 0 }).Normalized();
             float speedBoost = input.IsSprintKeyPressed ? input.SprintSpeedMultiplier : 1;
             var localVelocity = horizontalLeftAxis * HorizontalMoveStrength + verticalUpAxis * VerticalMoveStrength + forwardAxis * ForwardMoveStrength;
-            // LimitLength caps the combined vector at length 1 before sprint, so diagonal movement
-            // is no faster than one axis, e.g. right+forward at delta 0.016 gives length 0.016,
-            // not 0.0226.
-            localVelocity = localVelocity.LimitLength() * speedBoost;
+            // LimitLength caps the combined vector at length delta before sprint, so diagonal
+            // movement is no faster than one axis, e.g. right+forward at delta 0.016 gives length
+            // 0.016, not 0.0226.
+            localVelocity = localVelocity.LimitLength((float)delta) * speedBoost;
 
             return localVelocity;
         }
