@@ -61,7 +61,12 @@ public partial class SaveManager : Node3D
         _savedStatesResource.States = _savedStates;
 
         // Writes to a fixed path, overwriting whatever was stored there before.
-        ResourceSaver.Save(_savedStatesResource, "res://SavedData.tres");
+        Error saveError = ResourceSaver.Save(_savedStatesResource, "res://SavedData.tres");
+        if (saveError != Error.Ok)
+        {
+            Log.Write($"Could not save states: {saveError}", LogLevel.Error);
+            return;
+        }
         Log.Write("Saved Save States", LogLevel.Info);
     }
 
