@@ -323,8 +323,9 @@ public partial class Session : MultiplayerSpawner
         string appRunId)
     {
         InitServer(port);
-        if (!Multiplayer.HasMultiplayerPeer())
+        if (Multiplayer.MultiplayerPeer is not ENetMultiplayerPeer)
         {
+            EndSession(new SessionEndedReason.Error.FailedToInitializeMultiplayer());
             return;
         }
         
@@ -440,6 +441,12 @@ public partial class Session : MultiplayerSpawner
         int sender = Multiplayer.GetRemoteSenderId();
         if (!Multiplayer.IsServer())
         {
+            return;
+        }
+        
+        if (!_wasSceneLoadRequested && !ResourceLoader.Exists(scenarioScenePath, "PackedScene"))
+        {
+            Log.Write("Scenario scene not found: " + scenarioScenePath, LogLevel.Error);
             return;
         }
         
