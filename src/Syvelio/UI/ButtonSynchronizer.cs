@@ -27,7 +27,7 @@ public partial class ButtonSynchronizer : Node
 
   private void OnButtonPressed()
   {
-    if (_suppressForward)
+    if (_suppressForward || Multiplayer.IsServer())
       return;
     RpcId(1, MethodName.PressButton);
   }
