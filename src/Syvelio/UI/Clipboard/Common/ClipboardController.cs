@@ -47,9 +47,11 @@ public class ClipboardController
         {
             if (i == 0)
             {
+                _currentTab = tabs[i];
                 _currentTabContent =
                     tabs[i].TabContent.Instantiate<TabContentContainer>();
                 content.SetContent(_currentTabContent);
+                navigationController.SetVisibleButtons(_currentTabContent);
             }
 
             tabs[i].SetSelected(i == 0);
