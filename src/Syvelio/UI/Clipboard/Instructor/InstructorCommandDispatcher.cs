@@ -29,6 +29,7 @@ public partial class InstructorCommandDispatcher : Node
     {
 	    _instructorService.SummonAllRequested -= InstructorServiceOnSummonAllRequested;
 	    _instructorService.SummonDoneToDispatcher -= InstructorServiceOnSummonDone;
+	    _instructorService.MuteAllRequested -= InstructorServiceOnMuteAllRequested;
     }
 
     private void InstructorServiceOnSummonAllRequested(int requester)
