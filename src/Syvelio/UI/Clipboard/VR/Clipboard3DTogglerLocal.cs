@@ -46,6 +46,16 @@ public partial class Clipboard3DTogglerLocal : Node
         AppServiceLocator.Get<IAppEventService>().OnSessionEnded += OnServerDisconnected;    
     }
 
+    public override void _ExitTree()
+    {
+        if (_mapService != null)
+        {
+            _mapService.OnBeforeTeleported -= MapServiceOnBeforeTeleported;
+            AppServiceLocator.Get<IAppEventService>().OnSessionEnded -= OnServerDisconnected;
+            RequestReady();
+        }
+    }
+
     public override void _Process(double delta)
     {
         if (_isButtonPressed && IsInstanceValid(_instantiatedClipboard) && IsInstanceValid(_clipboardNode) && IsInstanceValid(_clipboardPivot) && _clipboardNode.IsVisible())
@@ -136,14 +146,16 @@ public partial class Clipboard3DTogglerLocal : Node
 
     private void MapServiceOnBeforeTeleported()
     {
-        if (_instantiatedClipboard == null)
+        if (_instantiatedClipboard == null || !IsInstanceValid(_instantiatedClipboard) || !_instantiatedClipboard.GetChild<Node3D>(0).IsVisible())
         {
             return;
         }
         
         // This reuses the press path with the hand the panel hangs from. A panel shown there then
         // takes the same-hand close branch.
+        bool wasButtonPressed = _isButtonPressed;
         OnButtonPressed(_instantiatedClipboard.GetParent() == _clipboardPivotLeft);
+        _isButtonPressed = wasButtonPressed;
     }
 
     private void OnServerDisconnected(SessionEndedReason endedReason)
