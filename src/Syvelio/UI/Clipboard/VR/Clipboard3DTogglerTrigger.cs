@@ -57,6 +57,16 @@ public partial class Clipboard3DTogglerTrigger : Node
         AppServiceLocator.Get<IAppEventService>().OnSessionEnded += OnServerDisconnected;
     }
 
+    public override void _ExitTree()
+    {
+        if (_mapService != null)
+        {
+            _mapService.OnBeforeTeleported -= MapServiceOnBeforeTeleported;
+            AppServiceLocator.Get<IAppEventService>().OnSessionEnded -= OnServerDisconnected;
+            RequestReady();
+        }
+    }
+
     /// <summary>
     /// Responsible for checking if user has pressed the designated button to show virtual clipboard.
     /// </summary>
@@ -242,7 +252,7 @@ public partial class Clipboard3DTogglerTrigger : Node
         Node3D instantiatedClipboard = _instantiatedClipboard;
         
         // Closes only an open, still-valid clipboard, through the same press path as a teleport.
-        if (instantiatedClipboard is { Visible: true } && GodotObject.IsInstanceValid(_instantiatedClipboard))
+        if (GodotObject.IsInstanceValid(instantiatedClipboard) && instantiatedClipboard.Visible)
         {
             OnButtonPressed(_instantiatedClipboard.GetParent() == _clipboardPivotLeft);
         }
