@@ -41,7 +41,7 @@ public partial class WorkOrderButton : ButtonInteraction
         }
 
         // An interactor without a player, or a player without a user id, activates nothing.
-        var userId = self.Interactor?.Player.UserId;
+        var userId = self.Interactor?.Player?.UserId;
         if (userId != null)
         {
             Rpc(MethodName.ActivateWorkOrderForUser, userId);
