@@ -70,6 +70,8 @@ namespace Syvelio.UI.Clipboard.WorkOrders
             {
                 _activatedWorkOrderIds[forUserId] = new Array<string> { workOrderId };
             }
+
+            HandleSynchronized();
         }
 
         /// <summary>
@@ -120,6 +122,8 @@ namespace Syvelio.UI.Clipboard.WorkOrders
             }
             else
                 _completedWorkOrderTaskIds[workOrderId] = new Array<string> { taskId };
+
+            HandleSynchronized();
         }
 
         /// <summary>
