@@ -52,7 +52,10 @@ public partial class WorkOrderTabContentContainer : Common.TabContentContainer
         // are.
         if (_localPlayerInfo.TryGetId(out string playerId))
         {
-            _workOrderService.TryGetActiveWorkOrders(playerId, out WorkOrderMetadata[] workOrders);
+            if (!_workOrderService.TryGetActiveWorkOrders(playerId, out WorkOrderMetadata[] workOrders) || workOrders == null)
+            {
+                workOrders = Array.Empty<WorkOrderMetadata>();
+            }
 
             // clean up pages for any removed work orders
             foreach (var instantiatedSection in _instantiatedSections)
