@@ -10,6 +10,7 @@ public partial class XrPointer : UiPointerBase
 {
 	[Export] private XrHandController _controller;
 	private XRController3D _activeController;
+	private bool _listensToLaserToggle;
 
 	protected override XrPointerEvent.DeviceType Device
 	{
@@ -44,6 +45,26 @@ public partial class XrPointer : UiPointerBase
 		_controller.ButtonPressed += (button) => { OnButtonPressed(button, _controller); };
 		_controller.ButtonReleased += OnButtonReleased;
 		AppServiceLocator.Get<IAppEventService>().OnToggleRemoteLaserPointer += OnToggleRemoteLaserPointer;
+		_listensToLaserToggle = true;
+	}
+
+	public override void _EnterTree()
+	{
+		base._EnterTree();
+		if (_listensToLaserToggle)
+		{
+			AppServiceLocator.Get<IAppEventService>().OnToggleRemoteLaserPointer += OnToggleRemoteLaserPointer;
+		}
+	}
+
+	public override void _ExitTree()
+	{
+		if (_listensToLaserToggle)
+		{
+			AppServiceLocator.Get<IAppEventService>().OnToggleRemoteLaserPointer -= OnToggleRemoteLaserPointer;
+		}
+
+		base._ExitTree();
 	}
 
 	public override void _Process(double delta)
