@@ -321,17 +321,18 @@ public partial class SyvelioDropdown : Control
 	public void AddItems(string[] scenariosArray)
 	{
 		AssertionExceptionCustom.AssertNotNull(this, _listContainer);
+		int firstNewIndex = _itemButtons.Length;
     
 		foreach (var scenarioName in scenariosArray)
 		{
 			AddItem(scenarioName);
 		}
 
-		// The item list is rebuilt from every child of the container, so items already present are
-		// included again.
+		// The item list is rebuilt from every child of the container; only the items added here get
+		// a handler, since those already present have one.
 		_itemButtons = _listContainer.GetChildrenOfType<SyvelioDropdownItem>();
     
-		for (int i = 0; i < _itemButtons.Length; i++)
+		for (int i = firstNewIndex; i < _itemButtons.Length; i++)
 		{
 			int index = i;
 			_itemButtons[i].Pressed += () => OnItemButtonPressed(index);
