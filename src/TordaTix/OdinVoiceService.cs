@@ -60,8 +60,11 @@ public class TordaTixService : ITordaTixService, IDisposable
         // Voice audio uses the engine's mix rate so peer streams play without resampling.
         _odinVoice.SampleRate = (int)Godot.AudioServer.GetMixRate();
 
-        // Handlers are added on every successful start and never removed, so a stop/start cycle
-        // raises each event twice.
+        // Handlers are removed before being added, so a stop/start cycle raises each event once.
+        _odinVoice.Events.RoomJoined -= OnRoomJoined;
+        _odinVoice.Events.RoomLeft -= OnRoomLeft;
+        _odinVoice.Events.MediaAdded -= OnMediaAdded;
+        _odinVoice.Events.MediaRemoved -= OnMediaRemoved;
         _odinVoice.Events.RoomJoined += OnRoomJoined;
         _odinVoice.Events.RoomLeft += OnRoomLeft;
         _odinVoice.Events.MediaAdded += OnMediaAdded;
@@ -175,12 +178,13 @@ public class TordaTixService : ITordaTixService, IDisposable
         // Each start replaces the token source, so a second start without a stop leaves the first
         // thread unreachable for cancellation.
         _voiceProcessingCts = new CancellationTokenSource();
+        var token = _voiceProcessingCts.Token;
         var thread = new Thread(() =>
         {
             // Raised priority keeps capture timing steady while the main thread is busy rendering.
             Thread.CurrentThread.Priority = ThreadPriority.AboveNormal;
 
-            while (!_voiceProcessingCts.Token.IsCancellationRequested)
+            while (!token.IsCancellationRequested)
             {
                 try
                 {
