@@ -33,6 +33,7 @@ public partial class StateMachineTraverser : Node
     
     private int _traversalCount;
     private readonly List<Transition> _transitions = new();
+    private readonly HashSet<State> _visitedStates = new();
     private List<State> _allStatesInStateMachine;
     private CancellationTokenSource _cancellation;
     public static Action OnTraversalDone;
@@ -209,6 +210,8 @@ public partial class StateMachineTraverser : Node
         // _transitions.
         await _cancellation.CancelAsync();
         _cancellation = new CancellationTokenSource();
+        _visitedStates.Clear();
+        _visitedStates.Add(currentState);
         return await CheckTransitionsInStateRecursive(_cancellation.Token, currentState);
     }
 
@@ -232,6 +235,7 @@ public partial class StateMachineTraverser : Node
                 _transitions.Add(transition);
                 return true;
             }
+            if (!_visitedStates.Add(transition.ToState)) continue;
             if (await CheckTransitionsInStateRecursive(cancellationToken, transition.ToState))
             {
                 Log.Write("Added transition: recursive");
