@@ -121,7 +121,7 @@ public partial class MontagePlade : Node3D
 
     private async void OnSocket(KomponentSocket komponentSocket, Komponent komponent)
     {
-        if (!Sockets.Contains(komponentSocket))
+        if (komponent == null || !Sockets.Contains(komponentSocket))
         {
             return;
         }
@@ -132,6 +132,11 @@ public partial class MontagePlade : Node3D
 
         // The next slot is created 100 ms later, on whatever thread resumes the await.
         await Task.Delay(100);
+        if (!Sockets.Contains(komponentSocket))
+        {
+            return;
+        }
+
         CreateSocket();
         komponent.SetWireSocketsActivation(true);
         OnMontagePladeUpdated?.Invoke();
@@ -149,6 +154,10 @@ public partial class MontagePlade : Node3D
         // The emptied slot is removed; the slot that is still free gets moved into the gap by
         // UpdateCurrentSocket below.
         DestroySocket(komponentSocket);
+        if (_currentSocket == komponentSocket)
+        {
+            CreateSocket();
+        }
 
         if (_heldInteractable == null)
         {
