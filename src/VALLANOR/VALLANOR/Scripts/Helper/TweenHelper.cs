@@ -10,6 +10,7 @@ public static class TweenHelper
     public static void FlashLabel(this Label label, Color originalFontColor = default, float repeats = 1)
     {
         Color flashColor = Colors.Green;
+        Color originalModulate = label.Modulate;
         // Get original font color of text
         if (originalFontColor == default) originalFontColor = label.GetThemeColor("font_color");
         
@@ -29,6 +30,10 @@ public static class TweenHelper
         }
         
         // Set the text back to its original color
-        tween.TweenCallback(Callable.From(() => label.AddThemeColorOverride("font_color", originalFontColor)));
+        tween.TweenCallback(Callable.From(() =>
+        {
+            label.Modulate = originalModulate;
+            label.AddThemeColorOverride("font_color", originalFontColor);
+        }));
     }
 }
