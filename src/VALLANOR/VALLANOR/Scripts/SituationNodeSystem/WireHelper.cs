@@ -48,11 +48,13 @@ public static class WireHelper
                 {
                     colorOfCurrentPath = currentColor;
                     s += $"(ShortCircuit)";
+                    current = next;
                     continue;
                 }
                 var resistanceBetweenTwoConnectedOutlets = current.ResistanceBetweenTwoConnectedOutlets(next);
                 resistanceTemp += resistanceBetweenTwoConnectedOutlets;
                 s += $"({resistanceBetweenTwoConnectedOutlets}){next}";
+                current = next;
             }
             GD.Print(s);
         }
