@@ -71,6 +71,7 @@ public partial class WireTester : Node
     public bool TryDoMeasurement()
     {
         bool endFound = false;
+        bool secondEndFound = false;
 
         foreach (Probe probe in _installationTester.CurrentProcedureProbes)
         {
@@ -87,6 +88,7 @@ public partial class WireTester : Node
                     }
                     else
                     {
+                        secondEndFound = true;
                         PointB = wireEnds.First();
                     }
                 }
@@ -97,8 +99,12 @@ public partial class WireTester : Node
             }
         }
 
-        // If fewer than two sockets held a wire end, PointA or PointB keeps its value from an
-        // earlier measurement.
+        // Without wire ends in at least two sockets there is nothing to measure between.
+        if (!secondEndFound)
+        {
+            return false;
+        }
+
         DoMeasurement();
 
         return true;
