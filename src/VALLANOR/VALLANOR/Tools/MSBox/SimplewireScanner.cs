@@ -198,12 +198,17 @@ public partial class SimplewireScanner : Node3D, ISynchronizable
 				_hovers.RemoveAt(i);
 			}
 		}
-		// The current hover is only cleared once no hovered surface remains, and it is not
-		// switched to an earlier remaining surface.
+		// The current hover is cleared once no hovered surface remains; if the left surface was the
+		// current one, it switches to the latest remaining surface.
 		if (_hovers.Count == 0)
 		{
 			_currentHover = null;
 			_startTimeOfCurrentHover = uint.MaxValue;
+		}
+		else if (_currentHover == surface)
+		{
+			_currentHover = _hovers[_hovers.Count - 1] as SimplewireScannerTarget;
+			_startTimeOfCurrentHover = Time.GetTicksMsec();
 		}
 		
 		if (!CanScan)
