@@ -13,8 +13,8 @@ public partial class SimplewireScannerScreen : Control
 	[Export] private SimplewireScannerLine[] _lines = null!;
 
 	/// <summary>
-	/// Slot i on the screen shows the output _lineMap[i]. Entries are only ever added, and
-	/// ResetText leaves this list as it is.
+	/// Slot i on the screen shows the output _lineMap[i]. Entries are added one at a time, and
+	/// ResetText clears this list.
 	/// </summary>
 	private readonly List<int> _lineMap = new();
 
@@ -29,6 +29,7 @@ public partial class SimplewireScannerScreen : Control
 	public void ResetText()
 	{
 		_title.SetLineContent("", "", new Color());
+		_lineMap.Clear();
 
 		foreach (SimplewireScannerLine line in _lines)
 		{
