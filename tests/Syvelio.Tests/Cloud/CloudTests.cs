@@ -9,6 +9,7 @@ using Syvelio.Analytics;
 using Syvelio.Cloud;
 using Syvelio.Cloud.Models;
 using Syvelio.Cloud.Models.Base;
+using Syvelio.Cloud.Networking;
 using Syvelio.Cloud.Utilities;
 using Syvelio.CloudV2.Auth;
 using Syvelio.CloudV2.Models;
@@ -127,6 +128,36 @@ public class CloudTests : IAsyncLifetime
         Assert.False(await auth.TryLoginWithSavedCredentials(default));
         Assert.False(auth.IsLoggedIn);
         Assert.Empty(_host.Server.Items("checkins"));
+    }
+
+    [Fact]
+    public async Task RefreshAnsweredWithoutARefreshTokenKeepsTheOldOne()
+    {
+        var idToken = CloudServerStandIn.IdToken("user-1", "Ada", DateTimeOffset.UtcNow.AddHours(1));
+        var tokenRoute = new TokenRoute($"{{\"id_token\":\"{idToken}\",\"expires_in\":3600}}");
+        var credentials = new Syvelio.Cloud.Auth.RefreshableCloudCredentials(new TestPlatformSettings(), _host.Settings(false),
+            new Syvelio.Cloud.Auth.CloudCredentials { IdToken = idToken, RefreshToken = "refresh-1" }, tokenRoute);
+
+        await credentials.Refresh(default);
+        await credentials.Refresh(default);
+
+        Assert.Equal(2, tokenRoute.RefreshTokensSent.Count);
+        Assert.All(tokenRoute.RefreshTokensSent, sent => Assert.Equal("refresh-1", sent));
+    }
+
+    /// <summary>
+    /// A token route that answers every refresh with the same body, keeping the refresh tokens it was sent.
+    /// </summary>
+    private sealed class TokenRoute(string answer) : IHttpClient
+    {
+        public readonly List<string> RefreshTokensSent = new();
+
+        public async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+        {
+            var form = System.Web.HttpUtility.ParseQueryString(await request.Content!.ReadAsStringAsync(cancellationToken));
+            RefreshTokensSent.Add(form["refresh_token"]!);
+            return new HttpResponseMessage(System.Net.HttpStatusCode.OK) { Content = new StringContent(answer) };
+        }
     }
 
     [Fact]
@@ -249,6 +280,19 @@ public class CloudTests : IAsyncLifetime
         var properties = JsonNode.Parse((string)pushed["properties"]!)!;
         Assert.Equal("Morning class", (string?)properties["sessionName"]);
         Assert.Equal("learner-7", (string?)properties["name"]);
+    }
+
+    [Fact]
+    public async Task EnteringAnOnlineSessionWithoutAnAnalyticsEndpointStillJoins()
+    {
+        var (_, client) = await _host.LoggedInV1();
+        _host.PlayerInfo.SetDeviceDetails(new DeviceDetails { PlayerExternalId = "learner-7" });
+        _ = new AnalyticsService(client, _host.PlayerInfo);
+
+        _host.PlayerInfo.NotifyLocalPlayerJoinSession(Online("room-9"));
+
+        Assert.Null(client.Analytics);
+        Assert.Contains(RecordingConsole.Instance.Lines, line => line.StartsWith("error: Failed to push EnterSession event"));
     }
 
     [Fact]
