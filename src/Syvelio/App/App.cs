@@ -137,7 +137,7 @@ public partial class App : Node, IAppLoadingScreen
 
         // The host joins its own listen server on localhost:5555. CreateSessionNode also attaches
         // a LAN announcer to the session.
-        FadeOutAndJoinSession(scenarioPath, "localhost", 5555, SessionMode.LanHost(sessionTitle));
+        FadeOutAndJoinSession(scenarioPath, "localhost", LanHelper.GamePort, SessionMode.LanHost(sessionTitle));
     }
 
     private void JoinLanSession(string creatorIp, string scenarioPath)
@@ -153,8 +153,8 @@ public partial class App : Node, IAppLoadingScreen
             _localPlayerInfoService.SetName("Player");
 
         // Port 5556 matches the port the LAN host uses for its cross-room listen server.
-        ServerInfo server = new ServerInfo(creatorIp, 5556);
-        FadeOutAndJoinSession(scenarioPath, creatorIp, 5555, SessionMode.Direct("Default", server));
+        ServerInfo server = new ServerInfo(creatorIp, LanHelper.CrossRoomPort);
+        FadeOutAndJoinSession(scenarioPath, creatorIp, LanHelper.GamePort, SessionMode.Direct("Default", server));
     }
 
     public override void _ExitTree()
@@ -744,7 +744,7 @@ public partial class App : Node, IAppLoadingScreen
             case SessionModeLanHost:
                 // The LAN host serves cross-room traffic on 5556. JoinLanSession connects clients
                 // to that same port.
-                crossRoomSession.InitListenServerHost(5556);
+                crossRoomSession.InitListenServerHost(LanHelper.CrossRoomPort);
                 break;
 
             case SessionModeOffline:
@@ -1231,10 +1231,10 @@ public partial class App : Node, IAppLoadingScreen
     /// Alpha 1 is fully black. At speed 2 a full fade takes about half a second, assuming speed is
     /// alpha per second.
     /// </summary>
-    public async Task FadeToBlack(float targetAlpha = 1f, float fadeSpeed = 2f) =>
+    public async Task FadeToBlack(float targetAlpha = 1f, float fadeSpeed = IAppLoadingScreen.DefaultFadeSpeed) =>
         await _appLoadingScreen.StartFade(targetAlpha, fadeSpeed, true);
 
-    public async Task FinishFade(float startAlpha = 1f, float fadeSpeed = 2f) =>
+    public async Task FinishFade(float startAlpha = 1f, float fadeSpeed = IAppLoadingScreen.DefaultFadeSpeed) =>
         await _appLoadingScreen.FinishFade(startAlpha, fadeSpeed);
 
     public void SkipToBlackIfNeeded() =>

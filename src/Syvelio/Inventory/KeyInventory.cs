@@ -41,7 +41,7 @@ public partial class KeyInventory : BaseInventory
             {
                 // Key1 through Key9 are consecutive keycodes starting at 49, so Key1 maps to slot
                 // 0 and Key9 to slot 8.
-                TrySetKeyInventoryCurrentIndex((int)eventKey.PhysicalKeycode-49);
+                TrySetKeyInventoryCurrentIndex((int)key - (int)Key.Key1);
             }
         }
     }

@@ -35,7 +35,7 @@ public partial class LanWorkspaceCard : PanelContainer
         
         _title.Text = title;
         // The maximum player count shown is always 10.
-        _playerCount.Text = $"{playerCount} of {10}";
+        _playerCount.Text = $"{playerCount} of {Foundation.Constants.MaxPlayersPerSession}";
         _date.Text = date;
         _creator.Text = creatorName;
         // The join code label shows the scene name.

@@ -62,7 +62,7 @@ public partial class WorkspaceCard : PanelContainer
 
         _title.Text = title;
         // The maximum is fixed at 10 whatever the session allows, so five players shows "5 of 10".
-        _playerCount.Text = $"{playerCount} of {10}";
+        _playerCount.Text = $"{playerCount} of {Foundation.Constants.MaxPlayersPerSession}";
         _date.Text = date;
         _scenarioName.Text = scenarioName;
         _creator.Text = creatorName;

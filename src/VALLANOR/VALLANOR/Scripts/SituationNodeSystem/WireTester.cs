@@ -139,9 +139,8 @@ public partial class WireTester : Node
         
         (Outlet, WireEnd.WireColor, WireEnd.WireColor) shortCircuitWire = _shortCircuitExercise.SelectedWire;
 
-        // When PointA has no next situation, -1 is cast to Outlet and appears in the log as a
-        // plain number.
-        Outlet targetedOutlet = (Outlet)((int?)PointA.NextSituation?.OutletId ?? -1);
+        // When PointA has no next situation, the log shows Outlet.None as the target.
+        Outlet targetedOutlet = PointA.NextSituation?.OutletId ?? Outlet.None;
         string formatHere = $"{PointA.Situation.OutletId}>{targetedOutlet} {PointA.Color}>{PointB.Color} via {WireEnd.ShortCircuitConnectionSingleton.Situation.OutletId}/{WireEnd.ShortCircuitConnectionSingleton.NextSituation.OutletId}({shortCircuitWire.Item2}/{shortCircuitWire.Item3})";
         Log.Write("Desired connection: " + formatHere, LogLevel.Info, LogContext.None);
         Log.Write($"Result: {success} Resistance: {resistance}", LogLevel.Info, LogContext.None);
