@@ -7,6 +7,7 @@ using Syvelio.Foundation.DependencyInversion.Services;
 using Syvelio.Interaction.InteractionAreas;
 using Syvelio.Interaction.Tooltips;
 using Syvelio.Synchronisation;
+using Syvelio.Physics;
 
 namespace Syvelio.Interaction.Common
 {
@@ -111,7 +112,7 @@ namespace Syvelio.Interaction.Common
             base._EnterTree();
 
             // Adds physics layer 11 (bit 10) on top of the layers set in the scene.
-            CollisionLayer |= (1 << 10);
+            CollisionLayer |= Layers.Interactable;
         }
 
         public override void _Ready()

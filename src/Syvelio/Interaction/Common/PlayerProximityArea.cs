@@ -1,5 +1,6 @@
 using Godot;
 using Syvelio.Player.Common;
+using Syvelio.Physics;
 
 namespace Syvelio.Interaction.Common;
 
@@ -10,7 +11,7 @@ public partial class PlayerProximityArea : BaseProximityArea3D
     public override void _EnterTree()
     {
         base._EnterTree();
-        CollisionMask |= 16777216u;
+        CollisionMask |= Layers.Player;
     }
 
     public override void _Ready()

@@ -3,6 +3,7 @@ using System.Linq;
 using Godot.Collections;
 using Syvelio.Interaction.Common;
 using System.Collections.Generic;
+using Syvelio.Physics;
 
 namespace Syvelio.Interaction.InteractionAreas;
 
@@ -40,8 +41,8 @@ public partial class ProximityArea3D : BaseProximityArea3D
 
         // OR keeps any layers set in the editor and adds this layer and mask bit instead of
         // replacing them.
-        CollisionLayer |= 2048u;
-        CollisionMask |= 1024u;
+        CollisionLayer |= Layers.InteractionArea;
+        CollisionMask |= Layers.Interactable;
     }
 
 

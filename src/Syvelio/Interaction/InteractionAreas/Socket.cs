@@ -12,6 +12,7 @@ using Syvelio.Player.Common;
 using Syvelio.Scenario;
 using Syvelio.Synchronisation;
 using Syvelio.Utilities;
+using Syvelio.Physics;
 
 /// <summary>
 /// Area that interactables can be socketed into. A socketed interactable is constrained
@@ -72,7 +73,7 @@ public partial class Socket : ProximityArea3D, IConstraint
         DecrementProcessPriorityInAncestors(this);
         // Sets bit 16, which is collision layer 17. The OR leaves any layers set in the editor
         // intact.
-        CollisionLayer |= 1u << 16; //Activate layer 17 in this scene - signifying 'Socket'
+        CollisionLayer |= Layers.SocketableArea; //Activate layer 17 in this scene - signifying 'Socket'
         // Only the server keeps interactables' NearbySockets lists, so only the server subscribes
         // to the proximity events.
         if (Multiplayer.IsServer())

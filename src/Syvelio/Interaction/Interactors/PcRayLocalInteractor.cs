@@ -4,6 +4,7 @@ using Godot;
 using Godot.Collections;
 using Syvelio.Interaction.Common;
 using Syvelio.Interaction.InteractionAreas;
+using Syvelio.Physics;
 
 namespace Syvelio.Interaction.Interactors;
 
@@ -32,7 +33,7 @@ public partial class PcRayLocalInteractor : LocalInteractor
     public override bool TryGetInteractable(out Interactable? interactable, out Vector3 hitPosition)
     {
         var found = TryIntersectRay<Interactable>(
-            BuildQuery(collisionMask: 1024, RayLength),
+            BuildQuery(collisionMask: Layers.Interactable, RayLength),
             (candidate, _) => candidate.Enabled,
             out var result);
 
@@ -58,7 +59,7 @@ public partial class PcRayLocalInteractor : LocalInteractor
     /// </summary>
     private bool IsOccludedByCloserUi(Vector3 interactableHit)
     {
-        var uiQuery = BuildQuery(collisionMask: 5242880, RayLength);
+        var uiQuery = BuildQuery(collisionMask: Layers.UI | Layers.Pointable, RayLength);
         // Areas are excluded so that only UI bodies can block, not trigger volumes on those
         // layers.
         uiQuery.CollideWithAreas = false;
@@ -80,7 +81,7 @@ public partial class PcRayLocalInteractor : LocalInteractor
         // groups never match.
         var interactableGroups = ((Node) interactable).GetGroups();
         var found = TryIntersectRay<Socket>(
-            BuildQuery(collisionMask: 65536, RayLength),
+            BuildQuery(collisionMask: Layers.SocketableArea, RayLength),
             (candidate, _) => candidate.Enabled
                 && !candidate.HasSocketedInteractable
                 && candidate.Active
@@ -99,7 +100,7 @@ public partial class PcRayLocalInteractor : LocalInteractor
     public bool TryGetSurfaceUnderCursor(float rayLength, out Transform3D hit)
     {
         var query = BuildQuery(
-            collisionMask: 67109632,
+            collisionMask: Layers.GrabPlacementSurface | Layers.LocomotionBlocker | Layers.LocomotionTarget,
             rayLength);
 
         // Every node type is accepted, so the first collider hit is the one returned.

@@ -5,6 +5,7 @@ using Syvelio.Interaction.Common;
 using Syvelio.Interaction.Drivers;
 using Syvelio.Interaction.Drivers.Kit;
 using Syvelio.Player.VR;
+using Syvelio.Physics;
 
 
 namespace Syvelio.Interaction.Interactors;
@@ -254,7 +255,7 @@ public partial class XrDirectLocalInteractor : LocalInteractor
             Shape = shape,
             CollideWithAreas = true,
             Transform = Transform3D.Identity.Translated(GlobalPosition),
-            CollisionMask = 1024u,
+            CollisionMask = Layers.Interactable,
         };
 
         // At most 32 overlaps are returned; beyond that some candidates may never be seen, so the

@@ -1,5 +1,6 @@
 using Godot;
 using Syvelio.Foundation.Debug;
+using Syvelio.Physics;
 
 namespace Syvelio.Player.Common;
 
@@ -12,7 +13,7 @@ public partial class PlayerCollider : Area3D
         base._Ready();
         AssertionExceptionCustom.AssertNotNull(this, _player);
         // Adds one collision layer bit and keeps any layers already set in the scene.
-        CollisionLayer |= 0x01000000;
+        CollisionLayer |= Layers.Player;
     }
 
     public RemotePlayer GetRemotePlayer()

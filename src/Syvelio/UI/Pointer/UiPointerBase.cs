@@ -1,5 +1,6 @@
 using Godot;
 using Godot.Collections;
+using Syvelio.Physics;
 
 namespace Syvelio.UI.Pointer
 {
@@ -543,7 +544,7 @@ namespace Syvelio.UI.Pointer
             {
                 // Bit 10 marks physics layer 11, counting from 1. Any collider on that layer
                 // counts as an occluder.
-                return (obj.CollisionLayer & (uint) (1 << 10)) != 0;
+                return (obj.CollisionLayer & Layers.Interactable) != 0;
             }
 
             return false;

@@ -2,6 +2,7 @@ using Godot;
 using Syvelio.Interaction.Common;
 using Syvelio.Interaction.Interactors;
 using Syvelio.Interaction.InteractionAreas;
+using Syvelio.Physics;
 
 namespace Syvelio.Interaction.Drivers.Kit;
 
@@ -42,7 +43,7 @@ public static class AtSideAnchor
         var probeQuery = PhysicsRayQueryParameters3D.Create(cameraPosition, atSideAnchor.Origin);
         // Areas block the ray too, not only physics bodies.
         probeQuery.CollideWithAreas = true;
-        probeQuery.CollisionMask = 67109632u;
+        probeQuery.CollisionMask = Layers.GrabPlacementSurface | Layers.LocomotionBlocker | Layers.LocomotionTarget;
         var hit = cameraAnchor.GetWorld3D().DirectSpaceState.IntersectRay(probeQuery);
         if (hit.Count == 0)
         {

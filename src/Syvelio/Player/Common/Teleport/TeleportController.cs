@@ -5,6 +5,7 @@ using Syvelio.Foundation.DependencyInversion.Services;
 using Syvelio.Graphics.LineRenderer;
 using System.Collections.Generic;
 using System.Linq;
+using Syvelio.Physics;
 namespace Syvelio.Player.Common.Teleport
 {
     public partial class TeleportController : Node3D
@@ -23,7 +24,7 @@ namespace Syvelio.Player.Common.Teleport
         /// Layers 9 and 10 in Godot's one-based numbering, so the arc only hits those layers; layer
         /// 9 is the one IsTeleportSurface accepts.
         /// </summary>
-        [Export(PropertyHint.Layers3DPhysics)] private uint _arcCollisionMask = 0b11_0000_0000;
+        [Export(PropertyHint.Layers3DPhysics)] private uint _arcCollisionMask = Layers.LocomotionTarget | Layers.LocomotionBlocker;
 
         private ITeleportService _teleportService = default!;
         private Sounds.ISoundEffectService _soundEffectService = default!;
@@ -214,7 +215,7 @@ namespace Syvelio.Player.Common.Teleport
         /// Bit 8 is physics layer 9, one of the two layers in the default arc mask.
         /// </summary>
         private static bool IsTeleportSurface(CollisionObject3D collider)
-            => (collider.CollisionLayer & (1 << 8)) != 0;
+            => (collider.CollisionLayer & Layers.LocomotionTarget) != 0;
 
         private static bool ArePointsEqual(Array<Vector3> a, Array<Vector3> b)
         {
