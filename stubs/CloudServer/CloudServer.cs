@@ -480,7 +480,7 @@ public sealed class CloudServerStandIn : IAsyncDisposable
                 }
                 Add(collection, item);
             }
-            return Results.Json(new JsonArray(items.Select(i => (JsonNode)i.DeepClone()).ToArray()));
+            return Results.Json(new JsonArray(items.Select(i => i.DeepClone()).ToArray()));
         });
         app.MapGet("/stub/{collection}", (string collection) => Results.Json(new JsonArray(Items(collection).Select(i => (JsonNode)i).ToArray())));
         app.MapGet("/stub/raw/{id}", (string id) =>
@@ -602,7 +602,7 @@ public sealed class CloudServerStandIn : IAsyncDisposable
     {
         var limit = int.TryParse(request.Query["limit"], out var l) && l > 0 ? l : int.MaxValue;
         var offset = int.TryParse(request.Query["continueToken"], out var o) ? o : 0;
-        var page = items.Skip(offset).Take(limit).Select(i => (JsonNode)i.DeepClone()).ToArray();
+        var page = items.Skip(offset).Take(limit).Select(i => i.DeepClone()).ToArray();
         var next = offset + page.Length < items.Count ? (offset + page.Length).ToString() : null;
         return Results.Json(new JsonObject
             { ["continueToken"] = next, ["count"] = page.Length, ["totalCount"] = items.Count, ["items"] = new JsonArray(page) });

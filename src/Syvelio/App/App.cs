@@ -463,9 +463,8 @@ public partial class App : Node, IAppLoadingScreen
             {
                 if (error is SessionEndedReason.Error.Unknown unknown)
                 {
-                    Exception exception = unknown.Exception;
                     Log.Write(
-                        $"Session ended due to an unknown error: {exception}",
+                        $"Session ended due to an unknown error: {unknown.Exception}",
                         LogLevel.Error
                     );
                 }

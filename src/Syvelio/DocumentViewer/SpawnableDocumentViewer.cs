@@ -106,11 +106,9 @@ public partial class SpawnableDocumentViewer : Node
     {
         _documentViewerUi.SetNotAvailable();
 
-        var lib = _documentViewerService;
-        if (lib is { FileLibrary: not null })
+        if (_documentViewerService is { FileLibrary: not null })
         {
-            var library = _documentViewerService.FileLibrary;
-            library.OnFileLibraryLoad -= Init;
+            _documentViewerService.FileLibrary.OnFileLibraryLoad -= Init;
         }
 
         // Without a local player the panel stays marked not available and never subscribes to the

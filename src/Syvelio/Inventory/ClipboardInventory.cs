@@ -180,9 +180,7 @@ public partial class ClipboardInventory : BaseInventory
 			return inventoryItemData;
 		}
 
-		var itemData = ResourceLoader.Load<InventoryItemData>(resourcePath);
-
-		return itemData;
+		return ResourceLoader.Load<InventoryItemData>(resourcePath);
 	}
 
 	private void PopulateItemSlotControls()

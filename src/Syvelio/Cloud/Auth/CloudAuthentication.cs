@@ -288,9 +288,7 @@ namespace Syvelio.Cloud.Auth
 
 				// Any non-success status is parsed as an OAuth error body; a body of another shape
 				// can throw here.
-				var pollStatus = HandleDeviceCodePollFail(responseContent);
-
-				if (pollStatus)
+				if (HandleDeviceCodePollFail(responseContent))
 				{
 					break;
 				}

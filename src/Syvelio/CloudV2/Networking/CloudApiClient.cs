@@ -156,7 +156,7 @@ public class CloudApiClient : ICloudApiClient
     /* Helpers */
 
     private async Task<string> GetDeviceAccessToken(CancellationToken cancellationToken)
-        => ((Syvelio.CloudV2.Auth.DeviceCredentials)(object)await Auth.GetCredentials(cancellationToken)).AccessToken;
+        => ((Syvelio.CloudV2.Auth.DeviceCredentials)await Auth.GetCredentials(cancellationToken)).AccessToken;
 
     /// <summary>
     /// Turns any HTTP reply into a response object. Only the reads and the credential lookup can

@@ -164,22 +164,19 @@ namespace Syvelio.Interaction.Common
                     return MaxAxis(scale * boxShape.Size);
                 case CapsuleShape3D capsuleShape:
                 {
-                    var scaleCopy = scale;
                     // Uses the radius, not the diameter, for the horizontal extent, and compares
                     // it with the scaled height.
-                    return Mathf.Max(capsuleShape.Radius * Mathf.Max(scaleCopy.X, scaleCopy.Z),
-                        capsuleShape.Height * scaleCopy.Y);
+                    return Mathf.Max(capsuleShape.Radius * Mathf.Max(scale.X, scale.Z),
+                        capsuleShape.Height * scale.Y);
                 }
                 case CylinderShape3D cylinderShape:
                 {
-                    var scaleCopy = scale;
-                    return Mathf.Max(cylinderShape.Radius * Mathf.Max(scaleCopy.X, scaleCopy.Z),
-                        cylinderShape.Height * scaleCopy.Y);
+                    return Mathf.Max(cylinderShape.Radius * Mathf.Max(scale.X, scale.Z),
+                        cylinderShape.Height * scale.Y);
                 }
                 case SphereShape3D sphereShape:
                 {
-                    var scaleCopy = scale;
-                    return sphereShape.Radius * 2f * MaxAxis(scaleCopy);
+                    return sphereShape.Radius * 2f * MaxAxis(scale);
                 }
                 default:
                     return 0f;

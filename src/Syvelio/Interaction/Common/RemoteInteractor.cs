@@ -108,8 +108,7 @@ public abstract partial class RemoteInteractor : Node3D
 
         if (currentRequest is not null)
         {
-            var nodePath = currentRequest;
-            var node = GetTree().Root.GetNodeOrNull<Interactable>(nodePath);
+            var node = GetTree().Root.GetNodeOrNull<Interactable>(currentRequest);
 
             if (node != null && node.Enabled && node.Interactor != this)
             {

@@ -31,9 +31,7 @@ public sealed class VrTriggerableDriver : IInteractionDriver
     {
         get
         {
-            var tooltips = _carry.DesiredTooltips;
-
-            return tooltips;
+            return _carry.DesiredTooltips;
         }
     }
 
@@ -61,8 +59,6 @@ public sealed class VrTriggerableDriver : IInteractionDriver
             return true;
         }
 
-        var interactionDriverOnInput = _carry.OnInput(action, pressed);
-        
-        return interactionDriverOnInput;
+        return _carry.OnInput(action, pressed);
     }
 }

@@ -79,13 +79,13 @@ public partial class PcRayLocalInteractor : LocalInteractor
     {
         // A socket matches when it shares at least one group with the interactable; empty socket
         // groups never match.
-        var interactableGroups = ((Node) interactable).GetGroups();
+        var interactableGroups = interactable.GetGroups();
         var found = TryIntersectRay<Socket>(
             BuildQuery(collisionMask: Layers.SocketableArea, RayLength),
             (candidate, _) => candidate.Enabled
                 && !candidate.HasSocketedInteractable
                 && candidate.Active
-                && ((Node) candidate).GetGroups().Intersect(interactableGroups).Any(),
+                && candidate.GetGroups().Intersect(interactableGroups).Any(),
             out var result);
 
         socket = found ? (Socket)result!["collider"].AsGodotObject() : null;

@@ -302,7 +302,6 @@ public partial class LocalPcPlayerInput : Node
         {
             currentHoverCarryTooltips = PcGrabDriver.GenericGrabbableHoverTooltips;
         }
-        var hoverCarryActionTooltips = currentHoverCarryTooltips;
         
         var currentHoverDriveTooltips = _pcRayLocal.CurrentHover?.Interaction is DriveInteraction ? PcDriveDriver.GenericDriveHoverTooltips : null;
          // While a placing carry driver is placing, hover hints for drive and manipulation are
@@ -314,7 +313,7 @@ public partial class LocalPcPlayerInput : Node
          // Precedence: hovered manipulation hints, then carry or grabbable hints, then drive
          // hints, then movement override hints.
          DesiredActionTooltips = new ActionTooltipsWithFallback(hoverManipulationTooltips,
-             new ActionTooltipsWithFallback(hoverCarryActionTooltips,
+             new ActionTooltipsWithFallback(currentHoverCarryTooltips,
                  new ActionTooltipsWithFallback(hoverDriveActionTooltips, movementActionTooltips)));
     }
 

@@ -93,9 +93,8 @@ namespace Syvelio.Player.PC
                 return translation;
             }
             
-            var newPos = direction;
             var oldPosDistance = FindDistanceToFloor(physicsSpace, positionNode.GlobalPosition);
-            var newPosDistance = FindDistanceToFloor(physicsSpace, positionNode.GlobalPosition + newPos);
+            var newPosDistance = FindDistanceToFloor(physicsSpace, positionNode.GlobalPosition + direction);
 
             if (oldPosDistance.HasValue && newPosDistance.HasValue)
             {

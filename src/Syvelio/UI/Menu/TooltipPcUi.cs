@@ -36,11 +36,8 @@ public partial class TooltipPcUi : Control
             return;
         }
 
-        // temporary copy
-        var tempMessage = message;
-        
         _textureRect!.Hide();
-        _label!.Text = tempMessage;
+        _label!.Text = message;
         
     }
 }

@@ -37,9 +37,7 @@ namespace Syvelio.Cloud.Auth.OpenIdConnect
             // JWT segments use URL-safe Base64 with no padding, so plain Convert.FromBase64String
             // would not decode them.
             var b64Decoded = Base64EncodingUtils.FromUrlSafeB64(jwtClaims);
-            var result = JsonSerializer.Deserialize<OidcTokenInfo>(Encoding.UTF8.GetString(b64Decoded, 0, b64Decoded.Length));
-
-            return result;
+            return JsonSerializer.Deserialize<OidcTokenInfo>(Encoding.UTF8.GetString(b64Decoded, 0, b64Decoded.Length));
         }
     }
 }

@@ -24,9 +24,7 @@ public class PdfFileProcessor : IFileProcessor
     {
         get
         {
-            FileLoader fileLoader = _documentViewerService.FileLoader;
-
-            return fileLoader;
+            return _documentViewerService.FileLoader;
         }
     }
     

@@ -15,10 +15,9 @@ public class TeleportResolverData
     {
         get
         {
-            var points = Points;
             // Last point of the path; the constructors guarantee at least one point, so this index
             // is always valid.
-            return points[^1];
+            return Points[^1];
         }
     }
     public bool IsValid { get; set; }

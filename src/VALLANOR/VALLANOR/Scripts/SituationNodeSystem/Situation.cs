@@ -131,8 +131,7 @@ namespace VALLANOR.VALLANOR.Scripts.SituationNodeSystem
         {
             // Moves one stage forward, and the setter handles wrapping and skipping stages that
             // have no view.
-            var nextSituationState = CurrentSituationState + 1;
-            CurrentSituationState = nextSituationState;
+            CurrentSituationState += 1;
         }
 
         public void TryAddWire(WireEnd wireEnd)

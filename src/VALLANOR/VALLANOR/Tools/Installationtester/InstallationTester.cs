@@ -205,8 +205,7 @@ namespace VALLANOR.VALLANOR.Tools.Installationtester
         /// </summary>
         private void AutoUpdateProbeStepInP8(Situation situation)
         {
-            var situationState = situation.CurrentSituationState;
-            switch (situationState)
+            switch (situation.CurrentSituationState)
             {
                 case SituationState.Covered when situation.SituationType == SituationType.LampEarthing:
                     SetProbesEnabledStateIfChanged(Probe.ProbeStep.P8_3_PowerCable, true);

@@ -295,8 +295,7 @@ public abstract partial class ProbeCarrier : Node3D, ISynchronizable
             RetractAllProbes();
         }
 
-        var heldProbe = CurrentlyHeldProbe;
-        heldProbe?.RemoveHover();
+        CurrentlyHeldProbe?.RemoveHover();
         OnProbeCarrierReleased?.Invoke();
     }
 

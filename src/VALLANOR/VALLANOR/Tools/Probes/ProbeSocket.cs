@@ -68,8 +68,7 @@ public partial class ProbeSocket : Interactable
 		// The collider is enabled only when all of these hold: the state fits (or the socket
 		// accepts Any), a shape-compatible probe is held, nothing is socketed yet, and the socket
 		// is visible in the tree.
-		var colliderDisabled = !((_stateIsCompatible || _compatibleState == SituationState.Any) && CompatibleProbeHeld && !IsSocketed && IsVisibleInTree());
-		_collisionShape3D.Disabled = colliderDisabled;
+		_collisionShape3D.Disabled = !((_stateIsCompatible || _compatibleState == SituationState.Any) && CompatibleProbeHeld && !IsSocketed && IsVisibleInTree());
 	}
 
 	public override void _EnterTree()
@@ -113,7 +112,7 @@ public partial class ProbeSocket : Interactable
 		if (Multiplayer.IsServer())
 		{
 			// A click without an interactor node is attributed to peer 1, the server.
-			Clicked?.Invoke(this, ((Node)Interactor)?.GetMultiplayerAuthority() ?? 1);
+			Clicked?.Invoke(this, Interactor?.GetMultiplayerAuthority() ?? 1);
 		}
 	}
 
@@ -151,8 +150,7 @@ public partial class ProbeSocket : Interactable
 	public void TryShowGhost(Probe.ProbeShape heldProbeShape)
 	{
 		// A magnet can plug in a normal magnet stick to
-		var shapeMatches = ProbeShape == heldProbeShape || (ProbeShape == Probe.ProbeShape.Magnet && heldProbeShape == Probe.ProbeShape.Normal);
-		CompatibleProbeHeld = shapeMatches;
+		CompatibleProbeHeld = ProbeShape == heldProbeShape || (ProbeShape == Probe.ProbeShape.Magnet && heldProbeShape == Probe.ProbeShape.Normal);
 	}
 
 	public void Socket(Probe probe)

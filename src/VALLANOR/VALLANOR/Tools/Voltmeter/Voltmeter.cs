@@ -59,7 +59,7 @@ namespace VALLANOR.VALLANOR.Tools.Voltmeter
         {
             // Steps not listed get an empty array rather than null, so callers can iterate without
             // a check.
-            Probe[] selectedProbes = probeSelection switch
+            return probeSelection switch
             {
                 Probe.ProbeStep.P5_1 => _procedure5Probes,
                 Probe.ProbeStep.P10_1_VoltageTest_BottomRCD => _redBlackProbes,
@@ -69,7 +69,6 @@ namespace VALLANOR.VALLANOR.Tools.Voltmeter
                 Probe.ProbeStep.P10_0_2 => _redBlackProbes,
                 _ => [],
             };
-            return selectedProbes;
         }
         
         protected override Node3D GetAppropriateProbeDevice(Probe.ProbeStep probeSelection) => null;

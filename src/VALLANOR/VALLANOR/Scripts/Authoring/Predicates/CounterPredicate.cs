@@ -31,14 +31,13 @@ namespace VALLANOR.VALLANOR.Scripts.Authoring.Predicates
         {
             // Comparisons are strict: with a target of 3, Above passes only from 4 upward and
             // Below only at 2 or less.
-            var result = _comparisonType switch
+            return _comparisonType switch
             {
                 ComparisonType.Equals => _counter.CurrentCount == _desiredCount,
                 ComparisonType.Above => _counter.CurrentCount > _desiredCount,
                 ComparisonType.Below => _counter.CurrentCount < _desiredCount,
                 _ => throw new ArgumentOutOfRangeException(),
             };
-            return result;
         }
     }
 }
