@@ -91,12 +91,12 @@ public partial class ElectricalCircuit : ElectricalNode, ISynchronizable
 
 		// With _simulationSpeed limited to 0..1, a 16 ms frame at 0.5 evaluates components with 8
 		// ms.
-		var delta1 = delta * _simulationSpeed;
+		var scaledDelta = delta * _simulationSpeed;
 
 		// Update all components
 		foreach (var component in _components)
 		{
-			component.Evaluate(delta1);
+			component.Evaluate(scaledDelta);
 		}
 
 		// Propagate voltages through the circuit

@@ -25,7 +25,6 @@ using Syvelio.Session;
 using Syvelio.UI.Clipboard.Common;
 using Syvelio.Utilities;
 using TordaTix;
-using ScenarioLoadingState = Syvelio.App.LoadingScreen.AppLoadingScreen.FadeState;
 
 namespace Syvelio.App;
 
@@ -973,7 +972,7 @@ public partial class App : Node, IAppLoadingScreen
                             out var defaultSceneUid,
                             out var defaultGameServer,
                             out var crossRoomServer,
-                            out var playerName,
+                            out var playerId,
                             out var role
                         )
                     )
@@ -1239,7 +1238,7 @@ public partial class App : Node, IAppLoadingScreen
     public void SkipToBlackIfNeeded() =>
         _appLoadingScreen.SkipToBlackIfNeeded();
 
-    public ScenarioLoadingState FadeState => _appLoadingScreen.State;
+    public AppLoadingScreen.FadeState FadeState => _appLoadingScreen.State;
 
     #endregion
 }

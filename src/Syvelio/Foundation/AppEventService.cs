@@ -37,8 +37,8 @@ public class AppEventService : IAppEventService
 
     public void ExitToLobby() => OnExitToLobbyRequested?.Invoke();
 
-    public void ChangeToRoom(string roomInstanceId, StringName desiredSpawnPointGroup) =>
-        OnChangeToRoomRequested?.Invoke(roomInstanceId, desiredSpawnPointGroup);
+    public void ChangeToRoom(string roomName, StringName desiredSpawnPointGroup) =>
+        OnChangeToRoomRequested?.Invoke(roomName, desiredSpawnPointGroup);
 
     public void HostAndJoinLanSession(string sessionTitle, string scenarioPath) =>
         OnHostAndJoinLanSessionRequested?.Invoke(sessionTitle, scenarioPath);

@@ -83,11 +83,7 @@ public interface IAppEventService {
     void OnInteractionStart(RemoteInteractor remoteInteractor);
     void OnInteractionEnd(RemoteInteractor remoteInteractor);
     void ExitToLobby();
-    /// <summary>
-    /// The parameter is named as a room instance id although the event it raises calls it a room
-    /// name.
-    /// </summary>
-    void ChangeToRoom(string roomInstanceId, StringName desiredSpawnPointGroup);
+    void ChangeToRoom(string roomName, StringName desiredSpawnPointGroup);
     void HostAndJoinLanSession(string sessionTitle, string scenarioPath);
     void JoinLanSession(string creatorIp, string scenarioPath);
     void QuitApp();

@@ -85,11 +85,11 @@ namespace Syvelio.Lobby
         {
             var myTransform = GetGlobalTransform();
             // This vector points from the panel to the camera.
-            var directionFromCameraToSelfGlobal = cameraTransform.Origin - myTransform.Origin;
+            var directionFromSelfToCamera = cameraTransform.Origin - myTransform.Origin;
 
             // The angle is measured around the up axis and its sign is dropped, so turning left or
             // right counts the same.
-            return Mathf.Abs(Mathf.RadToDeg(-cameraTransform.Basis.Z.SignedAngleTo(directionFromCameraToSelfGlobal, Vector3.Up)));
+            return Mathf.Abs(Mathf.RadToDeg(-cameraTransform.Basis.Z.SignedAngleTo(directionFromSelfToCamera, Vector3.Up)));
         }
 
         public void SetMainCamera(Camera3D camera)

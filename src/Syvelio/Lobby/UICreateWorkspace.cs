@@ -10,7 +10,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using Syvelio.UI;
-using _ScenarioSelectionController = Syvelio.UI.Theme.Custom.Dropdown.SyvelioDropdown;
+using Syvelio.UI.Theme.Custom.Dropdown;
 
 namespace Syvelio.Lobby
 {
@@ -23,12 +23,12 @@ namespace Syvelio.Lobby
         public delegate void CreatePressedHandler(string sessionName, string language, ScenarioResponse scenario);
 
         [Export] private LineEdit _titleField;
-        [Export] private _ScenarioSelectionController _scenarioSelection;
+        [Export] private SyvelioDropdown _scenarioSelection;
         [Export] private Godot.Button _createButton;
         [Export] private Label _error;
         [Export] private Button _cancelButton;
         [Export] private Button _quitButton;
-        [Export] private _ScenarioSelectionController _languageSelection;
+        [Export] private SyvelioDropdown _languageSelection;
 
         public event Action CancelPressed;
         public event CreatePressedHandler CreatePressed;
@@ -229,7 +229,7 @@ namespace Syvelio.Lobby
             CancelPressed?.Invoke();
         }
 
-        private void ResetScenarioSelectionToLoadingState(_ScenarioSelectionController scenarioSelection, List<ScenarioResponse> cachedScenariosByIndex)
+        private void ResetScenarioSelectionToLoadingState(SyvelioDropdown scenarioSelection, List<ScenarioResponse> cachedScenariosByIndex)
         {
             AssertionExceptionCustom.AssertNotNull(this, _scenarioSelection);
             
@@ -246,7 +246,7 @@ namespace Syvelio.Lobby
             Validate();
         }
         
-        private void RePopulateScenarioSelection(_ScenarioSelectionController scenarioSelection,
+        private void RePopulateScenarioSelection(SyvelioDropdown scenarioSelection,
             List<ScenarioResponse> scenarios, List<ScenarioResponse> cachedScenariosByIndex)
         {
             AssertionExceptionCustom.AssertNotNull(this, _scenarioSelection);

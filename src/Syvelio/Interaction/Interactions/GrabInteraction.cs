@@ -95,7 +95,7 @@ namespace Syvelio.Interaction.Interactions
                 _currentScaleMultiplier = Mathf.Lerp(_currentScaleMultiplier, targetMultiplier, alpha);
                 // Runs after the pose is set above, so the shrink applies on top of the
                 // synchronised transform.
-                ScaleTransformRenativeToInteractor(self, interactor, _currentScaleMultiplier);
+                ScaleTransformRelativeToInteractor(self, interactor, _currentScaleMultiplier);
             }
             else
                 _currentScaleMultiplier = 1f;
@@ -107,13 +107,13 @@ namespace Syvelio.Interaction.Interactions
             yield return new SynchronizableProperty(PropertyName._serverLocalTransform, true, this);
         }
 
-        private static void ScaleTransformRenativeToInteractor(Interactable self, RemoteInteractor interactor, float scaleMultiplier)
+        private static void ScaleTransformRelativeToInteractor(Interactable self, RemoteInteractor interactor, float scaleMultiplier)
         {
             // Scale in interactor-local space to move held items closer/farther from the body.
-            var invInteractorBasis = interactor.GlobalTransform.Inverse() * self.GlobalTransform;
+            var selfRelativeToInteractor = interactor.GlobalTransform.Inverse() * self.GlobalTransform;
             // Scaling the interactor-relative transform also scales its offset, so a 0.4
             // multiplier pulls the item to 40% of its distance from the interactor.
-            self.Transform = self.WorldToParentSpace() * interactor.GlobalTransform * invInteractorBasis.Scaled(Vector3.One * scaleMultiplier);
+            self.Transform = self.WorldToParentSpace() * interactor.GlobalTransform * selfRelativeToInteractor.Scaled(Vector3.One * scaleMultiplier);
         }
 
         public virtual IInteractionDriver CreatePcCarryDriver(PcDriverContext context)

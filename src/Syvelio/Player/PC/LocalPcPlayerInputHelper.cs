@@ -34,7 +34,7 @@ namespace Syvelio.Player.PC
         /// </summary>
         public static Vector3 GetDefaultDesiredTranslationFromInput(double delta, Node3D nodeToRotate, MovementInput input)
         {
-            var nodeTransform = nodeToRotate.Transform.Basis;
+            var nodeBasis = nodeToRotate.Transform.Basis;
             
             float HorizontalMoveStrength = (AsFloat(input.IsMoveRightPressed) - AsFloat(input.IsMoveLeftPressed)) * (float)delta;
             float VerticalMoveStrength = (AsFloat(input.IsMoveUpPressed) - AsFloat(input.IsMoveDownPressed)) * (float)delta;
@@ -43,11 +43,11 @@ namespace Syvelio.Player.PC
 
             // Y is dropped before normalizing so looking up or down does not slow or lift
             // horizontal movement; forward uses -Z as the node's facing.
-            var horizontalLeftAxis = (nodeTransform.X with { Y = 0 }).Normalized();
+            var horizontalRightAxis = (nodeBasis.X with { Y = 0 }).Normalized();
             var verticalUpAxis = Vector3.Up;
-            var forwardAxis = (-nodeTransform.Z with { Y = 0 }).Normalized();
+            var forwardAxis = (-nodeBasis.Z with { Y = 0 }).Normalized();
             float speedBoost = input.IsSprintKeyPressed ? input.SprintSpeedMultiplier : 1;
-            var localVelocity = horizontalLeftAxis * HorizontalMoveStrength + verticalUpAxis * VerticalMoveStrength + forwardAxis * ForwardMoveStrength;
+            var localVelocity = horizontalRightAxis * HorizontalMoveStrength + verticalUpAxis * VerticalMoveStrength + forwardAxis * ForwardMoveStrength;
             // LimitLength caps the combined vector at length delta before sprint, so diagonal
             // movement is no faster than one axis, e.g. right+forward at delta 0.016 gives length
             // 0.016, not 0.0226.

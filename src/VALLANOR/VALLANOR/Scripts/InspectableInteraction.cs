@@ -157,16 +157,16 @@ namespace VALLANOR.VALLANOR.Scripts
             
             Vector3 playerPosition = _playerMovementReferencePlane.GlobalTransform.Inverse() * nodeToMove.GlobalPosition;
             
-            Vector3 tanslatedGlobalPosition = playerPosition + translation;
+            Vector3 translatedLocalPosition = playerPosition + translation;
 
             // The whole step on an axis is dropped, not clamped, when it would leave the extents.
             // Example: local X 0.45 plus 0.1 gives 0.55 > 0.5, so X stays at 0.45.
-            if (Mathf.Abs(tanslatedGlobalPosition.X) > _movementExtents.X)
+            if (Mathf.Abs(translatedLocalPosition.X) > _movementExtents.X)
             {
                 translation.X = 0;
             }
 
-            if (Mathf.Abs(tanslatedGlobalPosition.Y) > _movementExtents.Y)
+            if (Mathf.Abs(translatedLocalPosition.Y) > _movementExtents.Y)
             {
                 translation.Y = 0;
             }

@@ -305,25 +305,24 @@ public partial class ShortCircuitExercise : Node
 
         // Try 100 times to select a wire that is not in the same group as the previously selected wire
         var index = 0;
-        // toggleIndexForNextWire is a position in _poolOfWires, while nextWireTargetIndex is the
-        // target index stored there; the first is what gets removed, the second indexes the socket
-        // arrays.
-        int toggleIndexForNextWire, nextWireTargetIndex, nextGroup, previousGroup, currentGroup;
+        // poolIndex is a position in _poolOfWires, while nextWireTargetIndex is the target index
+        // stored there; the first is what gets removed, the second indexes the socket arrays.
+        int poolIndex, nextWireTargetIndex, selectedGroup, previousGroup, candidateGroup;
         do
         {
             index++;
-            toggleIndexForNextWire = _random.Next(0, _poolOfWires.Count);
-            nextWireTargetIndex = _poolOfWires[toggleIndexForNextWire];
+            poolIndex = _random.Next(0, _poolOfWires.Count);
+            nextWireTargetIndex = _poolOfWires[poolIndex];
 
-            nextGroup = GetLightGroup(_selectedOutlet);
+            selectedGroup = GetLightGroup(_selectedOutlet);
             previousGroup = GetLightGroup(_previouslySelectedOutlet);
             // The loop retries only while the candidate's light group equals both the current and
             // the previous outlet's group, so after 100 draws it keeps whatever was last drawn.
             // Outlets mapping to the same group as just one of the two are accepted at once.
-            currentGroup = GetLightGroup(GetOutletIdFromProbeSocket(_shortCircuitTargetsBrown[nextWireTargetIndex]));
+            candidateGroup = GetLightGroup(GetOutletIdFromProbeSocket(_shortCircuitTargetsBrown[nextWireTargetIndex]));
         } while (index < 100 &&
-                 nextGroup == currentGroup &&
-                 previousGroup == currentGroup);
+                 selectedGroup == candidateGroup &&
+                 previousGroup == candidateGroup);
 
         // 50% chance for each of the two wire colors
         int color = _random.Next(0, 2);
@@ -331,7 +330,7 @@ public partial class ShortCircuitExercise : Node
 
         // The chosen index is removed only after SelectWire succeeds, so each target is used once
         // per pool; when the pool empties it is refilled with every index on the next call.
-        _poolOfWires.RemoveAt(toggleIndexForNextWire);
+        _poolOfWires.RemoveAt(poolIndex);
     }
 
 

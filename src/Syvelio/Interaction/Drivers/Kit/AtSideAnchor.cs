@@ -52,10 +52,10 @@ public static class AtSideAnchor
 
         var hitPosition = (Vector3)hit["position"];
         var anchorHalfDepth = heldEstimatedSize * 0.5f;
-        const float minitumDistanceFromCamera = 0f;
+        const float minimumDistanceFromCamera = 0f;
         // For example, a hit 2.0 from the camera with a held size of 0.6 places the anchor at 1.7.
         // The clamp stops oversized objects from producing a negative distance.
-        var clampedDistance = Mathf.Max(minitumDistanceFromCamera,
+        var clampedDistance = Mathf.Max(minimumDistanceFromCamera,
             (hitPosition - cameraPosition).Length() - anchorHalfDepth);
         var constrained = atSideAnchor;
         // Only the origin moves, along the camera-to-anchor direction. The rotation of the at-side

@@ -110,9 +110,9 @@ public partial class InstructorCommandDispatcher : Node
 	    var currentSession = _crossRoomFeaturesService.GetCurrentSessionOrNull();
 	    if (currentSession != null)
 	    {
-		    var sceneTree = currentSession.SceneMultiplayer;
+		    var sceneMultiplayer = currentSession.SceneMultiplayer;
 
-		    var currentPeerId = sceneTree.MultiplayerPeer.GetUniqueId();
+		    var currentPeerId = sceneMultiplayer.MultiplayerPeer.GetUniqueId();
 
 		    if (Multiplayer.GetRemoteSenderId() != currentPeerId)
 		    {

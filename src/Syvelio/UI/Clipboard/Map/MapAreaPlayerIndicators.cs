@@ -64,13 +64,13 @@ namespace Syvelio.UI.Clipboard.Map;
   private void UpdatePlayerIndicators()
   {
    // Players that still have an indicator but are no longer in the area.
-   var addedPlayers =
+   var departedPlayers =
     (from key in _playerIndicators.Keys where !_playersInArea.Contains(key) select key).ToArray();
    // Players in the area that have no indicator yet.
-   var removedPlayers = 
+   var arrivedPlayers = 
     (from key in _playersInArea where !_playerIndicators.ContainsKey(key) select key).ToArray();
 
-   foreach (var player in addedPlayers)
+   foreach (var player in departedPlayers)
    {
     // QueueFree frees the node at frame end, and the entry is dropped now, so a returning player
     // gets a new indicator.
@@ -78,7 +78,7 @@ namespace Syvelio.UI.Clipboard.Map;
     _playerIndicators.Remove(player);
    }
 
-   foreach (var player in removedPlayers)
+   foreach (var player in arrivedPlayers)
    {
     var playerIndicator = CreatePlayerIndicator(player);
     AddChild(playerIndicator);
@@ -86,7 +86,7 @@ namespace Syvelio.UI.Clipboard.Map;
    }
 
    // Positions are recomputed only when membership changed, not every frame.
-   if (addedPlayers.Length > 0 || removedPlayers.Length > 0)
+   if (departedPlayers.Length > 0 || arrivedPlayers.Length > 0)
     RearrangePlayerIndicators(); 
   }
 

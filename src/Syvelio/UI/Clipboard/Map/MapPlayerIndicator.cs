@@ -50,8 +50,7 @@ public partial class MapPlayerIndicator : Node2D
     {
         // Check mouse position against the indicator
         var mousePos = GetViewport().GetMousePosition();
-        // Despite the name, this is half the visible width, the screen's horizontal midpoint.
-        var viewportWidth = GetViewport().GetVisibleRect().Size.X / 2.0f;
+        var screenCenterX = GetViewport().GetVisibleRect().Size.X / 2.0f;
         // The circle's centre is the collision shape's local offset added to the area's global
         // position.
         var globalPosition = _area.GlobalPosition + _collision.Position;
@@ -80,7 +79,7 @@ public partial class MapPlayerIndicator : Node2D
 
             // Right of the midpoint, the popup goes left by the gap plus its own width, so its
             // right edge sits one gap from the circle.
-            if (globalPosition.X > viewportWidth)
+            if (globalPosition.X > screenCenterX)
             {
                 // Move popup to the left
                 offset = -offset - _popup.Size.X;

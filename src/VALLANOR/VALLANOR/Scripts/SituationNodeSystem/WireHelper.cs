@@ -22,7 +22,7 @@ public static class WireHelper
     {
         FoundShortCircuit = false;
         var success = TryGetConnection(from, pointA, pointB, checkedWires, successfulTraversal);
-        float resistanceTemp = 0;
+        float totalResistance = 0;
         if (success)
         {
             var s = "";
@@ -52,14 +52,14 @@ public static class WireHelper
                     continue;
                 }
                 var resistanceBetweenTwoConnectedOutlets = current.ResistanceBetweenTwoConnectedOutlets(next);
-                resistanceTemp += resistanceBetweenTwoConnectedOutlets;
+                totalResistance += resistanceBetweenTwoConnectedOutlets;
                 s += $"({resistanceBetweenTwoConnectedOutlets}){next}";
                 current = next;
             }
             GD.Print(s);
         }
         // A missing connection reads as infinite resistance.
-        resistance = success ? resistanceTemp : float.PositiveInfinity;
+        resistance = success ? totalResistance : float.PositiveInfinity;
         return success;
     }
 

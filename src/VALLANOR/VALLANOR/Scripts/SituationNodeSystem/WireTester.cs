@@ -141,8 +141,8 @@ public partial class WireTester : Node
 
         // When PointA has no next situation, the log shows Outlet.None as the target.
         Outlet targetedOutlet = PointA.NextSituation?.OutletId ?? Outlet.None;
-        string formatHere = $"{PointA.Situation.OutletId}>{targetedOutlet} {PointA.Color}>{PointB.Color} via {WireEnd.ShortCircuitConnectionSingleton.Situation.OutletId}/{WireEnd.ShortCircuitConnectionSingleton.NextSituation.OutletId}({shortCircuitWire.Item2}/{shortCircuitWire.Item3})";
-        Log.Write("Desired connection: " + formatHere, LogLevel.Info, LogContext.None);
+        string desiredConnection = $"{PointA.Situation.OutletId}>{targetedOutlet} {PointA.Color}>{PointB.Color} via {WireEnd.ShortCircuitConnectionSingleton.Situation.OutletId}/{WireEnd.ShortCircuitConnectionSingleton.NextSituation.OutletId}({shortCircuitWire.Item2}/{shortCircuitWire.Item3})";
+        Log.Write("Desired connection: " + desiredConnection, LogLevel.Info, LogContext.None);
         Log.Write($"Result: {success} Resistance: {resistance}", LogLevel.Info, LogContext.None);
         // The path is built from the traversal entries in the order the dictionary returns them,
         // starting at the first key's outlet and color.

@@ -103,13 +103,13 @@ public partial class SimplewireScanner : Node3D, ISynchronizable
 		// Make scanning object follow the hover position of a scanning point. 
 		// If not hovering, follow the pointer but smoother
 
-        var hoverPosition = _currentHover?.ScanningPoint != null ? _currentHover.ScanningPoint.GlobalTransform : _selfInteractable.GlobalTransform;
+        var targetTransform = _currentHover?.ScanningPoint != null ? _currentHover.ScanningPoint.GlobalTransform : _selfInteractable.GlobalTransform;
         // A factor of 1 moves at full rate toward the pointer; the exported factor between 0.01
         // and 1 slows the approach to a scanning point.
-        var hoverThreshold = _currentHover?.ScanningPoint != null ? _smoothingFactor : 1;
+        var smoothingScale = _currentHover?.ScanningPoint != null ? _smoothingFactor : 1;
         
         _nodeToMoveDuringScanning.GlobalTransform =
-            Math.SmoothTowards(_nodeToMoveDuringScanning.GlobalTransform, hoverPosition, delta*hoverThreshold, 18f);
+            Math.SmoothTowards(_nodeToMoveDuringScanning.GlobalTransform, targetTransform, delta*smoothingScale, 18f);
 		// Every peer moves the visual node, but only the authority tracks hovers and unlocks map
 		// parts.
 		if (!IsMultiplayerAuthority()) return; 

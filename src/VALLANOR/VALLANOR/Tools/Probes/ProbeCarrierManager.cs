@@ -98,9 +98,9 @@ namespace VALLANOR.VALLANOR.Tools.Probes
         /// </summary>
         public void DisableAllMarkedProbeSocketConditions()
         {
-            foreach (ProbeSocketCondition productSocketCondition in _probeSocketConditionsMarkedDisabled)
+            foreach (ProbeSocketCondition probeSocketCondition in _probeSocketConditionsMarkedDisabled)
             {
-                productSocketCondition.SetConditionDisabled(true);
+                probeSocketCondition.SetConditionDisabled(true);
             }
 
             _probeSocketConditionsMarkedDisabled.Clear();

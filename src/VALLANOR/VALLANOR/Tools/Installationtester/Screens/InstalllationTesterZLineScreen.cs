@@ -255,24 +255,24 @@ public partial class InstalllationTesterZLineScreen : Control, ISynchronizable
             // The flash runs after the switch, so each label flashes with its new text. All
             // fifteen labels flash on every stage change, whether or not their text changed.
             // Setting the same stage again flashes them all again.
-            const int time = 2;
+            const int flashRepeats = 2;
             // _testLabel flashes White while every reading label flashes Black, so the L/L or L/N
             // header stands apart from the values.
-            TweenHelper.FlashLabel(_testLabel, Colors.White, time);
-            TweenHelper.FlashLabel(_zLabel, Colors.Black, time);
-            TweenHelper.FlashLabel(_lpsc, Colors.Black, time);
-            TweenHelper.FlashLabel(_rLabel, Colors.Black, time);
-            TweenHelper.FlashLabel(_xlLabel, Colors.Black, time);
-            TweenHelper.FlashLabel(_ulnLabel, Colors.Black, time);
-            TweenHelper.FlashLabel(_lMax3PLabel, Colors.Black, time);
-            TweenHelper.FlashLabel(_lMin3PLabel, Colors.Black, time);
-            TweenHelper.FlashLabel(_lMax2PLabel, Colors.Black, time);
-            TweenHelper.FlashLabel(_lMin2PLabel, Colors.Black, time);
-            TweenHelper.FlashLabel(_lMaxLabel, Colors.Black, time);
-            TweenHelper.FlashLabel(_lMinLabel, Colors.Black, time);
-            TweenHelper.FlashLabel(_leftDiagramLabel, Colors.Black, time);
-            TweenHelper.FlashLabel(_rightDiagramLabel, Colors.Black, time);
-            TweenHelper.FlashLabel(_bottomDiagramLabel, Colors.Black, time);
+            TweenHelper.FlashLabel(_testLabel, Colors.White, flashRepeats);
+            TweenHelper.FlashLabel(_zLabel, Colors.Black, flashRepeats);
+            TweenHelper.FlashLabel(_lpsc, Colors.Black, flashRepeats);
+            TweenHelper.FlashLabel(_rLabel, Colors.Black, flashRepeats);
+            TweenHelper.FlashLabel(_xlLabel, Colors.Black, flashRepeats);
+            TweenHelper.FlashLabel(_ulnLabel, Colors.Black, flashRepeats);
+            TweenHelper.FlashLabel(_lMax3PLabel, Colors.Black, flashRepeats);
+            TweenHelper.FlashLabel(_lMin3PLabel, Colors.Black, flashRepeats);
+            TweenHelper.FlashLabel(_lMax2PLabel, Colors.Black, flashRepeats);
+            TweenHelper.FlashLabel(_lMin2PLabel, Colors.Black, flashRepeats);
+            TweenHelper.FlashLabel(_lMaxLabel, Colors.Black, flashRepeats);
+            TweenHelper.FlashLabel(_lMinLabel, Colors.Black, flashRepeats);
+            TweenHelper.FlashLabel(_leftDiagramLabel, Colors.Black, flashRepeats);
+            TweenHelper.FlashLabel(_rightDiagramLabel, Colors.Black, flashRepeats);
+            TweenHelper.FlashLabel(_bottomDiagramLabel, Colors.Black, flashRepeats);
         }
     }
     
