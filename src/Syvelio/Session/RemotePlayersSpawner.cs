@@ -60,16 +60,16 @@ public partial class RemotePlayersSpawner : MultiplayerSpawner
     }
 
     /// <summary>
-    /// spawnParams layout: [0] authority peer id, [1] scene path, [2] user id, [3] user name, [4]
-    /// avatar. The sender must use the same order.
+    /// spawnParams layout: [0] authority peer id, [1] scene path, [2] player name, [3] user id, [4]
+    /// room name. The sender must use the same order.
     /// </summary>
     private Node SpawnRemotePlayer(Godot.Collections.Array spawnParams)
     {
         var remoteAuthId = spawnParams[0].AsInt32();
         var scenePath = spawnParams[1].AsString();
-        var userId = spawnParams[2].AsString();
-        var userName = spawnParams[3].AsString();
-        var avatar = spawnParams[4].AsString();
+        var playerName = spawnParams[2].AsString();
+        var userId = spawnParams[3].AsString();
+        var roomName = spawnParams[4].AsString();
         
         // Initialize the remote player:
         var scene = ResourceLoader.Load<PackedScene>(scenePath, cacheMode: ResourceLoader.CacheMode.Reuse);
@@ -78,7 +78,7 @@ public partial class RemotePlayersSpawner : MultiplayerSpawner
         // path on all peers.
         player.Name = remoteAuthId.ToString();
         player.SetMultiplayerAuthority(remoteAuthId);
-        player.Setup(userId, userName, avatar);
+        player.Setup(playerName, userId, roomName);
         return player;
     }
 }
