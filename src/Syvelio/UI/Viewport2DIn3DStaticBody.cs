@@ -60,8 +60,8 @@ internal partial class Viewport2DIn3DStaticBody : StaticBody3D
 
 		// Uses the collision shape's transform, not this body's, so the mapping follows any offset
 		// or scale on the shape.
-		var inversePos = GetNode<CollisionShape3D>(NodePathCollisionShape3D).GlobalTransform;
-		var x = inversePos.AffineInverse() * point;
+		var shapeTransform = GetNode<CollisionShape3D>(NodePathCollisionShape3D).GlobalTransform;
+		var x = shapeTransform.AffineInverse() * point;
 
 		// Maps panel-local space, centred on the collision shape, to viewport pixels. With
 		// ScreenSize (3,2) and ViewportSize (100,100), local x = 0.75 gives (0.25+0.5)*100 = 75,

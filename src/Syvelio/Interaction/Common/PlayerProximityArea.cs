@@ -55,9 +55,9 @@ public partial class PlayerProximityArea : BaseProximityArea3D
 
     private void ForceUpdatePlayersInArea(bool active)
     {
-        var lastPlayersInArea = GetOverlappingAreas();
+        var overlappingAreas = GetOverlappingAreas();
         var playersInArea = new Godot.Collections.Array<RemotePlayer>();
-        foreach(var area in lastPlayersInArea)
+        foreach(var area in overlappingAreas)
         {
             if (area is not PlayerCollider player) 
                 continue;

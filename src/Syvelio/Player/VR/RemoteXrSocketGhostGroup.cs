@@ -21,17 +21,17 @@ public partial class RemoteXrSocketGhostGroup : Node
         {
             // A copy of the loop index for the closures, so each handler keeps its own socket's
             // index.
-            var i1 = i;
+            var socketIndex = i;
             var socket = Sockets[i];
             socket.OnSocketOverlapped += show =>
             {
-                localXrSocketGhostGroup.ChangeGhostMeshMaterial(i1, show);
+                localXrSocketGhostGroup.ChangeGhostMeshMaterial(socketIndex, show);
             };
 
             // Reads the socket's visibility when the signal fires and passes that current value.
             socket.VisibilityChanged += () =>
             {
-                localXrSocketGhostGroup.ChangeGhostMeshVisibility(i1, socket.Visible);
+                localXrSocketGhostGroup.ChangeGhostMeshVisibility(socketIndex, socket.Visible);
             };
         }
     }

@@ -69,16 +69,16 @@ namespace Syvelio.UI.Clipboard.Instructor
 
             // Ceiling keeps the shown seconds from reaching zero until the timer has fully run
             // out, e.g. 4.2 seconds left shows 5.
-            int changedInt = Mathf.CeilToInt(_autoSummonTimer.TimeLeft);
+            int secondsLeft = Mathf.CeilToInt(_autoSummonTimer.TimeLeft);
 
             // The button text is rebuilt only when the whole-second value changes, not every
             // frame.
-            if (_recordedTimeOnSummonTimer == changedInt)
+            if (_recordedTimeOnSummonTimer == secondsLeft)
             {
                 return;
             }
             
-            _recordedTimeOnSummonTimer = changedInt;
+            _recordedTimeOnSummonTimer = secondsLeft;
             SetSummonAllText(isSummoning: true);
         }
 
