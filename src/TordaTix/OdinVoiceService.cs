@@ -46,6 +46,18 @@ public class TordaTixService : ITordaTixService, IDisposable
     public bool IsConnected => OwnPeerId.HasValue;
     public long? OwnPeerId { get; private set; }
 
+    /// <summary>
+    /// The wrapper lives as long as this service, so its events are subscribed once and stay
+    /// through every stop and start.
+    /// </summary>
+    public TordaTixService()
+    {
+        _odinVoice.Events.RoomJoined += OnRoomJoined;
+        _odinVoice.Events.RoomLeft += OnRoomLeft;
+        _odinVoice.Events.MediaAdded += OnMediaAdded;
+        _odinVoice.Events.MediaRemoved += OnMediaRemoved;
+    }
+
     public bool StartRunning(OdinVoiceConfig config)
     {
         if (IsRunning)
@@ -59,16 +71,6 @@ public class TordaTixService : ITordaTixService, IDisposable
         _odinVoice.AccessKey = config.AccessKey;
         // Voice audio uses the engine's mix rate so peer streams play without resampling.
         _odinVoice.SampleRate = (int)Godot.AudioServer.GetMixRate();
-
-        // Handlers are removed before being added, so a stop/start cycle raises each event once.
-        _odinVoice.Events.RoomJoined -= OnRoomJoined;
-        _odinVoice.Events.RoomLeft -= OnRoomLeft;
-        _odinVoice.Events.MediaAdded -= OnMediaAdded;
-        _odinVoice.Events.MediaRemoved -= OnMediaRemoved;
-        _odinVoice.Events.RoomJoined += OnRoomJoined;
-        _odinVoice.Events.RoomLeft += OnRoomLeft;
-        _odinVoice.Events.MediaAdded += OnMediaAdded;
-        _odinVoice.Events.MediaRemoved += OnMediaRemoved;
 
         // IsRunning follows the runtime's own result, so a failed start can be retried.
         IsRunning = _odinVoice.StartRuntime();
