@@ -176,12 +176,10 @@ public partial class VideoPlayer : DocumentViewerUI
         
         if (_videoStreamPlayer.IsPaused())
         {
-            _videoStreamPlayer.SetPaused(false);
             SetPaused(false);
             return;
         }
 
-        _videoStreamPlayer.SetPaused(true);
         SetPaused(true);
     }
 
