@@ -10,7 +10,6 @@ public partial class XrPointer : UiPointerBase
 {
 	[Export] private XrHandController _controller;
 	private XRController3D _activeController;
-	private bool _listensToLaserToggle;
 
 	protected override XrPointerEvent.DeviceType Device
 	{
@@ -44,14 +43,12 @@ public partial class XrPointer : UiPointerBase
 		_activeController = _controller;
 		_controller.ButtonPressed += (button) => { OnButtonPressed(button, _controller); };
 		_controller.ButtonReleased += OnButtonReleased;
-		AppServiceLocator.Get<IAppEventService>().OnToggleRemoteLaserPointer += OnToggleRemoteLaserPointer;
-		_listensToLaserToggle = true;
 	}
 
 	public override void _EnterTree()
 	{
 		base._EnterTree();
-		if (_listensToLaserToggle)
+		if (!Engine.IsEditorHint())
 		{
 			AppServiceLocator.Get<IAppEventService>().OnToggleRemoteLaserPointer += OnToggleRemoteLaserPointer;
 		}
@@ -59,7 +56,7 @@ public partial class XrPointer : UiPointerBase
 
 	public override void _ExitTree()
 	{
-		if (_listensToLaserToggle)
+		if (!Engine.IsEditorHint())
 		{
 			AppServiceLocator.Get<IAppEventService>().OnToggleRemoteLaserPointer -= OnToggleRemoteLaserPointer;
 		}
