@@ -144,12 +144,9 @@ public partial class Multimeter : Tools, ISynchronizable
          // Calcul du voltage original
             var currentMeasurementMode = GetCurrentMeasurementMode();
             
-            // A red probe on a Negative pin sums the two voltages. Red 3 and black 2 show 5, while
-            // any other pairing shows their difference, 1.
-            var shouldAdd = (redPin.PinType == ElectricalPinType.Negative && blackPin.PinType == ElectricalPinType.Positive) ||
-                           (redPin.PinType == ElectricalPinType.Negative && blackPin.PinType == ElectricalPinType.Negative);
-            
-            var voltageDifference = shouldAdd ? Mathf.Abs(redPin.Voltage + blackPin.Voltage) : Mathf.Abs(redPin.Voltage - blackPin.Voltage);
+            // Pin voltages are signed (a source's negative pin holds -V), so the reading is their
+            // difference whichever way round the probes sit: +5 and -5 show 10, two -5 pins show 0.
+            var voltageDifference = Mathf.Abs(redPin.Voltage - blackPin.Voltage);
             
             // Gestion spéciale DC/AC opposé
             var hasAcFrequency = redPin.Frequency > 0 || blackPin.Frequency > 0;
