@@ -64,8 +64,8 @@ public partial class SizeSelector : Control
         if (size == null) return;
         if (_targetNode3D == null) return;
 
-        CurrentSizeEnum = size.Value;
         _initialSize = initialSize;
+        CurrentSizeEnum = size.Value;
     }
 
     private void SetSizeToggle(SizeSelectorEnum value)
