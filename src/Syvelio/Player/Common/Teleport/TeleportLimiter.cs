@@ -10,9 +10,9 @@ namespace Syvelio.Player.Common.Teleport
         {
             if (PlayerPosition != null)
             {
-                // Compares a squared distance to LimitDistance, so a limit of 25 allows about 5
-                // units, and uses the node's local Position rather than its global one.
-                if (teleportData.TargetPoint.DistanceSquaredTo(PlayerPosition.Position) > LimitDistance) 
+                // LimitDistance is a radius, compared squared; the node's local Position is used
+                // rather than its global one.
+                if (teleportData.TargetPoint.DistanceSquaredTo(PlayerPosition.Position) > LimitDistance * LimitDistance)
                 {
                     teleportData.IsValid = false;
                 }
