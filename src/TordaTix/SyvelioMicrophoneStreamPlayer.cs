@@ -43,17 +43,14 @@ namespace TordaTix
         {
             base._Ready();
 
-            // An unset stream is replaced; a stream of another class is only logged and kept, so
-            // the capture calls later go to that stream as it stands.
+            // An unset stream, or one of another class, is replaced, so the capture calls go to a
+            // SyvelioMicrophoneStream.
             if (Stream == null || !Stream.IsClass(ClassNameSyvelioMicrophoneStream))
             {
                 TordaTixLogger.Print("Overriding stream with a new SyvelioMicrophoneStream");
-                if (Stream == null)
-                {
-                    // The cast yields null if the class is not registered, and later Stream.Call
-                    // would then fail.
-                    Stream = ClassDB.Instantiate(ClassNameSyvelioMicrophoneStream).AsGodotObject() as AudioStream;
-                }
+                // The cast yields null if the class is not registered, and later Stream.Call
+                // would then fail.
+                Stream = ClassDB.Instantiate(ClassNameSyvelioMicrophoneStream).AsGodotObject() as AudioStream;
             }
 
             if (_startCaptureOnReady)
