@@ -69,15 +69,16 @@ public partial class InstructorCommandDispatcher : Node
 			    if (player.PeerId != requester)
 			    {
 				    _awaitingSummonedPlayers.Add(player.PeerId);
-				    RpcId(player.PeerId, MethodName.RequestSummon, player.PeerId, instructor.RoomName, instructor.MapAreaName);
+				    RpcId(player.PeerId, MethodName.RequestSummon, player.PeerId, requester, instructor.RoomName, instructor.MapAreaName);
 			    }
 		    }
 	    }
     }
 
     [Rpc(MultiplayerApi.RpcMode.AnyPeer)]
-    private void RequestSummon(int peerId, StringName roomName, StringName mapAreaName)
+    private void RequestSummon(int peerId, int requester, StringName roomName, StringName mapAreaName)
     {
+	    _currentSummonRequester = requester;
 	    _instructorService.ReceiveSummon(peerId, roomName, mapAreaName);
     }
 
@@ -86,6 +87,11 @@ public partial class InstructorCommandDispatcher : Node
 	    if (_currentSummonRequester > -1)
 	    {
 		    RpcId(_currentSummonRequester, MethodName.ReportSummonDone, summonedPlayer, isCancelled);
+		    // The server keeps the list of players it still waits for.
+		    if (_currentSummonRequester != 1)
+		    {
+			    RpcId(1, MethodName.ReportSummonDone, summonedPlayer, isCancelled);
+		    }
 	    }
     }
 
