@@ -90,6 +90,9 @@ public partial class InventoryTracker : Node
 	private void SpawnNode(string userId, string resourcePath, Vector3 position)
 	{
 		if (!IsMultiplayerAuthority()) return;
+
+		// Only a scene inside the project is spawned; any other path a peer sends is ignored.
+		if (!resourcePath.StartsWith("res://") || resourcePath.Contains("..") || ResourceLoader.Load(resourcePath) is not PackedScene) return;
 		
 		_inventorySpawner.AddSpawnableScene(resourcePath);
 
